@@ -4,43 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 namespace PokerGameServer
 {
-    /// <summary>
-    /// Do not insert/delete value as it will impact ALL currencies and referential integr
-    /// </summary>
-    public enum Currency
-    {
-        /// <summary>
-        /// The enum value is the stored id, e.g. Tournament is 10 and Bitcoin is 12. New members go
-        /// after Points.
-        /// </summary>
-        PlayMoney,
-        USD,
-        Euro,
-        IndianRupee,
-        TDS,
-        BRL,
-        ChipNoDecimal,
-        Chip,
-        IRR,
-        AUD,
-        Tournament,
-        MNT,
-        Bitcoin,
-        UAH,
-        TRY,
-        TND,
-        BitcoinCash,
-        Ethereum,
-        Toman,
-        BDT,
-        XGCS,
-        Z4L,
-        TCJ,
-        /// <summary>
-        /// Every member needs an entry in All, or GetCurrencyInfo throws KeyNotFoundException.
-        /// </summary>
-        Points
-    }
     [DataContract]
     public class CurrencyInfo
     {
