@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PokerGame.Server.Models;

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Threading;
 using PokerGameServer;
 using PokerGameServer.Models;
-using PokerGameServer.ModelsSimple;
 using PokerGameServer.Annotations;
 
 namespace PokerGame

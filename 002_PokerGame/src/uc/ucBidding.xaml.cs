@@ -1,4 +1,3 @@
-using PokerGame.Properties;
 using PokerGameServer;
 using System;
 using System.Linq;

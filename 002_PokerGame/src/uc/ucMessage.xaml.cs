@@ -10,11 +10,6 @@ using System.Windows.Documents;
 namespace PokerGame.uc
 {
     /// <summary>
-    /// Collapse makes the OK button close the whole window; None marks that no message is shown.
-    /// </summary>
-    public enum MessageType { None, ServerMessage, ServerShuttingDown, ImBack, Collapse, Information }
-
-    /// <summary>
     /// Logica di interazione per ucMessage.xaml
     /// </summary>
     public partial class ucMessage : UserControl

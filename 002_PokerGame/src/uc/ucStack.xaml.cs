@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using SharedTheme;
-using PokerGame.ExtendedControls;
 using PokerGameServer;
 
 namespace PokerGame.uc

@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using PokerGameServer;
-using PokerGameServer.Protocol;
 using PokerGame.Converters;
 
 namespace PokerGame.uc
