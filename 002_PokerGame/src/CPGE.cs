@@ -620,8 +620,8 @@ namespace PokerGame
 
             foreach (ServerMsg msg in msgs)
             {
-                // Messages with Type None have their Info repaired before being routed.
-                if (msg.Type == ServerMsgType.None)
+                // Info snapshots have their Info repaired before being routed.
+                if (msg.Type == ServerMsgType.Info)
                     msg.Info.FixMe();
 
                 if (msg.Type == ServerMsgType.MessageInfo)
@@ -687,7 +687,7 @@ namespace PokerGame
             }
             else if (msg.Type != ServerMsgType.Error)
             {
-                Send(ClientMsg.MTTView(msg.IdTournament));
+                Send(ClientMsg.MTTView(msg.IdTournament, false));
             }
         }
 

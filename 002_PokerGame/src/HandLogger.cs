@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows;
 using Newtonsoft.Json;
 using PokerGameServer;
+using Formatting = PokerGameServer.Formatting;
 
 namespace PokerGame
 {

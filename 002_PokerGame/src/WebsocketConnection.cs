@@ -128,7 +128,7 @@ namespace PokerGame
 			// The type is written as its numeric enum value, overwriting any Type property taken
 			// from the data.
 			d["Type"] = (int)msgType;
-            var strJson = d.ToString(Formatting.None);
+            var strJson = d.ToString(Newtonsoft.Json.Formatting.None);
 			try
 			{
 				if (DumpLog != null)

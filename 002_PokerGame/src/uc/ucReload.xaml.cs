@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Newtonsoft.Json;
 using PokerGameServer;
+using Formatting = PokerGameServer.Formatting;
 
 namespace PokerGame.uc
 {

@@ -47,4 +47,12 @@ namespace PokerGameServer.Annotations
         Members = 2,
         WithMembers = Itself | Members,
     }
+
+    /// <summary>
+    /// Marks a member whose value may be null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Delegate)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
 }
