@@ -285,12 +285,12 @@ namespace PokerGame
 
         private string GetTableImageName(string tableName)
         {
-            return string.Format("/{0};component/Images/Tables/table{1}.png", "Theme", tableName);
+            return string.Format("/{0};component/Images/{1}.png", "Theme", tableName.Replace(".png", ""));
         }
 
         private string GetTableBackgroundName(string backgroundName)
         {
-            return string.Format("/{0};component/Images/Tables/background{1}.jpg", "Theme", backgroundName);
+            return string.Format("/{0};component/Images/{1}.jpg", "Theme", backgroundName.Replace(".jpg", ""));
         }
 
         private void SetBackgroudAndPlaceObject()
