@@ -205,10 +205,10 @@ namespace PokerGame
         /// Sends the error to the server instead of writing it to a local file. errorContent is
         /// serialized as JSON.
         /// </summary>
-        public static void LogError(string errorDescription, object errorContent)
+        public static void LogError(string errorDescription, object errorContent, CPGE cpge = null)
         {
             var s = errorDescription + Environment.NewLine + JsonConvert.SerializeObject(errorContent);
-            CPGE.Current.Send(new ClientMsg
+            (cpge ?? CPGE.Current).Send(new ClientMsg
             {
                 Type = ClientMsgType.LogError,
                 Str1 = s

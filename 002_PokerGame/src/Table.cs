@@ -300,7 +300,7 @@ namespace PokerGame
                         && msg.Type != ServerMsgType.TournamentEndResult 
                         && msg.Type != ServerMsgType.MTTTableAssigned 
                         && msg.Type != ServerMsgType.TimeBankStatus 
-                        && msg.IdPlayer != CPGE.Current.MyId
+                        && msg.IdPlayer != MyId
                         && msg.Type != ServerMsgType.PlayerLeave 
                         )
                     {
@@ -430,7 +430,7 @@ namespace PokerGame
                                 if (p != null)
                                     _playersPlayingHand.Add(p);
                                 else
-                                    HandLogger.LogError(string.Format("Missing player #{0} on hand start!", id), Info);
+                                    HandLogger.LogError(string.Format("Missing player #{0} on hand start!", id), Info, Engine);
                             }
                             break;
 
@@ -449,7 +449,7 @@ namespace PokerGame
                             {
                                 if (player == null)
                                 {
-                                    HandLogger.LogError(string.Format("Missing player '{0}' #{1}", msg.PlayerData?.Name ?? "???", msg.IdPlayer), Info);
+                                    HandLogger.LogError(string.Format("Missing player '{0}' #{1}", msg.PlayerData?.Name ?? "???", msg.IdPlayer), Info, Engine);
                                     return;
                                 }
 
@@ -690,16 +690,16 @@ namespace PokerGame
 			string reason = string.Format("Missing player '{0}' #{1} on {2}", msg.PlayerData?.Name ?? "???", msg.IdPlayer, msg);
 
 			_reSyncInProgress = true;
-			CPGE.Current.Send(new ClientMsg { Type = ClientMsgType.GetTableDetail, IdTable = this.Id });
+			Engine.Send(new ClientMsg { Type = ClientMsgType.GetTableDetail, IdTable = this.Id });
 
-			HandLogger.LogError(reason, Info);
+			HandLogger.LogError(reason, Info, Engine);
 		}
 		#region Settings
 		public void SendAutoReloadPreference()
         {
             if (SettingsUser.Current.AutoRebuyTriggerChoice != null && SettingsUser.Current.AutoRebuyAddChipsToChoice != null)
             {
-                CPGE.Current.Send(new ClientMsg()
+                Engine.Send(new ClientMsg()
                 {
                     Type = ClientMsgType.SetAutoReload,
                     IdTable = this.Id,

@@ -18,7 +18,7 @@ namespace Benchmark
     internal class Client : CPGE, IDisposable
     {
         static string BotPassword = "stress";
-        static Currency BotCurrency = Currency.Fake;
+        static Currency BotCurrency = Currency.PlayMoney;
         static string BotEmailPrefix = "_bot";
 
         public delegate void LogDelegate(Client client, string msg);
@@ -30,6 +30,8 @@ namespace Benchmark
         // Events
 
         public event LogDelegate Log;
+
+        public event Action<Client> OnClientDisconnect;
 
         /// <summary>
         /// Filter used to refresh the tables
@@ -50,24 +52,47 @@ namespace Benchmark
         private readonly System.Timers.Timer _timerActive;
         private readonly HashSet<int> _tablesToNotJoin; 
 
+        public Client(string username, AvatarClass gender)
+        {
+            Username = username;
+            Gender = gender;
+            // Bots show nothing, so the card images are not preloaded.
+            DisableInterface = true;
+            _tablesToNotJoin = new HashSet<int>();
+            _timerActive = new System.Timers.Timer(60000);
+            _timerActive.Start();
+
+            OnCustomMessage += Client_OnCustomMessage;
+            OnServerMsg += c_OnServerMsg;
+            OnDataSent += Client_OnDataSent;
+            OnConnected += Client_OnConnected;
+            OnDisconnect += Client_OnDisconnect;
+        }
+
+        public void Dispose()
+        {
+            _timerActive.Dispose();
+            Disconnect();
+        }
+
         public void Connect()
         {
-            // Next(6) returns 0 to 5, so each of the six branches below is one platform reported
-            // to the server with equal odds.
+            // Next(6) returns 0 to 5, so each of the six branches below is reported with equal
+            // odds: Android, a browser (Html) four times in six, or iOs.
             var rnd = new Random().Next(6);
 
             if (rnd == 0)
                 Platform = Platform.Android;
             else if (rnd == 1)
-                Platform = Platform.Chrome;
+                Platform = Platform.Html;
             else if (rnd == 2)
-                Platform = Platform.Firefox;
+                Platform = Platform.Html;
             else if (rnd == 3)
-                Platform = Platform.Explorer;
+                Platform = Platform.Html;
             else if (rnd == 4)
-                Platform = Platform.Safari;
+                Platform = Platform.Html;
             else if (rnd == 5)
-                Platform = Platform.IPhone;
+                Platform = Platform.iOs;
 
             Connect(SettingsProgram.ServerIP, SettingsProgram.Port, true);
 
@@ -91,6 +116,7 @@ namespace Benchmark
                 // Hooked only once connected, so the inactivity check measures from this first
                 // timestamp.
                 _timerActive.Elapsed += _timerActive_Elapsed;
+                Connect(Username, BotPassword, null);
             }
         }
 
@@ -98,23 +124,17 @@ namespace Benchmark
         {
             switch (type)
             {
-                case CustomMessageType.CheckIfGiftCanBeUnlocked:
+                case CustomMessageType.GiftUnlocked:
                     CheckIfGiftCanBeUnlocked(sender);
                     break;
-                case CustomMessageType.RefreshTablesInProgress:
-                case CustomMessageType.RefreshAllTables:
+                case CustomMessageType.SitNGoSummaries:
+                case CustomMessageType.TournamentsSummaries:
                     RefreshTournaments(sender, obj as List<TournamentSummary>);
                     break;
-                case CustomMessageType.RefreshTables:
+                case CustomMessageType.TableSummaries:
                     RefreshTables(sender, obj as List<TableSummary>);
                     break;
-                // Try to connect again when the recalculation of the servers give us a server
-                case CustomMessageType.RefreshServer:
-                    // Logs in again with the fixed bot password, the same credentials used when
-                    // the account was created.
-                    Connect(Username, BotPassword, null);
-                    break;
-                case CustomMessageType.JoinNewTable:
+                case CustomMessageType.TableSummary:
                     // Join an empty table
                     var t = obj as TableSummary;
                     var table = JoinTable(t);
@@ -127,12 +147,12 @@ namespace Benchmark
 
         private void CheckIfGiftCanBeUnlocked(CPGE sender)
         {
-            var myGift = sender.GiftThatCanBeUnlocked(Currency.Fake);
+            var myGift = sender.GiftThatCanBeUnlocked(Currency.PlayMoney);
             if (myGift != null)
             {
                 Send(new ClientMsg
                 {
-                    Type = ClientMsgType.CHECK_FOR_GIFT_UNLOCK,
+                    Type = ClientMsgType.GiftUnlock,
                     Value = myGift.Id
                 });
 
@@ -171,14 +191,15 @@ namespace Benchmark
 
         void Client_OnDisconnect()
         {
+            OnClientDisconnect?.Invoke(this);
         }
 
         private void RefreshTournaments(CPGE sender, List<TournamentSummary> tournaments)
         {
             var tableFilter = _tableFilter;
-            var ring = (tableFilter & RefreshTableOption.Normal) == RefreshTableOption.Normal;
-            var sitNGo = (tableFilter & RefreshTableOption.PlayerlessTournament) == RefreshTableOption.PlayerlessTournament;
-            var mtt = (tableFilter & RefreshTableOption.WithPlayer) == RefreshTableOption.WithPlayer;
+            var ring = (tableFilter & RefreshTableOption.TypeRing) == RefreshTableOption.TypeRing;
+            var sitNGo = (tableFilter & RefreshTableOption.TypeSitnGo) == RefreshTableOption.TypeSitnGo;
+            var mtt = (tableFilter & RefreshTableOption.TypeTournament) == RefreshTableOption.TypeTournament;
             // With only the MTT flag set, the bot always tries an MTT. If ring or sit-and-go is
             // also set, it tries one only half the time.
             var ratioJoin = 1.0;
@@ -191,7 +212,7 @@ namespace Benchmark
             {
                 // Keeps only the earliest-starting MTT that is open and not full. The random index
                 // below therefore always picks that one.
-                var re = tournaments.Where(t => t.Type == TableType.MTT && t.CanRegister() && t.NbPlayerRegistered < t.MaxPlayers)
+                var re = tournaments.Where(t => t.Type == TableType.Tournament && t.CanRegister() && t.NbPlayerRegistered < t.MaxPlayers)
                                     .OrderBy(t => t.DateStarting).Take(1).ToList();
 
                 if (re.Count > 0)
@@ -212,12 +233,34 @@ namespace Benchmark
             {
                 // Prefers the running sit-and-go with the most registered players. Ties get a
                 // random order, and one of the top three is picked.
-                var re = tournaments.Where(t => t.Type == TableType.SitNGo && t.Status2 == TournamentStatus2.InProgress)
+                var re = tournaments.Where(t => t.Type == TableType.SitnGo && t.Status2 == TournamentStatus2.RegistrationOpen)
                                     .OrderByDescending(t => t.NbPlayerRegistered).ThenBy(t => Util.Rnd.NextDouble()).Take(3).ToList();
 
                 if (re.Count > 0)
                     JoinTournament(sender, re[Util.Rnd.Next(re.Count)]);
             }
+        }
+
+        /// <summary>
+        /// Joins one of the listed tables at random, unless the bot already sits at one of them.
+        /// </summary>
+        private void RefreshTables(CPGE sender, List<TableSummary> tables)
+        {
+            if (tables == null || Tables.Any(t => t.Info?.Players?.Any(IsMe) == true))
+                return;
+
+            var candidates = tables.Where(CanJoinTable).ToList();
+            if (candidates.Count == 0)
+                return;
+
+            TableHookEvents(JoinTable(candidates[Util.Rnd.Next(candidates.Count)]));
+        }
+
+        private void JoinTournament(CPGE sender, TournamentSummary tournament)
+        {
+            Mtt = sender.GetTournament(tournament);
+            Send(ClientMsg.MTTRegister(tournament.Id, true));
+            Log(this, "Register tournament #" + tournament.Id);
         }
 
         private void TableHookEvents(Table table)
@@ -229,7 +272,7 @@ namespace Benchmark
         {
             switch (msg.Type)
             {
-                case ServerMsgType.ADD_PLAYERS_WAITING_LIST:
+                case ServerMsgType.MTTTableAssigned:
                     // Only my own waiting-list entry hooks the table, so its seat and bid messages
                     // reach this client.
                     if (msg.IdPlayer == MyId)
@@ -238,12 +281,12 @@ namespace Benchmark
                         TableHookEvents(t);
                     }
                     break;
-                case ServerMsgType.CASHIER_GET_BALANCE:
+                case ServerMsgType.PlayerBalance:
                     // Play-money top-up whenever the chip balance falls below 50000.
-                    if (GetMoneyBalance(BotCurrency, AccountType.Chips) < 50000)
+                    if (GetMoneyBalance(BotCurrency, AccountType.CashAvailable) < 50000)
                         Send(new ClientMsg
                         {
-                            Type = ClientMsgType.CASHIER_ADD_FAKE_MONEY
+                            Type = ClientMsgType.RequestPlayMoney
                         });
 
                     // Gift check runs only on the first balance reply of this client.
@@ -253,19 +296,19 @@ namespace Benchmark
                         CheckIfGiftCanBeUnlocked(sender);
                     }
                     break;
-                case ServerMsgType.MTT_REGISTER:
+                case ServerMsgType.AskMakeDeal:
                     if (Settings.Current.MakeDeal)
                     {
                         // Make a deal
                         Send(new ClientMsg
                         {
-                            Type = ClientMsgType.MTT_MAKE_DEAL,
+                            Type = ClientMsgType.SetMakeDeal,
                             IdTournament = msg.IdTournament,
                             Value = 1
                         });
                     }
                     break;
-                case ServerMsgType.MTT_DEREGISTER:
+                case ServerMsgType.AskPlayerReEntry:
                     if (!Settings.Current.ReEntry)
                         break;
 
@@ -273,10 +316,10 @@ namespace Benchmark
                     Send(ClientMsg.MTTRegister(msg.IdTournament, true));
                     Log(this, "Re-Entry tournament #" + Mtt.Id);
                     break;
-                case ServerMsgType.HELLO:
+                case ServerMsgType.ConnectResponse:
                     // Only an unknown-user greeting triggers account creation. Other greetings are
                     // ignored here.
-                    if (msg.ErrorCode != Error.UNKNOWN_USER)
+                    if (msg.ErrorCode != Error.LoginUserNotFound)
                         break;
 
                     // Create the bot account, then log in again
@@ -290,22 +333,22 @@ namespace Benchmark
                         ReferalCode = "BotPoker"
                     };
 
-                    // Avatars matching the bot's gender and the free, adult and human classes.
+                    // Avatars matching the bot's gender in every adult age band.
                     // Next(Count) throws if this list is empty.
-                    var avatars = ResourceManager.GetAvatars(Gender | AvatarClass.Free | AvatarClass.Adult | AvatarClass.Human);
+                    var avatars = ResourceManager.GetAvatars(Gender | AvatarClass._18_30 | AvatarClass._30_45 | AvatarClass._45);
                     profile.Avatar = avatars[Util.Rnd.Next(avatars.Count)];
 
-                    Send(profile, ClientMsgType.CREATE_ACCOUNT);
+                    Send(profile, ClientMsgType.MemberProfile);
                     // Logs in again right after the create request so the new account is used.
                     Connect(Username, BotPassword, null);
                     break;
-                case ServerMsgType.ERROR:
+                case ServerMsgType.Error:
                     var error = (Error)(int)msg.Value;
                     msg.Handled();
 
                     // Dangling-connection errors never count, because of short-circuit evaluation.
                     // The counter is post-incremented, so the twelfth counted error disconnects.
-                    if (error != Error.CONNECTION_DANGLING && _errorCount++ > 10)
+                    if (error != Error.NotConnected && _errorCount++ > 10)
                         Disconnect(error.ToString());
                     break;
             }
@@ -323,33 +366,33 @@ namespace Benchmark
                     {
                         // Sits down either when the seat list lacks me or when the table has not
                         // yet bound me as its player.
-                        case ServerMsgType.TAKE_SEAT:
+                        case ServerMsgType.Info:
                             // We are not seated
                             if (msg.Info.Players.FirstOrDefault(p => p != null && p.Id == MyId) == null)
                             {
-                                TakeSeat(msg.Info.Id);
+                                TakeSeat(msg.Info.Id, msg.Info.Players.IndexOf(null));
                             }
                             else if (table.Me == null)
                             {
-                                TakeSeat(msg.Info.Id);
+                                TakeSeat(msg.Info.Id, msg.Info.Players.IndexOf(null));
                             }
                             break;
 
                         // Value, Value2 and Value3 carry the minimum bid, minimum raise and
                         // maximum bid.
-                        case ServerMsgType.BID_NEXT:
+                        case ServerMsgType.PlayerTurnChange:
                             if (msg.IdPlayer != MyId)
                                 break;
 
                             // Choose a bit according to specifity named in settings
                             BidRandomAsync(msg.Value, msg.Value2, msg.Value3, me, table);
                             break;
-                        case ServerMsgType.NEW_HAND:
+                        case ServerMsgType.HandStart:
                             if (table.Type == TableType.Training)
                             {
                                 Send(new ClientMsg
                                 {
-                                    Type = ClientMsgType.TRAINING_GAME_PLAY,
+                                    Type = ClientMsgType.TrainingGamePlay,
                                     Value2 = 1,
                                     Value3 = 2
                                 });
@@ -361,7 +404,7 @@ namespace Benchmark
                                     BuyChips(me, table);
                             }
                             break;
-                        case ServerMsgType.PLAYER_STATUS:
+                        case ServerMsgType.PlayerStatus:
                             // A training bot with chips left abandons and blacklists the table. On
                             // other tables it asks the server for a new seat.
                             if (msg.Value == (long)PlayerStatus.LeaveSeat)
@@ -386,7 +429,7 @@ namespace Benchmark
                             }
                             break;
                         // Tournament tables are kept; only ring tables are left and blacklisted.
-                        case ServerMsgType.LEFT:
+                        case ServerMsgType.PlayerLeave:
                             // Time to join a new table
                             if (table.IsTournament)
                                 return;
@@ -399,12 +442,12 @@ namespace Benchmark
                             // And join another table
                             JoinAnotherTable();
                             break;
-                        case ServerMsgType.SHOWDOWN:
+                        case ServerMsgType.AskShowCard:
                             // Sometimes show the cards
                             if (Util.Rnd.NextDouble() < 0.3)
                                 Send(ClientMsg.ShowCard(table.Id, table.Info.HandNumber, true));
                             break;
-                        case ServerMsgType.BUYIN:
+                        case ServerMsgType.AskPlayerRebuy:
                             // Answers only a buy-in request that lists my id. Tournaments send 1
                             // one time in ten, else -1. Ring tables buy the seat minimum in big
                             // blinds half the time, else -1.
@@ -432,15 +475,15 @@ namespace Benchmark
         {
             // Buys chips toward a target stack, asking the cashier for play money first when the
             // balance is too low.
-            var myMoney = GetMoneyBalance(BotCurrency, AccountType.Chips);
+            var myMoney = GetMoneyBalance(BotCurrency, AccountType.CashAvailable);
 
             // Not enough money to play
             if (myMoney < table.SummaryRing.TakeSeatMin * table.Blind * 2)
             {
-                if (BotCurrency == Currency.Fake)
+                if (BotCurrency == Currency.PlayMoney)
                     Send(new ClientMsg
                     {
-                        Type = ClientMsgType.CASHIER_ADD_FAKE_MONEY
+                        Type = ClientMsgType.RequestPlayMoney
                     });
                 else
                 {
@@ -475,7 +518,7 @@ namespace Benchmark
                 if (t.IsTournament)
                     continue;
 
-                Send(ClientMsg.ChangeStatus(t.Id, PlayerStatus.Left));
+                Send(ClientMsg.ChangeStatus(t.Id, PlayerStatus.LeaveSeat));
 
                 // Remember that this table don't want bot
                 _tablesToNotJoin.Add(t.Id);
@@ -499,44 +542,44 @@ namespace Benchmark
 
             // Choose a specialty randomly
             if (Settings.Current.PlaySitNGo)
-                specialties.Add(RefreshTableOption.PlayerlessTournament);
+                specialties.Add(RefreshTableOption.TypeSitnGo);
 
             if (Settings.Current.PlayRing)
-                specialties.Add(RefreshTableOption.Normal);
+                specialties.Add(RefreshTableOption.TypeRing);
 
             if (Settings.Current.PlayNow)
-                specialties.Add(RefreshTableOption.PlayNow);
+                specialties.Add(RefreshTableOption.TypePlayNow);
 
             if (Settings.Current.PlayMTT)
-                specialties.Add(RefreshTableOption.WithPlayer);
+                specialties.Add(RefreshTableOption.TypeTournament);
 
             // With no game kind enabled, no refresh request is sent.
             if (specialties.Count == 0)
                 return;
 
-            _tableFilter |= RefreshTableOption.StatusPlay;
+            _tableFilter |= RefreshTableOption.HideFull;
             // Exactly one specialty per refresh, chosen uniformly. All enabled variants are added
             // together.
             _tableFilter |= specialties[Util.Rnd.Next(specialties.Count)];
 
             if (Settings.Current.VariantTexasHoldEm)
-                _tableFilter |= RefreshTableOption.Variant_Texas;
+                _tableFilter |= RefreshTableOption.VariantHoldem;
 
             if (Settings.Current.VariantOmaha)
             {
-                _tableFilter |= RefreshTableOption.Variant_Omaha;
-                _tableFilter |= RefreshTableOption.Variant_OmahaHI;
-                _tableFilter |= RefreshTableOption.Variant_Omaha8;
-                _tableFilter |= RefreshTableOption.Variant_Omaha8HI;
+                _tableFilter |= RefreshTableOption.VariantOmaha;
+                _tableFilter |= RefreshTableOption.VariantOmahaHiLow;
+                _tableFilter |= RefreshTableOption.VariantOmaha5;
+                _tableFilter |= RefreshTableOption.VariantOmaha5HiLow;
             }
 
             if (Settings.Current.Variant7Stud)
             {
-                _tableFilter |= RefreshTableOption.Variant_7Stud;
+                _tableFilter |= RefreshTableOption.Variant7Stud;
             }
 
             // Refresh tables with status of play
-            RefreshTables(BotCurrency, _tableFilter);
+            RefreshTables(BotCurrency, _tableFilter, NumberOfSeats.SeatsAll);
         }
 
         /// <summary>
@@ -685,7 +728,7 @@ namespace Benchmark
         private bool CanJoinTable(TableSummary t)
         {
             // Excludes MTTs, blacklisted tables, and full tables except tutorials.
-            return t.Type != TableType.MTT &&
+            return t.Type != TableType.Tournament &&
                    !_tablesToNotJoin.Contains(t.Id) &&
                    (t.PlayerCount != t.MaxPlayers || t.Type == TableType.Tutorial);
         }

@@ -85,6 +85,7 @@ namespace Benchmark
       chkPlayNow.IsChecked = _s.PlayNow;
 
       chkReEntryTournament.IsChecked = _s.ReEntry;
+      chkMakeDeal.IsChecked = _s.MakeDeal;
 
       chkTexas.IsChecked = _s.VariantTexasHoldEm;
       chkOmaha.IsChecked = _s.VariantOmaha;
@@ -99,6 +100,60 @@ namespace Benchmark
       Task.Factory.StartNew(CreateAndDestroyClient);
 
       AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+    }
+
+    /// <summary>
+    /// Runs for the life of the window: adds one bot at a time until RequestedClientNumber bots
+    /// exist, and disconnects the newest ones when the slider asks for fewer.
+    /// </summary>
+    private void CreateAndDestroyClient()
+    {
+      while (true)
+      {
+        Client added = null, surplus = null;
+        lock (_clients)
+        {
+          if (_clients.Count < RequestedClientNumber)
+          {
+            var name = NameGenerator.GetRandomName(out AvatarClass gender);
+            if (name != null)
+            {
+              added = new Client(_s.NamePrefix + name, gender);
+              added.Log += C_Log;
+              added.OnServerMsg += c_OnServerMsg;
+              added.OnDataSent += c_OnDataSent;
+              added.OnDataReceive += c_OnDataReceive;
+              added.OnClientDisconnect += c_OnDisconnect;
+              _clients.Add(added);
+            }
+          }
+          else if (_clients.Count > RequestedClientNumber)
+          {
+            surplus = _clients[_clients.Count - 1];
+            surplus.OnClientDisconnect -= c_OnDisconnect;
+            _clients.Remove(surplus);
+            if (surplus.Profile != null)
+            {
+              NameGenerator.AddName(surplus.Profile.Username, surplus.Profile.Gender);
+            }
+          }
+        }
+
+        if (added != null)
+        {
+          UpdateClientCount();
+          added.Connect();
+        }
+        else if (surplus != null)
+        {
+          UpdateClientCount();
+          surplus.Dispose();
+        }
+        else
+        {
+          System.Threading.Thread.Sleep(200);
+        }
+      }
     }
 
     private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -125,7 +180,7 @@ namespace Benchmark
 
     private void c_OnServerMsg(CPGE sender, ServerMsg msg)
     {
-      if (msg.Type != ServerMsgType.ERROR)
+      if (msg.Type != ServerMsgType.Error)
       {
         return;
       }
@@ -265,6 +320,13 @@ namespace Benchmark
       _s.Save();
     }
 
+    private void chkMakeDeal_Checked(object sender, RoutedEventArgs e)
+    {
+      _s.MakeDeal = chkMakeDeal.IsChecked.Value;
+
+      _s.Save();
+    }
+
     private void chkReEntry_Checked(object sender, RoutedEventArgs e)
     {
       _s.ReEntry = chkReEntryTournament.IsChecked.Value;
@@ -340,16 +402,16 @@ namespace Benchmark
             // Statuses not listed here add to no phase counter.
             switch (t.Info.Status)
             {
-              case GameStatus.WAIT_PLAYERS: wait++; break;
-              case GameStatus.PRE_FLOP: pre++; break;
-              case GameStatus.FLOP: flop++; break;
-              case GameStatus.TURN: turn++; break;
-              case GameStatus.RIVER: river++; break;
-              case GameStatus.SHOWDOWN: showdown++; break;
+              case GameStatus.WaitingPlayers: wait++; break;
+              case GameStatus.PreFlop: pre++; break;
+              case GameStatus.Flop: flop++; break;
+              case GameStatus.Turn: turn++; break;
+              case GameStatus.River: river++; break;
+              case GameStatus.Showdown: showdown++; break;
             }
 
             // player
-            if (tp.Status != PlayerStatus.ACTIVE)
+            if (tp.Status != PlayerStatus.Ready)
             {
               readClient.Add(client);
             }
@@ -458,7 +520,7 @@ namespace Benchmark
       _nbCountMessageReceive++;
       _nbCountMessageReceiveTotal++;
 
-      if (type != CustomMessageType.SERVERMSG)
+      if (type != CustomMessageType.ServerMsg)
       {
         return;
       }
@@ -473,21 +535,21 @@ namespace Benchmark
       {
         switch (msg.Type)
         {
-          case ServerMsgType.SHOWDOWN:
+          case ServerMsgType.EndOfHand:
             _nbHand++;
             _nbHandTotal++;
             break;
 
-          case ServerMsgType.CALLBACK:
+          case ServerMsgType.ConnectResponse:
             
-            // WAITING_FOR_TABLE is treated like OK and not logged.
-            if (msg.ErrorCode != Error.OK && msg.ErrorCode != Error.WAITING_FOR_TABLE)
+            // LoginUserNotFound, the answer before a bot has created its account, is treated like NoError and not logged.
+            if (msg.ErrorCode != Error.NoError && msg.ErrorCode != Error.LoginUserNotFound)
             {
               LogDispatch($"Error {msg.MsgTypeLog} {msg.ErrorCode} ");
             }
             break;
 
-          case ServerMsgType.ERROR:
+          case ServerMsgType.Error:
 
             LogDispatch($"Error {(Error)(int)msg.Value} {msg.Text} ");
             break;
@@ -549,6 +611,20 @@ namespace Benchmark
       _s.CustomServer = txtServerCustom.Text;
       _s.CustomServerPort = PokerGameServer.Utility.StrToInt(txtServerCustomPort.Text, 0);
       _s.Save();
+
+      if (radServerCustom.IsChecked == true)
+      {
+        radServerCustom_Checked(sender, e);
+      }
+    }
+
+    private void radServerCustom_Checked(object sender, RoutedEventArgs e)
+    {
+      _s.ServerLocalhost = false;
+      _s.Save();
+
+      SettingsProgram.ServerIP = _s.CustomServer;
+      SettingsProgram.Port = _s.CustomServerPort;
     }
   }
 }

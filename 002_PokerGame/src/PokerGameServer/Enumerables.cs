@@ -201,6 +201,7 @@ namespace PokerGameServer
         LeaveTable = 105,
         PrivateTablePassword = 106,
         JoinPlayNow = 107,
+        TrainingGamePlay = 108,
 
         SetAutoReload = 110,
         SubscribeStatsPlayerOnline = 111,
@@ -528,7 +529,7 @@ namespace PokerGameServer
     }
 
     /// <summary>
-    /// Values are implicit, from Undefined = 0 to LeaveSeat = 7, so member order is part of the
+    /// Values are implicit, from Undefined = 0 to LookingForTable = 8, so member order is part of the
     /// protocol.
     /// </summary>
     public enum PlayerStatus : int
@@ -541,6 +542,10 @@ namespace PokerGameServer
         LeftNextHand,
         Cashier,
         LeaveSeat,
+        /// <summary>
+        /// Asks the server for a seat at another table (the bots).
+        /// </summary>
+        LookingForTable,
     }
 
     /// <summary>
@@ -891,6 +896,12 @@ namespace PokerGameServer
         Tournament = 4,
         PlayNow = 8,
         SpinnGo = 16,
+        /// <summary>
+        /// Play-money tables where the bots practise and rebuy at will; a tutorial table can be
+        /// joined even when full.
+        /// </summary>
+        Training = 32,
+        Tutorial = 64,
     }
 
     public enum CardSuit : int
