@@ -66,7 +66,7 @@ namespace PokerGame
 
         //http://stackoverflow.com/questions/1223583/how-to-clip-draw-a-wpf-geometry
 
-        public static System.Windows.Media.DrawingImage GetImageCropped(Card c)
+        public static System.Windows.Media.DrawingImage GetImageCropped(this Card c)
         {
             // Draws a 9 by 16 miniature card, with the rank at the top and the suit symbol below
             // it at y 6.5.
@@ -95,7 +95,7 @@ namespace PokerGame
             return new DrawingImage(dv.Drawing);
         }
 
-        public static ImageSource GetImage(Card card)
+        public static ImageSource GetImage(this Card card)
         {
             // A null card gives null. A hidden card always gets the shared back image and is never
             // cached.

@@ -28,7 +28,7 @@ namespace PokerGame.uc
                 Translate();
 
             // Check fiat currency display
-            if (SettingsProgram.FiatCurrency == CurrencyCode.None)
+            if (SettingsProgram.FiatCurrency == (Currency)0)
             {
                 cmdFoldFiatValue.Visibility = System.Windows.Visibility.Collapsed;
                 cmdCallFiatValue.Visibility = System.Windows.Visibility.Collapsed;

@@ -919,7 +919,7 @@ namespace PokerGame.uc
 
         private void cmdTakeSeat_Click(object sender, RoutedEventArgs e)
         {
-            var money = CPGE.Current.GetMoneyBalance(Context.Currency);
+            var money = CPGE.Current.GetMoneyBalance(Context.Currency, AccountType.CashAvailable);
             // Checks the balance against the table minimum expressed in big blinds: with a BB of 2
             // and TakeSeatMin of 50, at least 100 is required before the request is sent.
             if (money < Context.SummaryRing.BB * Context.SummaryRing.TakeSeatMin)
