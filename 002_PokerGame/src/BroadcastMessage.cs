@@ -21,7 +21,7 @@ namespace PokerGame
             /// <summary>
             /// The message's Value: the lowest is shown first (the disconnection notice uses -1).
             /// </summary>
-            public long Priority { get; set; }
+            internal long Priority;
         }
 
         private static readonly List<Item> Messages = new List<Item>();
