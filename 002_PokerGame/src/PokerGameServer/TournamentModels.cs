@@ -126,6 +126,15 @@ namespace PokerGameServer
     {
         [DataMember]
         public Currency Currency { get; set; }
+        [DataMember(EmitDefaultValue = false)]
+        public string Name { get; set; }
+        /// <summary>
+        /// What one ticket is worth, raw in Currency.
+        /// </summary>
+        [DataMember]
+        public long Value { get; set; }
+        [DataMember]
+        public int Quantity { get; set; }
     }
 
     /// <summary>
