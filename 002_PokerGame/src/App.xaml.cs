@@ -17,6 +17,7 @@ namespace PokerGame
                 SettingsProgram.Port = e.Args[1].StrToInt(SettingsProgram.Port);
             SettingsProgram.DemoUrl = "https://testgame.cardroom.example/";
 
+            SoundPlay.Init();
             MainWindow = new WinLobby();
             MainWindow.Show();
         }

@@ -454,6 +454,7 @@ namespace PokerGame
                         var dic = obj.ToObject<Dictionary<string, string>>();
                         SettingsLocal.Current.Hydrate(dic);
                         OnSettingChanged?.Invoke();
+                        OnCustomMessage?.Invoke(this, type, dic);
                         if (!DisableInterface)
                             CardExt.PreLoadCardAsync();
                         string json;
@@ -627,7 +628,7 @@ namespace PokerGame
                 if (msg.Type == ServerMsgType.MessageInfo)
                 {
                     BroadcastMessage.AddMessage(msg);
-                    return;
+                    continue;
                 }
 
                 // Routing order: tournament id first, then table id, then general handling.
@@ -782,7 +783,7 @@ namespace PokerGame
                         && Uri.TryCreate(msg.Text.Trim(), UriKind.Absolute, out updateUri)
                         && (updateUri.Scheme == Uri.UriSchemeHttp || updateUri.Scheme == Uri.UriSchemeHttps))
                     {
-                        Process.Start(updateUri.AbsoluteUri);
+                        Process.Start(new ProcessStartInfo(updateUri.AbsoluteUri) { UseShellExecute = true });
                     }
                 }
             }

@@ -31,7 +31,7 @@ namespace PokerGame
             {
                 if (_imageBack == null)
                 {
-                    _imageBack = new BitmapImage(Util.PathToAppUri($"/Theme;component/Images/Cards/{Enum.GetName(typeof(CardBack), SettingsUser.Current.CardsBack)}.png"));
+                    _imageBack = new BitmapImage(Util.PathToAppUri($"/Theme;component/Images/Cards/{Enum.GetName(typeof(CardBack), SettingsUser.Current.CardsBack ?? (CardBack)SettingsProgram.DefaultCardBack)}.png"));
                     // Frozen so threads other than the creating one can read it.
                     _imageBack.Freeze();
                 }

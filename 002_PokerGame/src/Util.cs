@@ -91,14 +91,19 @@ namespace PokerGame
             return DesignerProperties.GetIsInDesignMode(new DependencyObject());
         }
 
+        /// <summary>
+        /// The Set* helpers do nothing for a control that was never created (null).
+        /// </summary>
         public static void SetVisible(this UIElement element, bool visible)
         {
-            element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            if (element != null)
+                element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public static void SetVisibleOrHidden(this UIElement element, bool visible)
         {
-            element.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
+            if (element != null)
+                element.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>
@@ -106,12 +111,13 @@ namespace PokerGame
         /// </summary>
         public static void SetVisibleDispatch(this UIElement element, bool visible)
         {
-            element.Dispatcher.BeginInvoke(new Action(() => element.SetVisible(visible)));
+            element?.Dispatcher.BeginInvoke(new Action(() => element.SetVisible(visible)));
         }
 
         public static void SetEnabled(this UIElement element, bool enabled)
         {
-            element.IsEnabled = enabled;
+            if (element != null)
+                element.IsEnabled = enabled;
         }
 
         /// <summary>
@@ -174,6 +180,8 @@ namespace PokerGame
 
         public static void ActivateWindow(Window window)
         {
+            if (window == null)
+                return;
             if (window.WindowState == WindowState.Minimized)
                 window.WindowState = WindowState.Normal;
             window.Activate();

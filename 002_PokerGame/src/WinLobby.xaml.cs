@@ -27,6 +27,7 @@ namespace PokerGame
             CPGE.Current.OnSettingChanged += Current_OnSettingChanged;
             CPGE.Current.OnConnected += Current_OnConnected;
             CPGE.Current.OnServerMsg += Current_OnServerMsg;
+            CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
         }
 
         private void Translate()
@@ -102,6 +103,15 @@ namespace PokerGame
                         CPGE.Current.Send(ClientMsg.JoinTable((int)msg.Value));
                 }));
             }
+        }
+
+        /// <summary>
+        /// A tournament summary comes back when the broadcast banner's Register asks for it.
+        /// </summary>
+        private void Current_OnCustomMessage(CPGE sender, CustomMessageType type, object msg)
+        {
+            if (type == CustomMessageType.TournamentSummary && msg is TournamentSummary summary)
+                Dispatcher.BeginInvoke(new Action(() => LoadTournament(summary)));
         }
 
         private void ShowBalance()

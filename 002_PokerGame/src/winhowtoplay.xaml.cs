@@ -23,7 +23,7 @@ namespace PokerGame
     {
       // WPF does not open links outside a navigation host, so the address is handed to the shell
       // to open in the default browser; Handled stops further routing.
-      Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+      Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
       e.Handled = true;
     }
   }
