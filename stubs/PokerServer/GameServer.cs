@@ -1,0 +1,856 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PokerGameServer;
+using PokerGameServer.Models;
+
+namespace PokerServer
+{
+    /// <summary>Timings of the stand-in; the tests shorten them.</summary>
+    public class ServerOptions
+    {
+        public int ActionTimeoutMs = 20000;
+        public int HandStartDelayMs = 2000;
+        public int HandEndDelayMs = 4000;
+        public int TournamentStartDelayMs = 60000;
+        public int RebuyWaitMs = 20000;
+    }
+
+    internal class Account
+    {
+        public int Id;
+        public string Username, Password, Email, Avatar, ReferalCode, PhoneCode;
+        public char Gender;
+        public int AgeGroup;
+        public bool PhoneVerified, AutoRebuy;
+        public Session Session;
+        public readonly Dictionary<Currency, long> Cash = new Dictionary<Currency, long>();
+        public readonly Dictionary<Currency, long> Points = new Dictionary<Currency, long>();
+        public readonly List<TransactionsHistory> Ledger = new List<TransactionsHistory>();
+        public readonly List<(long Hand, int Table)> Hands = new List<(long, int)>();
+        public readonly HashSet<int> UnlockedTables = new HashSet<int>();
+        public readonly MemberPreference Preference = new MemberPreference { PlayerNotes = new Dictionary<int, string>() };
+
+        public long CashOf(Currency c) => Cash.TryGetValue(c, out var v) ? v : 0;
+        public long PointsOf(Currency c) => Points.TryGetValue(c, out var v) ? v : 0;
+    }
+
+    /// <summary>
+    /// One websocket connection: text frames in, in order, to GameServer.Receive; text frames out
+    /// through a queue, so sending never blocks the server lock.
+    /// </summary>
+    internal class Session
+    {
+        private readonly GameServer _server;
+        private readonly WebSocket _ws;
+        private readonly Channel<string> _out = Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
+        public Account Account;
+        public bool WelcomeSent;
+        public HashSet<int> ListedTables = new HashSet<int>(), ListedTournaments = new HashSet<int>();
+
+        public Session(GameServer server, WebSocket ws)
+        {
+            _server = server;
+            _ws = ws;
+        }
+
+        public void SendText(string json) => _out.Writer.TryWrite(json);
+
+        public void Abort() => _ws.Abort();
+
+        public async Task Run()
+        {
+            var writer = Task.Run(async () =>
+            {
+                await foreach (var text in _out.Reader.ReadAllAsync())
+                    await _ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+            });
+            try
+            {
+                var buffer = new byte[8192];
+                var message = new MemoryStream();
+                while (true)
+                {
+                    var r = await _ws.ReceiveAsync(buffer, CancellationToken.None);
+                    if (r.MessageType == WebSocketMessageType.Close)
+                        break;
+                    message.Write(buffer, 0, r.Count);
+                    if (!r.EndOfMessage)
+                        continue;
+                    if (r.MessageType == WebSocketMessageType.Text)
+                        _server.Receive(this, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                    message.SetLength(0);
+                }
+                _out.Writer.TryComplete();
+                await writer;
+                await _ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+            }
+            catch (Exception)
+            {
+                // The peer went away.
+            }
+            finally
+            {
+                _out.Writer.TryComplete();
+                _server.Closed(this);
+            }
+        }
+    }
+
+    /// <summary>The server messages of one hand as a spectator saw them, for the replay.</summary>
+    internal class HandRecord
+    {
+        public long HandNumber;
+        public int IdTable;
+        public HashSet<int> Players;
+        public List<ServerMsg> Events = new List<ServerMsg>();
+    }
+
+    /// <summary>
+    /// The stand-in game server: one lock guards all state, every request is answered from what
+    /// the clients sent before.
+    /// </summary>
+    public class GameServer
+    {
+        public const string DemoUser = "demo", DemoPassword = "demo";
+        public const long PlayMoneyStart = 100_000_000, PlayMoneyGiven = 10_000_000;
+        internal static readonly Currency RealCurrency = Currency.USD;
+        private static readonly JsonSerializer Json = JsonSerializer.CreateDefault();
+
+        internal readonly object Lock = new object();
+        internal readonly ServerOptions Options;
+        internal readonly Random Rnd = new Random();
+        internal readonly Dictionary<int, GameTable> Tables = new Dictionary<int, GameTable>();
+        internal readonly Dictionary<int, Tournament> Tournaments = new Dictionary<int, Tournament>();
+        private readonly List<Account> _accounts = new List<Account>();
+        private readonly HashSet<Session> _sessions = new HashSet<Session>();
+        private readonly Dictionary<long, HandRecord> _hands = new Dictionary<long, HandRecord>();
+        private readonly Queue<long> _handOrder = new Queue<long>();
+        private readonly List<Gift> _gifts = new List<Gift>
+        {
+            new Gift { Id = 1, Currency = Currency.PlayMoney, PointsRequired = 20 },
+            new Gift { Id = 2, Currency = RealCurrency, PointsRequired = 50 },
+        };
+        private readonly Dictionary<int, long> _giftAmounts = new Dictionary<int, long> { { 1, 5_000_000 }, { 2, 50_000 } };
+        private TcpListener _listener;
+        private int _basePort, _nextTableId = 1, _nextTournamentId = 100;
+        private long _handNumber = 1000;
+
+        public GameServer(ServerOptions options = null)
+        {
+            Options = options ?? new ServerOptions();
+            var demo = NewAccount(new MemberProfile { Username = DemoUser, Password = DemoPassword, Email = "demo@example.com", Gender = 'M', AgeGroup = 2 });
+            Credit(demo, RealCurrency, 500_000, TransactionLineType.GiftSignupBonus);
+
+            AddTable("Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 9, 10_000);
+            AddTable("Hold'em 6-max 5/10", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 50_000);
+            AddTable("Heads-up 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 2, 10_000);
+            AddTable("Omaha PL 1/2", Currency.PlayMoney, VariantType.Omaha, LimitType.PotLimit, 6, 10_000);
+            AddTable("7 Stud 2/4", Currency.PlayMoney, VariantType.SevenStud, LimitType.FixedLimit, 7, 10_000);
+            AddTable("Hold'em FL 0.10/0.20", RealCurrency, VariantType.TexasHoldEm, LimitType.FixedLimit, 9, 500);
+            AddTable("Hold'em 0.01/0.02 fast", RealCurrency, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 100, true);
+            AddTable("Private Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 10_000, false, "secret");
+
+            AddTournament(new TournamentSummary
+            {
+                Name = "Heads-up Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 2, MaxPlayers = 2, TournamentNbSeatsPerTable = 2,
+                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 3, IsFast = true,
+            });
+            AddTournament(new TournamentSummary
+            {
+                Name = "6-max Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 6, MaxPlayers = 6, TournamentNbSeatsPerTable = 6,
+                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 5,
+            });
+            AddTournament(new TournamentSummary
+            {
+                Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9, TournamentNbSeatsPerTable = 9,
+                EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5,
+                ReBuyNbLimit = 1, ReBuyPeriod = 2,
+            });
+        }
+
+        #region Start, stop, framing
+
+        /// <summary>
+        /// Listens on 127.0.0.1, port basePort + 1, as WebsocketConnection.ConnectSocket connects.
+        /// The runtime's websocket is used on the server side: WebSocketSharp's server drops a
+        /// connection whose first frame arrives while it is still opening it (it calls
+        /// Delegate.BeginInvoke, which .NET Core does not support).
+        /// </summary>
+        public void Start(int basePort)
+        {
+            _basePort = basePort;
+            _listener = new TcpListener(IPAddress.Loopback, basePort + 1);
+            _listener.Start();
+            var listener = _listener;
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    TcpClient tcp;
+                    try
+                    {
+                        tcp = await listener.AcceptTcpClientAsync();
+                    }
+                    catch (Exception)
+                    {
+                        return; // stopped
+                    }
+                    _ = Task.Run(() => Serve(tcp));
+                }
+            });
+        }
+
+        public void Stop()
+        {
+            _listener?.Stop();
+            _listener = null;
+            lock (Lock)
+            {
+                foreach (var t in Tables.Values)
+                    t.Stop();
+                foreach (var t in Tournaments.Values)
+                    t.Stop();
+                foreach (var s in _sessions)
+                    s.Abort();
+            }
+        }
+
+        /// <summary>The HTTP upgrade of RFC 6455, then the session.</summary>
+        private async Task Serve(TcpClient tcp)
+        {
+            using (tcp)
+            {
+                try
+                {
+                    var stream = tcp.GetStream();
+                    var head = new StringBuilder();
+                    var one = new byte[1];
+                    while (!head.ToString().EndsWith("\r\n\r\n") && head.Length < 8192 && await stream.ReadAsync(one, 0, 1) == 1)
+                        head.Append((char)one[0]);
+                    var key = head.ToString().Split("\r\n").Select(l => l.Split(':', 2))
+                        .FirstOrDefault(h => h.Length == 2 && h[0].Trim().Equals("Sec-WebSocket-Key", StringComparison.OrdinalIgnoreCase))?[1].Trim();
+                    if (key == null)
+                        return;
+                    var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n"
+                        + "Sec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+                    var session = new Session(this, WebSocket.CreateFromStream(stream, new WebSocketCreationOptions { IsServer = true, KeepAliveInterval = TimeSpan.FromSeconds(30) }));
+                    lock (Lock)
+                        _sessions.Add(session);
+                    await session.Run();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("connection error: " + ex.Message);
+                }
+            }
+        }
+
+        /// <summary>{"Response": name, name: payload}, as WebsocketConnection reads it.</summary>
+        internal static string Frame(CustomMessageType type, object payload)
+        {
+            var name = type.ToString();
+            return new JObject { ["Response"] = name, [name] = payload == null ? JValue.CreateNull() : JToken.FromObject(payload, Json) }
+                .ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        internal void Send(Session s, CustomMessageType type, object payload) => s?.SendText(Frame(type, payload));
+        internal void Send(Account a, CustomMessageType type, object payload) => Send(a?.Session, type, payload);
+        internal void Send(Session s, ServerMsg m) => Send(s, CustomMessageType.ServerMsg, new[] { m });
+        internal void Send(Account a, ServerMsg m) => Send(a?.Session, m);
+
+        internal static ServerMsg Err(Error e, int idTable = 0) => new ServerMsg(ServerMsgType.Error) { ErrorCode = e, Value = (int)e, IdTable = idTable };
+
+        private static ServerMsg Response(ServerMsgType type, Error e = Error.NoError, string text = null) =>
+            new ServerMsg(type) { ErrorCode = e, Value = (int)e, Text = text };
+
+        internal void Closed(Session s)
+        {
+            lock (Lock)
+            {
+                _sessions.Remove(s);
+                if (s.Account?.Session == s)
+                    s.Account.Session = null;
+            }
+        }
+
+        internal void Receive(Session s, string data)
+        {
+            JObject o;
+            try
+            {
+                o = JObject.Parse(data);
+            }
+            catch (JsonException)
+            {
+                return;
+            }
+            var type = (ClientMsgType)(o.Value<int?>("Type") ?? 0);
+            lock (Lock)
+            {
+                try
+                {
+                    Handle(s, type, o);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"error on {type}: {ex}");
+                }
+            }
+        }
+
+        #endregion
+
+        #region Dispatch
+
+        private void Handle(Session s, ClientMsgType type, JObject o)
+        {
+            if (type == ClientMsgType.MemberProfile)
+            {
+                CreateAccount(s, o.ToObject<MemberProfile>());
+                return;
+            }
+            o.Remove("MsgTypeLog");
+            var m = o.ToObject<ClientMsg>();
+            switch (type)
+            {
+                case ClientMsgType.Version:
+                    Console.WriteLine($"client {m.Str3} on {(Platform)m.Value2} ({m.Str4})");
+                    SendWelcome(s);
+                    return;
+                case ClientMsgType.Ping:
+                    Send(s, new ServerMsg(ServerMsgType.Pong));
+                    return;
+                case ClientMsgType.Connect:
+                    Login(s, m);
+                    return;
+                case ClientMsgType.AccountVerifyUsernameUnique:
+                case ClientMsgType.AccountVerifyEmailUnique:
+                    bool taken = FindAccount(m.Str1) != null;
+                    var r = type == ClientMsgType.AccountVerifyUsernameUnique
+                        ? Response(ServerMsgType.AccountUsernameUniqueResponse, taken ? Error.CreateAccountUsernameTaken : Error.NoError)
+                        : Response(ServerMsgType.AccountEmailUniqueResponse, taken ? Error.CreateAccountEmailTaken : Error.NoError);
+                    r.Value2 = taken ? 0 : 1;
+                    Send(s, r);
+                    return;
+                case ClientMsgType.GetTables:
+                    SendLists(s, m);
+                    return;
+                case ClientMsgType.GetTableSummary:
+                    if (Tables.TryGetValue(m.IdTable, out var ts) && ts.Tour == null)
+                        Send(s, CustomMessageType.TableSummary, ts.Summary());
+                    else
+                        Send(s, Err(Error.TableDoesntExist));
+                    return;
+                case ClientMsgType.GetTournamentSummary:
+                    if (Tournaments.TryGetValue(m.IdTournament, out var tsum))
+                        Send(s, CustomMessageType.TournamentSummary, tsum.Summary(s.Account));
+                    else
+                        Send(s, Err(Error.TournamentDoNotExist));
+                    return;
+            }
+
+            var a = s.Account;
+            if (a == null)
+            {
+                Send(s, Err(Error.NotConnected));
+                return;
+            }
+            Tables.TryGetValue(m.IdTable, out var t);
+            Tournaments.TryGetValue(m.IdTournament, out var mtt);
+            switch (type)
+            {
+                case ClientMsgType.Disconnect:
+                    a.Session = null;
+                    s.Account = null;
+                    break;
+                case ClientMsgType.JoinTable:
+                case ClientMsgType.GetTableDetail:
+                    if (t == null)
+                        Send(a, Err(Error.TableDoesntExist));
+                    else
+                        t.Join(a, m.Str1);
+                    break;
+                case ClientMsgType.PrivateTablePassword:
+                    bool ok = t != null && t.Password != null && m.Str1 == t.Password;
+                    Send(a, new ServerMsg(ServerMsgType.PrivateTablePasswordResponse) { Value = ok ? 1 : 0, Value2 = m.IdTable, ErrorCode = ok ? Error.NoError : Error.PasswordMismatch });
+                    if (ok)
+                        t.Join(a, m.Str1);
+                    break;
+                case ClientMsgType.LeaveTable:
+                    t?.Leave(a);
+                    break;
+                case ClientMsgType.TakeSeat:
+                case ClientMsgType.ChangeStatus:
+                case ClientMsgType.BuyChips:
+                case ClientMsgType.Bid:
+                case ClientMsgType.Muck:
+                case ClientMsgType.SetRunItTwice:
+                case ClientMsgType.Chat:
+                case ClientMsgType.TableSetWaiting:
+                case ClientMsgType.SetAutoReload:
+                    if (t == null)
+                        Send(a, Err(Error.TableDoesntExist));
+                    else
+                        TableRequest(a, t, type, m);
+                    break;
+                case ClientMsgType.PayBBOnNextHand:
+                case ClientMsgType.SitoutOnNextBb:
+                case ClientMsgType.SetMakeDeal:
+                case ClientMsgType.SetJumpToTable:
+                case ClientMsgType.PlayStatisticsReset:
+                    break; // accepted, no effect in the stand-in
+                case ClientMsgType.MTTView:
+                case ClientMsgType.MTTRegister:
+                    if (mtt == null)
+                        Send(a, Err(Error.TournamentDoNotExist));
+                    else if (type == ClientMsgType.MTTView)
+                        mtt.View(a, m.Value2 == 1);
+                    else
+                        mtt.Register(a, m.Value2 == 1);
+                    break;
+                case ClientMsgType.SetMTTAutoRebuy:
+                    a.AutoRebuy = m.Value > 0;
+                    Send(a, new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = m.Value });
+                    break;
+                case ClientMsgType.SetMTTAutoAddOn:
+                    Send(a, new ServerMsg(ServerMsgType.SetMTTAutoAddOnReponse) { Value = m.Value });
+                    break;
+                default:
+                    AccountRequest(a, type, m);
+                    break;
+            }
+        }
+
+        private void TableRequest(Account a, GameTable t, ClientMsgType type, ClientMsg m)
+        {
+            switch (type)
+            {
+                case ClientMsgType.TakeSeat:
+                    t.TakeSeat(a, (int)m.Value2);
+                    break;
+                case ClientMsgType.ChangeStatus:
+                    t.ChangeStatus(a, (PlayerStatus)m.Value2);
+                    break;
+                case ClientMsgType.BuyChips:
+                    if (t.Tour != null)
+                        t.Tour.Rebuy(a, m.Value2);
+                    else
+                        t.BuyChips(a, m.Value2);
+                    break;
+                case ClientMsgType.Bid:
+                    t.Bid(a, m.HandNumber, m.Value2);
+                    break;
+                case ClientMsgType.Muck:
+                    if (m.Value2 == 1)
+                        t.ShowCards(a, m.HandNumber);
+                    break;
+                case ClientMsgType.SetRunItTwice:
+                    t.SetRunItTwice(a, m.Value == 1);
+                    break;
+                case ClientMsgType.Chat:
+                    t.Chat(a, m.Str1);
+                    break;
+                case ClientMsgType.TableSetWaiting:
+                    t.SetWaiting(a, m.Value2 == 1);
+                    break;
+                case ClientMsgType.SetAutoReload:
+                    t.SetAutoReload(a, (AutoRebuyTrigger)m.Value2, (AutoRebuyAddChipsTo)m.Value3);
+                    break;
+            }
+        }
+
+        private void AccountRequest(Account a, ClientMsgType type, ClientMsg m)
+        {
+            const string noBilling = "Billing is not part of the stand-in server.";
+            switch (type)
+            {
+                case ClientMsgType.RequestPlayMoney:
+                    Credit(a, Currency.PlayMoney, PlayMoneyGiven, TransactionLineType.Deposit);
+                    SendBalance(a, Currency.PlayMoney);
+                    break;
+                case ClientMsgType.GiftUnlock:
+                    var gift = _gifts.FirstOrDefault(g => g.Id == m.Value);
+                    if (gift == null || a.PointsOf(gift.Currency) < gift.PointsRequired)
+                    {
+                        Send(a, Err(Error.GiftError));
+                        break;
+                    }
+                    a.Points[gift.Currency] -= gift.PointsRequired;
+                    Credit(a, gift.Currency, _giftAmounts[gift.Id], TransactionLineType.GiftOther);
+                    Send(a, CustomMessageType.GiftUnlocked, gift);
+                    SendBalance(a, gift.Currency);
+                    break;
+                case ClientMsgType.DepositInitiate:
+                case ClientMsgType.DepositNetTeller:
+                    Send(a, Response(ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted, noBilling));
+                    break;
+                case ClientMsgType.WithdrawalRequest:
+                    Send(a, Response(ServerMsgType.RequestWithdrawalResponse, Error.InvalidParameters, noBilling));
+                    break;
+                case ClientMsgType.WithdrawalCancel:
+                    Send(a, Err(Error.NotFound));
+                    break;
+                case ClientMsgType.TDSTransferPreview:
+                    Send(a, Response(ServerMsgType.TDSTransferPreviewResponse, Error.InvalidParameters, noBilling));
+                    break;
+                case ClientMsgType.TDSTransfer:
+                    Send(a, Response(ServerMsgType.TDSTransferResponse, Error.InvalidParameters, noBilling));
+                    break;
+                case ClientMsgType.TransferMoney:
+                    Send(a, Response(ServerMsgType.TransferMoneyResponse, Error.TransferP2PDisabled));
+                    break;
+                case ClientMsgType.CheckPromoCode:
+                    Send(a, Response(ServerMsgType.CheckPromoCodeResponse, Error.NotFound));
+                    break;
+                case ClientMsgType.RequestTransactionHistory:
+                    Send(a, CustomMessageType.TransactionsHistory, a.Ledger
+                        .Where(l => m.Currency == Currency.All || l.Currency == m.Currency).OrderByDescending(l => l.Date).ToList());
+                    break;
+                case ClientMsgType.RequestPhoneCode:
+                    a.PhoneCode = Rnd.Next(100000, 1000000).ToString();
+                    Console.WriteLine($"Phone verification code for {a.Username}: {a.PhoneCode}");
+                    Send(a, Response(ServerMsgType.RequestPhoneCodeResponse));
+                    break;
+                case ClientMsgType.SubmitPhoneCode:
+                    bool right = a.PhoneCode != null && m.Str1?.Trim() == a.PhoneCode;
+                    a.PhoneVerified |= right;
+                    var reply = Response(ServerMsgType.SubmitPhoneCodeResponse, right ? Error.NoError : Error.InvalidParameters);
+                    reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
+                    Send(a, reply);
+                    break;
+                case ClientMsgType.AccountChangePassword:
+                    var e = m.Str2 != a.Password ? Error.ChangePasswordWrongOldPassword
+                        : string.IsNullOrEmpty(m.Str1) || m.Str1.Length < 4 ? Error.PasswordTooShort : Error.NoError;
+                    if (e == Error.NoError)
+                        a.Password = m.Str1;
+                    Send(a, Response(ServerMsgType.AccountPasswordChangeResponse, e));
+                    break;
+                case ClientMsgType.HandReplay:
+                case ClientMsgType.HandReplay2:
+                    var data = new HandReplayData { HandNumber = m.Value };
+                    if (_hands.TryGetValue(m.Value, out var record) && record.Players.Contains(a.Id))
+                        data.Events = record.Events;
+                    else
+                        data.Error = HandReplayDataError.NotFound;
+                    Send(a, CustomMessageType.HandReplayData, data);
+                    break;
+                case ClientMsgType.HandHistory:
+                    int table = _hands.TryGetValue(m.Value, out var near) ? near.IdTable : a.Hands.LastOrDefault().Table;
+                    Send(a, CustomMessageType.HandHistory, new HandHistory
+                    {
+                        NearHandNumber = m.Value,
+                        Hands = a.Hands.Where(h => h.Table == table).OrderBy(h => Math.Abs(h.Hand - m.Value)).Take(20)
+                            .OrderByDescending(h => h.Hand).Select(h => new HandPlayed { HandNumber = h.Hand }).ToList(),
+                    });
+                    break;
+                case ClientMsgType.FindPlayer:
+                    var p = FindAccount(m.Str1?.Trim(), false);
+                    var found = new FindPlayerResult { Exist = p != null, Online = p?.Session != null };
+                    if (found.Online)
+                    {
+                        found.Tables = Tables.Values.Where(x => x.Tour == null && x.FindSeat(p) != null).Select(x => x.Summary()).ToList();
+                        found.Tournaments = Tournaments.Values.Where(x => x.Players.Contains(p) && x.S.Status2 != TournamentStatus2.Completed)
+                            .Select(x => x.Summary(a)).ToList();
+                    }
+                    Send(a, CustomMessageType.FindPlayerResult, found);
+                    break;
+                case ClientMsgType.SetPlayerNotes:
+                    if (string.IsNullOrWhiteSpace(m.Str1))
+                        a.Preference.PlayerNotes.Remove((int)m.Value);
+                    else
+                        a.Preference.PlayerNotes[(int)m.Value] = m.Str1;
+                    Send(a, CustomMessageType.MemberPreference, a.Preference);
+                    break;
+                case ClientMsgType.SetAutoMuck:
+                    a.Preference.AutoMuck = m.Value == 1;
+                    Send(a, CustomMessageType.MemberPreference, a.Preference);
+                    break;
+                case ClientMsgType.LogError:
+                    Console.WriteLine($"client log from {a.Username}: {m.Str1}");
+                    break;
+                case ClientMsgType.TipUpgrade:
+                case ClientMsgType.TipChange:
+                    Send(a, Err(Error.TipRejected, m.IdTable));
+                    break;
+                default:
+                    Console.WriteLine($"not answered: {type} from {a.Username}");
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region Accounts
+
+        private Account FindAccount(string nameOrEmail, bool email = true) =>
+            _accounts.FirstOrDefault(x => string.Equals(x.Username, nameOrEmail, StringComparison.OrdinalIgnoreCase)
+                || (email && x.Email != null && string.Equals(x.Email, nameOrEmail, StringComparison.OrdinalIgnoreCase)));
+
+        private Account NewAccount(MemberProfile p)
+        {
+            var a = new Account
+            {
+                Id = _accounts.Count + 1, Username = p.Username.Trim(), Password = p.Password ?? "", Email = p.Email,
+                Gender = p.Gender, AgeGroup = p.AgeGroup, Avatar = p.Avatar, ReferalCode = p.ReferalCode,
+            };
+            _accounts.Add(a);
+            Credit(a, Currency.PlayMoney, PlayMoneyStart, TransactionLineType.GiftSignupBonus);
+            return a;
+        }
+
+        private void CreateAccount(Session s, MemberProfile p)
+        {
+            var e = string.IsNullOrWhiteSpace(p?.Username) ? Error.UsernameTooShort
+                : FindAccount(p.Username.Trim(), false) != null ? Error.CreateAccountUsernameTaken
+                : p.Email != null && FindAccount(p.Email) != null ? Error.CreateAccountEmailTaken : Error.NoError;
+            if (e == Error.NoError)
+                Console.WriteLine($"account created: {NewAccount(p).Username}");
+            Send(s, Response(ServerMsgType.AccountCreateResponse, e));
+        }
+
+        /// <summary>What the client needs before the login: the currencies and the settings.</summary>
+        private void SendWelcome(Session s)
+        {
+            s.WelcomeSent = true;
+            Send(s, CustomMessageType.CurrenciesInfo, new[] { CurrencyInfo.GetCurrencyInfo(Currency.PlayMoney), CurrencyInfo.GetCurrencyInfo(RealCurrency) });
+            int seconds = Options.ActionTimeoutMs / 1000;
+            Send(s, CustomMessageType.Settings, new Dictionary<string, string>
+            {
+                ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}",
+                ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0",
+                ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
+                ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
+                ["Banner1"] = "", ["Banner2"] = "", ["AddText"] = "", ["AddLink"] = "", ["AddTextTournaments"] = "",
+                ["Welcome"] = "Welcome to the stand-in game server.",
+                // Card faces are looked up under this address; the stand-in serves no files there.
+                ["EmailTemplates"] = $"http://127.0.0.1:{_basePort}",
+                ["PopupTitle"] = "", ["PopupBannerUrl"] = "", ["PopupDescription"] = "", ["PopupIdTournament"] = "0", ["PopupExpiration"] = "0",
+                ["TimeToPlayNormal"] = seconds.ToString(), ["TimeToPlayFast"] = seconds.ToString(),
+                ["SpectroCoin"] = "0", ["TimeWaitWinnerOfPot"] = "4", ["TimeWaitMoveChipsToPot"] = "1", ["EmailMustBeVerified"] = "0",
+                ["Club"] = "", ["ClubDescription"] = "", ["LobbyClubLogo"] = "", ["TableClubLogo"] = "",
+            });
+        }
+
+        private void Login(Session s, ClientMsg m)
+        {
+            var a = FindAccount(m.Str1?.Trim());
+            var e = a == null ? Error.LoginUserNotFound : a.Password != m.Str2 ? Error.LoginWrongPassword : Error.NoError;
+            if (e != Error.NoError)
+            {
+                Send(s, Response(ServerMsgType.ConnectResponse, e));
+                return;
+            }
+            if (a.Session != null && a.Session != s)
+            {
+                Send(a.Session, Err(Error.LoginConnectionFromAnotherDevice));
+                a.Session.Account = null;
+            }
+            a.Session = s;
+            s.Account = a;
+            var ok = Response(ServerMsgType.ConnectResponse);
+            ok.IdPlayer = a.Id;
+            Send(s, ok);
+            if (!s.WelcomeSent)
+                SendWelcome(s);
+            Send(s, CustomMessageType.MemberProfile, new MemberProfile
+            {
+                Id = a.Id, Username = a.Username, Email = a.Email, Gender = a.Gender, AgeGroup = a.AgeGroup, Avatar = a.Avatar,
+            });
+            Send(s, CustomMessageType.MemberPreference, a.Preference);
+            SendBalance(a, Currency.PlayMoney);
+            SendBalance(a, RealCurrency);
+            Send(s, CustomMessageType.Gifts, _gifts);
+            Send(s, CustomMessageType.Tickets, new List<TicketInfo>());
+        }
+
+        /// <summary>PlayerBalance: Value = amount, Value2 = currency, Values[0] = account type.</summary>
+        internal void SendBalance(Account a, Currency c)
+        {
+            long onTables = Tables.Values.Where(t => t.Tour == null && t.Currency == c).Select(t => t.FindSeat(a))
+                .Where(s => s != null).Sum(s => s.P.Money + s.P.MoneyBid);
+            ServerMsg Balance(AccountType type, long amount) =>
+                new ServerMsg(ServerMsgType.PlayerBalance) { Value = amount, Value2 = (int)c, Values = new List<long> { (int)type } };
+            Send(a, CustomMessageType.ServerMsg, new[]
+            {
+                Balance(AccountType.CashAvailable, a.CashOf(c)), Balance(AccountType.CashOnTable, onTables),
+                Balance(AccountType.PointsToUnlock, a.PointsOf(c)),
+            });
+        }
+
+        internal void Credit(Account a, Currency c, long amount, TransactionLineType type)
+        {
+            a.Cash[c] = a.CashOf(c) + amount;
+            a.Ledger.Add(new TransactionsHistory { Date = DateTime.UtcNow, Type = type, Currency = c, Amount = amount, Status = TransactionsHistoryStatus.Confirmed });
+        }
+
+        internal void AddPoints(Account a, Currency c, long points)
+        {
+            a.Points[c] = a.PointsOf(c) + points;
+            Send(a, new ServerMsg(ServerMsgType.PlayerBalance) { Value = a.Points[c], Value2 = (int)c, Values = new List<long> { (int)AccountType.PointsToUnlock } });
+        }
+
+        #endregion
+
+        #region Lobby, hands
+
+        private void AddTable(string name, Currency c, VariantType v, LimitType l, int seats, long blind, bool fast = false, string password = null)
+        {
+            var t = new GameTable(this, _nextTableId++, name, c, v, l, seats, blind, fast, password);
+            Tables.Add(t.Id, t);
+        }
+
+        internal GameTable AddTournamentTable(Tournament mtt)
+        {
+            var s = mtt.S;
+            var t = new GameTable(this, _nextTableId++, s.Name, Currency.Tournament, s.Variant, s.Limit, s.TournamentNbSeatsPerTable, s.BlindStart, s.IsFast) { Tour = mtt };
+            Tables.Add(t.Id, t);
+            return t;
+        }
+
+        /// <summary>A fresh copy of a tournament's settings, open for registration.</summary>
+        internal void AddTournament(TournamentSummary template)
+        {
+            var s = Utility.Clone(template);
+            s.Id = _nextTournamentId++;
+            s.Currency = Currency.PlayMoney;
+            s.Status = TournamentStatus.RegistrationOpen;
+            s.Status2 = TournamentStatus2.RegistrationOpen;
+            s.Blind = s.BlindStart;
+            Tournaments.Add(s.Id, new Tournament(this, s, template));
+            foreach (var session in _sessions.Where(x => x.ListedTournaments.Count > 0))
+                Send(session, CustomMessageType.LiveLobbyTournament, Tournaments[s.Id].Live());
+        }
+
+        internal void RemoveTable(GameTable t)
+        {
+            t.Closed = true;
+            t.Stop();
+            Tables.Remove(t.Id);
+        }
+
+        internal long NextHandNumber() => ++_handNumber;
+
+        internal void StoreHand(HandRecord r)
+        {
+            _hands[r.HandNumber] = r;
+            _handOrder.Enqueue(r.HandNumber);
+            while (_handOrder.Count > 5000)
+                _hands.Remove(_handOrder.Dequeue());
+            foreach (var a in _accounts.Where(x => r.Players.Contains(x.Id)))
+            {
+                a.Hands.Add((r.HandNumber, r.IdTable));
+                if (a.Hands.Count > 500)
+                    a.Hands.RemoveAt(0);
+            }
+        }
+
+        private static RefreshTableOption VariantFlag(VariantType v, bool hiLo)
+        {
+            switch (v)
+            {
+                case VariantType.Omaha: return hiLo ? RefreshTableOption.VariantOmahaHiLow : RefreshTableOption.VariantOmaha;
+                case VariantType.Omaha5: return hiLo ? RefreshTableOption.VariantOmaha5HiLow : RefreshTableOption.VariantOmaha5;
+                case VariantType.SevenStud: return RefreshTableOption.Variant7Stud;
+                case VariantType.TriOmaha: return RefreshTableOption.VariantTriOmaha;
+                case VariantType.MixTable: return RefreshTableOption.VariantMixTable;
+                default: return RefreshTableOption.VariantHoldem;
+            }
+        }
+
+        private static RefreshTableOption LimitFlag(LimitType l) =>
+            l == LimitType.PotLimit ? RefreshTableOption.LimitPot : l == LimitType.FixedLimit ? RefreshTableOption.LimitFixed : RefreshTableOption.LimitNo;
+
+        /// <summary>Big blind in units of the currency: up to 0.10 micro, 1 low, 10 medium, above high.</summary>
+        private static RefreshTableOption StakeFlag(long bb, Currency c)
+        {
+            var units = bb.RawNumberToDecimalForCurrency(c);
+            return units <= 0.1m ? RefreshTableOption.StakeMicro : units <= 1 ? RefreshTableOption.StakeLow
+                : units <= 10 ? RefreshTableOption.StakeMed : RefreshTableOption.StakeHigh;
+        }
+
+        /// <summary>A group of flags filters only when one of its flags is set.</summary>
+        private static bool Match(RefreshTableOption f, RefreshTableOption group, RefreshTableOption value) => (f & group) == 0 || (f & value) != 0;
+
+        private static bool Match(ClientMsg m, Currency c, VariantType v, LimitType l, bool fast, int seats)
+        {
+            var f = (RefreshTableOption)m.Value2;
+            var want = (Currency)m.Value;
+            return (want == Currency.All || want == c)
+                && Match(f, RefreshTableOption.VariantAny, VariantFlag(v, false))
+                && Match(f, RefreshTableOption.LimitAny, LimitFlag(l))
+                && Match(f, RefreshTableOption.SpeedAny, fast ? RefreshTableOption.SpeedFast : RefreshTableOption.SpeedNormal)
+                && (m.Value3 == 0 || (m.Value3 & (1L << (seats - 2))) != 0);
+        }
+
+        /// <summary>GetTables: Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats.</summary>
+        private void SendLists(Session s, ClientMsg m)
+        {
+            var f = (RefreshTableOption)m.Value2;
+            const RefreshTableOption types = RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament
+                | RefreshTableOption.TypePlayNow | RefreshTableOption.TypeSpinNGo;
+            bool all = (f & types) == 0;
+            bool ring = all || f.HasFlag(RefreshTableOption.TypeRing);
+            bool sng = all || f.HasFlag(RefreshTableOption.TypeSitnGo), mtt = all || f.HasFlag(RefreshTableOption.TypeTournament);
+            if (ring || (!sng && !mtt))
+            {
+                var list = !ring ? new List<GameTable>() : Tables.Values.Where(t => t.Tour == null
+                    && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length)
+                    && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency))
+                    && !(f.HasFlag(RefreshTableOption.HideFull) && t.SeatedCount == t.Seats.Length)
+                    && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
+                    && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip)).ToList();
+                s.ListedTables = new HashSet<int>(list.Select(t => t.Id));
+                Send(s, CustomMessageType.TableSummaries, list.Select(t => t.Summary()).ToList());
+            }
+            if (sng || mtt)
+            {
+                var list = Tournaments.Values.Where(x => x.S.Status2 != TournamentStatus2.Completed
+                    && ((sng && x.S.Type == TableType.SitnGo) || (mtt && x.S.Type == TableType.Tournament))
+                    && Match(m, x.S.Currency, x.S.Variant, x.S.Limit, x.S.IsFast, x.S.TournamentNbSeatsPerTable)
+                    && !(f.HasFlag(RefreshTableOption.HideFull) && x.Players.Count >= x.S.MaxPlayers)
+                    && !(f.HasFlag(RefreshTableOption.FreerollOnly) && !x.S.Freeroll)).ToList();
+                s.ListedTournaments = new HashSet<int>(list.Select(x => x.S.Id));
+                Send(s, sng && !mtt ? CustomMessageType.SitNGoSummaries : CustomMessageType.TournamentsSummaries,
+                    list.Select(x => x.Summary(s.Account)).ToList());
+            }
+        }
+
+        /// <summary>Live lobby update to the sessions that listed the table.</summary>
+        internal void TableChanged(GameTable t)
+        {
+            var sum = t.Summary();
+            var live = new LiveLobbyRing
+            {
+                IdTable = t.Id, NbPlayers = sum.PlayerCount, WaitingList = sum.WaitingList,
+                AveragePot = sum.AveragePot, HandPerHour = sum.HandPerHour, PlayerFlop = sum.PlayerFlop,
+            };
+            foreach (var s in _sessions.Where(x => x.ListedTables.Contains(t.Id)))
+                Send(s, CustomMessageType.LiveLobbyRing, live);
+        }
+
+        internal void TournamentChanged(Tournament x)
+        {
+            var info = x.Info();
+            var live = x.Live();
+            foreach (var a in x.Players.Union(x.Viewers))
+                Send(a, CustomMessageType.TournamentInformation, info);
+            foreach (var s in _sessions.Where(s => s.ListedTournaments.Contains(x.S.Id) || (s.Account != null && (x.Players.Contains(s.Account) || x.Viewers.Contains(s.Account)))))
+                Send(s, CustomMessageType.LiveLobbyTournament, live);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,41 @@
+// A plain stand-in for the game server. The game server is not part of this project: this program
+// answers what the client (002_PokerGame) and the bots (001_Benchmark) send, from in-memory state,
+// so that their code can run. It is not the real server and keeps no data between runs.
+//
+// Start it from the repository root:
+//     dotnet run --project stubs/PokerServer -- 14444     (the client's default port)
+//     dotnet run --project stubs/PokerServer -- 10123     (the Benchmark's "Localhost")
+// An optional second argument sets the seconds a player has to act (default 20).
+// It listens on ws://127.0.0.1:<port + 1> (the client adds 1 to the port it is given).
+using System;
+using System.Threading;
+
+namespace PokerServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int basePort = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 14444;
+            var options = new ServerOptions();
+            if (args.Length > 1 && int.TryParse(args[1], out var seconds) && seconds > 0)
+                options.ActionTimeoutMs = seconds * 1000;
+
+            var server = new GameServer(options);
+            server.Start(basePort);
+            Console.WriteLine($"Stand-in game server listening on ws://127.0.0.1:{basePort + 1} (base port {basePort})");
+            Console.WriteLine($"Demo account: username \"{GameServer.DemoUser}\", password \"{GameServer.DemoPassword}\"");
+            Console.WriteLine("Press Ctrl+C to stop.");
+
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            stop.Wait();
+            server.Stop();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using PokerGameServer;
+using PokerGameServer.Models;
+using PokerServer;
+using WebSocketSharp;
+using Xunit;
+
+namespace PokerGame.Tests
+{
+    /// <summary>
+    /// A loopback client that sends what CPGE sends and keeps every frame it receives, one entry
+    /// per ServerMsg; Next takes the first entry not taken yet that matches, waiting for it.
+    /// </summary>
+    internal sealed class TestClient : IDisposable
+    {
+        private readonly WebSocket _ws;
+        private readonly List<(CustomMessageType Type, JToken Data)> _all = new List<(CustomMessageType, JToken)>();
+        private readonly HashSet<int> _taken = new HashSet<int>();
+        public int Id;
+
+        public TestClient(int basePort)
+        {
+            _ws = new WebSocket($"ws://127.0.0.1:{basePort + 1}");
+            _ws.Log.Level = LogLevel.Fatal;
+            _ws.OnMessage += (s, e) =>
+            {
+                var o = JObject.Parse(e.Data);
+                var name = o["Response"].ToString();
+                var type = Enum.Parse<CustomMessageType>(name);
+                lock (_all)
+                {
+                    if (type == CustomMessageType.ServerMsg)
+                        _all.AddRange(o[name].Select(m => (type, m)));
+                    else
+                        _all.Add((type, o[name]));
+                    Monitor.PulseAll(_all);
+                }
+            };
+            _ws.Connect();
+            if (_ws.ReadyState != WebSocketState.Open)
+                throw new InvalidOperationException($"cannot connect to port {basePort + 1}");
+            Send(new ClientMsg { Type = ClientMsgType.Version, Str3 = "1.0.0" });
+        }
+
+        /// <summary>As WebsocketConnection.Send: any payload, with Type set to the request number.</summary>
+        public void Send<T>(T data, ClientMsgType type)
+        {
+            var d = JObject.FromObject(data);
+            d["Type"] = (int)type;
+            _ws.Send(d.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        public void Send(ClientMsg m) => Send(m, m.Type);
+
+        public JToken Next(CustomMessageType type, Func<JToken, bool> match = null, int timeoutMs = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            lock (_all)
+            {
+                while (true)
+                {
+                    for (int i = 0; i < _all.Count; i++)
+                        if (!_taken.Contains(i) && _all[i].Type == type && (match == null || match(_all[i].Data)) && _taken.Add(i))
+                            return _all[i].Data;
+                    long left = timeoutMs - watch.ElapsedMilliseconds;
+                    if (left <= 0)
+                        throw new TimeoutException($"no {type} within {timeoutMs} ms");
+                    Monitor.Wait(_all, (int)left);
+                }
+            }
+        }
+
+        public T Next<T>(CustomMessageType type) => Next(type).ToObject<T>();
+
+        public ServerMsg Msg(ServerMsgType type, Func<ServerMsg, bool> match = null) =>
+            Next(CustomMessageType.ServerMsg, d => (ServerMsgType)(int)d["Type"] == type && (match == null || match(d.ToObject<ServerMsg>()))).ToObject<ServerMsg>();
+
+        /// <summary>The next message of any of the given types.</summary>
+        public ServerMsg Any(params ServerMsgType[] types) =>
+            Next(CustomMessageType.ServerMsg, d => types.Contains((ServerMsgType)(int)d["Type"])).ToObject<ServerMsg>();
+
+        public List<ServerMsg> Seen(ServerMsgType type)
+        {
+            lock (_all)
+                return _all.Where(x => x.Type == CustomMessageType.ServerMsg && (ServerMsgType)(int)x.Data["Type"] == type)
+                    .Select(x => x.Data.ToObject<ServerMsg>()).ToList();
+        }
+
+        public void Dispose() => _ws.Close();
+    }
+
+    public class ServerStubTests : IDisposable
+    {
+        private GameServer _server;
+        private int _port;
+        private readonly List<TestClient> _clients = new List<TestClient>();
+
+        /// <summary>A server of its own on a free loopback port; the websocket is on port + 1.</summary>
+        private void Start(int actionTimeoutMs = 5000)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            _port = ((IPEndPoint)listener.LocalEndpoint).Port - 1;
+            listener.Stop();
+            _server = new GameServer(new ServerOptions { HandStartDelayMs = 30, HandEndDelayMs = 30, TournamentStartDelayMs = 100, RebuyWaitMs = 300, ActionTimeoutMs = actionTimeoutMs });
+            _server.Start(_port);
+        }
+
+        public void Dispose()
+        {
+            _clients.ForEach(c => c.Dispose());
+            _server?.Stop();
+        }
+
+        private TestClient Client()
+        {
+            if (_server == null)
+                Start();
+            var c = new TestClient(_port);
+            _clients.Add(c);
+            return c;
+        }
+
+        /// <summary>Creates the account as the bots do (a MemberProfile with Type = MemberProfile), then logs in.</summary>
+        private TestClient LoggedIn(string name)
+        {
+            var c = Client();
+            c.Send(new MemberProfile { Username = name, Password = "pw", Email = name + "@example.com", Gender = 'F', AgeGroup = 2 }, ClientMsgType.MemberProfile);
+            Assert.Equal(Error.NoError, c.Msg(ServerMsgType.AccountCreateResponse).ErrorCode);
+            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = name, Str2 = "pw" });
+            Assert.Equal(Error.NoError, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            c.Id = c.Next<MemberProfile>(CustomMessageType.MemberProfile).Id;
+            return c;
+        }
+
+        private static long Balance(TestClient c, Currency cur) =>
+            c.Msg(ServerMsgType.PlayerBalance, m => m.Value2 == (int)cur && m.Values[0] == (int)AccountType.CashAvailable).Value;
+
+        private static List<TableSummary> Tables(TestClient c, Currency cur, RefreshTableOption f, NumberOfSeats seats = NumberOfSeats.SeatsAll)
+        {
+            c.Send(ClientMsg.GetTables(cur, f, seats));
+            return c.Next<List<TableSummary>>(CustomMessageType.TableSummaries);
+        }
+
+        /// <summary>Both players sit at the heads-up table and buy 100 big blinds.</summary>
+        private (TestClient A, TestClient B, TableSummary T) HeadsUp()
+        {
+            var a = LoggedIn("ann");
+            var b = LoggedIn("bob");
+            var t = Tables(a, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2).Single();
+            foreach (var (c, seat) in new[] { (a, 0), (b, 1) })
+            {
+                c.Send(ClientMsg.JoinTable(t.Id));
+                c.Msg(ServerMsgType.Info);
+                c.Send(ClientMsg.TakeSeat(t.Id, seat));
+                c.Msg(ServerMsgType.AskPlayerRebuy, m => m.Values.Contains(c.Id));
+                c.Send(ClientMsg.BuyChips(t.Id, t.TakeSeatMax * t.BB));
+                c.Msg(ServerMsgType.PlayerBuyChips, m => m.IdPlayer == c.Id);
+            }
+            return (a, b, t);
+        }
+
+        [Fact]
+        public void LoginAnswersUnknownUserWrongPasswordThenProfileSettingsAndBalances()
+        {
+            var c = Client();
+            var settings = c.Next<Dictionary<string, string>>(CustomMessageType.Settings);
+            Assert.Equal("PlayMoney,USD", settings["Currencies"]);
+            Assert.Equal(2, c.Next<List<CurrencyInfo>>(CustomMessageType.CurrenciesInfo).Count);
+            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = "nobody", Str2 = "x" });
+            Assert.Equal(Error.LoginUserNotFound, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = GameServer.DemoUser, Str2 = "wrong" });
+            Assert.Equal(Error.LoginWrongPassword, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = GameServer.DemoUser, Str2 = GameServer.DemoPassword });
+            Assert.Equal(Error.NoError, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            Assert.Equal(GameServer.DemoUser, c.Next<MemberProfile>(CustomMessageType.MemberProfile).Username);
+            Assert.True(Balance(c, Currency.PlayMoney) > 0);
+        }
+
+        [Fact]
+        public void AccountCreationRefusesATakenUsername()
+        {
+            LoggedIn("carol");
+            var c = Client();
+            c.Send(new MemberProfile { Username = "Carol", Password = "other" }, ClientMsgType.MemberProfile);
+            Assert.Equal(Error.CreateAccountUsernameTaken, c.Msg(ServerMsgType.AccountCreateResponse).ErrorCode);
+        }
+
+        [Fact]
+        public void GetTablesHonoursCurrencyVariantSeatAndTypeFilters()
+        {
+            var c = LoggedIn("dan");
+            var usd = Tables(c, Currency.USD, RefreshTableOption.TypeRing);
+            Assert.NotEmpty(usd);
+            Assert.All(usd, t => Assert.Equal(Currency.USD, t.Currency));
+            var omaha = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.VariantOmaha);
+            Assert.NotEmpty(omaha);
+            Assert.All(omaha, t => Assert.Equal(VariantType.Omaha, t.Variant));
+            Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2), t => Assert.Equal(2, t.MaxPlayers));
+            Assert.Empty(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.HideEmpty));
+            c.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeSitnGo, NumberOfSeats.SeatsAll));
+            var sng = c.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries);
+            Assert.NotEmpty(sng);
+            Assert.All(sng, t => Assert.Equal(TableType.SitnGo, t.Type));
+        }
+
+        [Fact]
+        public void BuyInOutsideTheLimitsIsRefusedAndChatReachesTheTable()
+        {
+            var (a, b, t) = HeadsUp();
+            var c = LoggedIn("eve");
+            c.Send(ClientMsg.JoinTable(t.Id));
+            c.Send(ClientMsg.TakeSeat(t.Id, 0));
+            Assert.Equal(Error.TakeSeatAlreadyTaken, c.Msg(ServerMsgType.Error).ErrorCode);
+            a.Send(ClientMsg.LeaveTable(t.Id));
+            c.Msg(ServerMsgType.PlayerLeave, m => m.IdPlayer == a.Id);
+            c.Send(ClientMsg.TakeSeat(t.Id, 0));
+            c.Msg(ServerMsgType.PlayerTakeSeat, m => m.IdPlayer == c.Id);
+            c.Send(ClientMsg.BuyChips(t.Id, t.BB));
+            Assert.Equal(Error.BuyChipsUnderMinimumBuyIn, c.Msg(ServerMsgType.Error).ErrorCode);
+            c.Send(ClientMsg.BuyChips(t.Id, (t.TakeSeatMax + 1) * t.BB));
+            Assert.Equal(Error.BuyChipsOverMaximumBuyIn, c.Msg(ServerMsgType.Error).ErrorCode);
+            c.Send(ClientMsg.Chat(t.Id, "hello"));
+            var chat = b.Msg(ServerMsgType.Chat);
+            Assert.Equal(("hello", "eve"), (chat.Text, chat.PlayerData.Name));
+        }
+
+        [Fact]
+        public void PrivateTableWantsItsPassword()
+        {
+            var c = LoggedIn("fay");
+            var t = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Name.StartsWith("Private"));
+            c.Send(ClientMsg.JoinTable(t.Id));
+            Assert.Equal(0, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
+            c.Send(new ClientMsg { Type = ClientMsgType.PrivateTablePassword, IdTable = t.Id, Str1 = "secret" });
+            Assert.Equal(1, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
+            Assert.Equal(t.Id, c.Msg(ServerMsgType.Info).Info.Id);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HandPlayedDownGoesToTheHandTheSharedEvaluatorRanksHigher(bool allIn)
+        {
+            var (a, b, t) = HeadsUp();
+            long stack = t.TakeSeatMax * t.BB;
+            var hand = a.Msg(ServerMsgType.HandStart).Value;
+            a.Send(ClientMsg.ChangeStatus(t.Id, PlayerStatus.Sitout)); // no next hand: the stacks stay as this one leaves them
+            while (true)
+            {
+                var m = a.Any(ServerMsgType.PlayerTurnChange, ServerMsgType.PotResult);
+                if (m.Type == ServerMsgType.PotResult)
+                    break;
+                var actor = m.IdPlayer == a.Id ? a : b;
+                actor.Send(ClientMsg.Bid(t.Id, hand, allIn && m.Value2 > 0 ? m.Value3 : m.Value));
+            }
+            var board = a.Seen(ServerMsgType.GameStatusChanged).Where(m => m.Cards != null).SelectMany(m => m.Cards).ToList();
+            Assert.Equal(5, board.Count);
+            Hand Of(TestClient c)
+            {
+                var h = new Hand(VariantType.TexasHoldEm, false) { PlayerCards = a.Msg(ServerMsgType.RevealCard, m => m.IdPlayer == c.Id).Cards, PublicCards = board };
+                h.Analyse();
+                return h;
+            }
+            Hand ha = Of(a), hb = Of(b);
+            var winners = a.Seen(ServerMsgType.PotResult).SelectMany(m => m.Pot.Winners).ToList();
+            long pot = allIn ? 2 * stack : 2 * t.BB;
+            var expected = ha.IsBetterThan(hb) ? new[] { a.Id } : hb.IsBetterThan(ha) ? new[] { b.Id } : new[] { a.Id, b.Id };
+            Assert.Equal(expected.OrderBy(x => x), winners.Select(w => w.IdPlayer).OrderBy(x => x));
+            Assert.Equal(pot, winners.Sum(w => w.MoneyWin));
+            Assert.Equal((ha.IsBetterThan(hb) ? ha : hb).Type, winners[0].HandResult);
+
+            a.Send(new ClientMsg { Type = ClientMsgType.GetTableDetail, IdTable = t.Id });
+            var players = a.Msg(ServerMsgType.Info).Info.Players.Where(p => p != null).ToDictionary(p => p.Id, p => p.Money);
+            Assert.Equal(2 * stack, players.Values.Sum());
+            foreach (var id in new[] { a.Id, b.Id })
+                Assert.Equal(stack - pot / 2 + winners.Where(w => w.IdPlayer == id).Sum(w => w.MoneyWin), players[id]);
+        }
+
+        [Fact]
+        public void FoldGivesThePotToTheOtherPlayerAndTheHandCanBeReplayed()
+        {
+            var (a, b, t) = HeadsUp();
+            var hand = a.Msg(ServerMsgType.HandStart).Value;
+            var turn = a.Msg(ServerMsgType.PlayerTurnChange);
+            var (folder, other) = turn.IdPlayer == a.Id ? (a, b) : (b, a);
+            folder.Send(ClientMsg.Bid(t.Id, hand, -1));
+            var won = a.Msg(ServerMsgType.PotResult).Pot.Winners.Single();
+            Assert.Equal(other.Id, won.IdPlayer);
+            Assert.Equal(t.BB, won.MoneyWin);
+
+            a.Send(new ClientMsg { Type = ClientMsgType.HandReplay2, Value = hand });
+            var replay = a.Next<HandReplayData>(CustomMessageType.HandReplayData);
+            Assert.Equal(HandReplayDataError.None, replay.Error);
+            Assert.Equal(new[] { ServerMsgType.InfoTable, ServerMsgType.InfoCurrency, ServerMsgType.InfoPlayer }, replay.Events.Take(3).Select(e => e.Type));
+            Assert.All(replay.Events.Where(e => e.Type == ServerMsgType.SendCardHidden), e => Assert.True(e.Cards.Single().IsHidden));
+            a.Send(new ClientMsg { Type = ClientMsgType.HandHistory, Value = hand });
+            Assert.Contains(hand, a.Next<HandHistory>(CustomMessageType.HandHistory).Hands.Select(h => h.HandNumber));
+            var c = LoggedIn("gus");
+            c.Send(new ClientMsg { Type = ClientMsgType.HandReplay2, Value = hand });
+            Assert.Equal(HandReplayDataError.NotFound, c.Next<HandReplayData>(CustomMessageType.HandReplayData).Error);
+        }
+
+        [Fact]
+        public void APlayerWhoDoesNotActIsFoldedWhenHisTimeRunsOut()
+        {
+            Start(300);
+            var (a, _, _) = HeadsUp();
+            var turn = a.Msg(ServerMsgType.PlayerTurnChange);
+            var fold = a.Msg(ServerMsgType.Fold);
+            Assert.Equal((turn.IdPlayer, "timeout"), (fold.IdPlayer, fold.Text));
+        }
+
+        [Fact]
+        public void HeadsUpSitAndGoStartsWhenFullAndPaysTheWinner()
+        {
+            var a = LoggedIn("hal");
+            var b = LoggedIn("ivy");
+            a.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeSitnGo, NumberOfSeats.Seats2));
+            var sng = a.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries).Single();
+            long before = Balance(a, Currency.PlayMoney);
+            foreach (var c in new[] { a, b })
+                c.Send(ClientMsg.MTTRegister(sng.Id, true));
+            Assert.Equal(before - sng.EntryFeeWithHouseFee, Balance(a, Currency.PlayMoney));
+            var table = (int)a.Msg(ServerMsgType.MTTTableAssigned, m => m.IdPlayer == a.Id).Value;
+            Assert.Equal(sng.Id, a.Msg(ServerMsgType.Info).IdTournament);
+            while (a.Seen(ServerMsgType.TournamentEndResult).Count < 2)
+            {
+                var m = a.Any(ServerMsgType.PlayerTurnChange, ServerMsgType.TournamentEndResult);
+                if (m.Type == ServerMsgType.PlayerTurnChange)
+                    (m.IdPlayer == a.Id ? a : b).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, m.Value2 > 0 ? m.Value3 : m.Value));
+            }
+            var results = a.Seen(ServerMsgType.TournamentEndResult).ToDictionary(m => m.Value, m => m);
+            Assert.Equal(2 * sng.EntryFee, results[1].Value2);
+            Assert.Equal(0, results[2].Value2);
+            var winner = results[1].IdPlayer == a.Id ? a : b;
+            long paid = before - sng.EntryFeeWithHouseFee + 2 * sng.EntryFee;
+            winner.Msg(ServerMsgType.PlayerBalance, m => m.Value2 == (int)Currency.PlayMoney && m.Values[0] == (int)AccountType.CashAvailable && m.Value == paid);
+        }
+
+        [Fact]
+        public void PlayMoneyGiftsAndTheLedgerAnswerFromTheAccount()
+        {
+            var c = LoggedIn("joe");
+            long before = Balance(c, Currency.PlayMoney);
+            c.Send(new ClientMsg { Type = ClientMsgType.RequestPlayMoney });
+            Assert.Equal(before + GameServer.PlayMoneyGiven, Balance(c, Currency.PlayMoney));
+            c.Send(new ClientMsg { Type = ClientMsgType.GiftUnlock, Value = c.Next<List<Gift>>(CustomMessageType.Gifts)[0].Id });
+            Assert.Equal(Error.GiftError, c.Msg(ServerMsgType.Error).ErrorCode);
+            c.Send(new ClientMsg { Type = ClientMsgType.RequestTransactionHistory, Currency = Currency.PlayMoney });
+            var ledger = c.Next<List<TransactionsHistory>>(CustomMessageType.TransactionsHistory);
+            Assert.Contains(ledger, l => l.Type == TransactionLineType.Deposit && l.Amount == GameServer.PlayMoneyGiven);
+            c.Send(new ClientMsg { Type = ClientMsgType.DepositInitiate });
+            Assert.NotEqual(Error.NoError, c.Msg(ServerMsgType.DepositInitiateResponse).ErrorCode);
+            c.Send(new ClientMsg { Type = ClientMsgType.FindPlayer, Str1 = "JOE" });
+            var found = c.Next<FindPlayerResult>(CustomMessageType.FindPlayerResult);
+            Assert.True(found.Exist && found.Online);
+        }
+    }
+}
