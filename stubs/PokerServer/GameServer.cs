@@ -29,11 +29,10 @@ namespace PokerServer
 
     internal class Account
     {
-        public int Id;
-        public string Username, Password, Email, Avatar, ReferalCode, PhoneCode;
+        public int Id, AgeGroup;
+        public string Username, Password, Email, Avatar, PhoneCode;
         public char Gender;
-        public int AgeGroup;
-        public bool PhoneVerified, AutoRebuy;
+        public bool AutoRebuy;
         public Session Session;
         public readonly Dictionary<Currency, long> Cash = new Dictionary<Currency, long>();
         public readonly Dictionary<Currency, long> Points = new Dictionary<Currency, long>();
@@ -42,14 +41,11 @@ namespace PokerServer
         public readonly HashSet<int> UnlockedTables = new HashSet<int>();
         public readonly MemberPreference Preference = new MemberPreference { PlayerNotes = new Dictionary<int, string>() };
 
-        public long CashOf(Currency c) => Cash.TryGetValue(c, out var v) ? v : 0;
-        public long PointsOf(Currency c) => Points.TryGetValue(c, out var v) ? v : 0;
+        public long CashOf(Currency c) => Cash.GetValueOrDefault(c);
+        public long PointsOf(Currency c) => Points.GetValueOrDefault(c);
     }
 
-    /// <summary>
-    /// One websocket connection: text frames in, in order, to GameServer.Receive; text frames out
-    /// through a queue, so sending never blocks the server lock.
-    /// </summary>
+    /// <summary>One connection: text frames in, in order, to GameServer.Receive; frames out through a queue, so sending never blocks the lock.</summary>
     internal class Session
     {
         private readonly GameServer _server;
@@ -80,11 +76,8 @@ namespace PokerServer
             {
                 var buffer = new byte[8192];
                 var message = new MemoryStream();
-                while (true)
+                for (var r = await _ws.ReceiveAsync(buffer, CancellationToken.None); r.MessageType != WebSocketMessageType.Close; r = await _ws.ReceiveAsync(buffer, CancellationToken.None))
                 {
-                    var r = await _ws.ReceiveAsync(buffer, CancellationToken.None);
-                    if (r.MessageType == WebSocketMessageType.Close)
-                        break;
                     message.Write(buffer, 0, r.Count);
                     if (!r.EndOfMessage)
                         continue;
@@ -117,16 +110,44 @@ namespace PokerServer
         public List<ServerMsg> Events = new List<ServerMsg>();
     }
 
-    /// <summary>
-    /// The stand-in game server: one lock guards all state, every request is answered from what
-    /// the clients sent before.
-    /// </summary>
+    /// <summary>The stand-in game server: one lock guards all state; every answer comes from what the clients sent.</summary>
     public class GameServer
     {
         public const string DemoUser = "demo", DemoPassword = "demo";
         public const long PlayMoneyStart = 100_000_000, PlayMoneyGiven = 10_000_000;
-        internal static readonly Currency RealCurrency = Currency.USD;
+        internal const Currency RealCurrency = Currency.USD;
+        private const string NoBilling = "Billing is not part of the stand-in server.";
         private static readonly JsonSerializer Json = JsonSerializer.CreateDefault();
+
+        /// <summary>Billing requests and the answer that refuses them.</summary>
+        private static readonly Dictionary<ClientMsgType, (ServerMsgType Type, Error Error)> Refused = new Dictionary<ClientMsgType, (ServerMsgType, Error)>
+        {
+            [ClientMsgType.DepositInitiate] = (ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted),
+            [ClientMsgType.DepositNetTeller] = (ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted),
+            [ClientMsgType.WithdrawalRequest] = (ServerMsgType.RequestWithdrawalResponse, Error.InvalidParameters),
+            [ClientMsgType.WithdrawalCancel] = (ServerMsgType.Error, Error.NotFound),
+            [ClientMsgType.TDSTransferPreview] = (ServerMsgType.TDSTransferPreviewResponse, Error.InvalidParameters),
+            [ClientMsgType.TDSTransfer] = (ServerMsgType.TDSTransferResponse, Error.InvalidParameters),
+            [ClientMsgType.TransferMoney] = (ServerMsgType.TransferMoneyResponse, Error.TransferP2PDisabled),
+            [ClientMsgType.TipUpgrade] = (ServerMsgType.Error, Error.TipRejected),
+            [ClientMsgType.TipChange] = (ServerMsgType.Error, Error.TipRejected),
+        };
+
+        /// <summary>Requests about one table (IdTable).</summary>
+        private static readonly Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>> TableRequests = new Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>>
+        {
+            [ClientMsgType.JoinTable] = (t, a, m) => t.Join(a, m.Str1),
+            [ClientMsgType.GetTableDetail] = (t, a, m) => t.Join(a, m.Str1),
+            [ClientMsgType.LeaveTable] = (t, a, m) => t.Leave(a),
+            [ClientMsgType.TakeSeat] = (t, a, m) => t.TakeSeat(a, (int)m.Value2),
+            [ClientMsgType.ChangeStatus] = (t, a, m) => t.ChangeStatus(a, (PlayerStatus)m.Value2),
+            [ClientMsgType.BuyChips] = (t, a, m) => t.BuyChips(a, m.Value2),
+            [ClientMsgType.Bid] = (t, a, m) => t.Bid(a, m.HandNumber, m.Value2),
+            [ClientMsgType.Muck] = (t, a, m) => t.ShowCards(a, m.HandNumber, m.Value2 == 1),
+            [ClientMsgType.SetRunItTwice] = (t, a, m) => t.SetRunItTwice(a, m.Value == 1),
+            [ClientMsgType.Chat] = (t, a, m) => t.Chat(a, m.Str1),
+            [ClientMsgType.TableSetWaiting] = (t, a, m) => t.SetWaiting(a, m.Value2 == 1),
+        };
 
         internal readonly object Lock = new object();
         internal readonly ServerOptions Options;
@@ -142,7 +163,7 @@ namespace PokerServer
             new Gift { Id = 1, Currency = Currency.PlayMoney, PointsRequired = 20 },
             new Gift { Id = 2, Currency = RealCurrency, PointsRequired = 50 },
         };
-        private readonly Dictionary<int, long> _giftAmounts = new Dictionary<int, long> { { 1, 5_000_000 }, { 2, 50_000 } };
+        private readonly Dictionary<int, long> _giftAmounts = new Dictionary<int, long> { [1] = 5_000_000, [2] = 50_000 };
         private TcpListener _listener;
         private int _basePort, _nextTableId = 1, _nextTournamentId = 100;
         private long _handNumber = 1000;
@@ -164,8 +185,8 @@ namespace PokerServer
 
             AddTournament(new TournamentSummary
             {
-                Name = "Heads-up Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 2, MaxPlayers = 2, TournamentNbSeatsPerTable = 2,
-                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 3, IsFast = true,
+                Name = "Heads-up Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 2, MaxPlayers = 2, TournamentNbSeatsPerTable = 2, IsFast = true,
+                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 3,
             });
             AddTournament(new TournamentSummary
             {
@@ -175,25 +196,22 @@ namespace PokerServer
             AddTournament(new TournamentSummary
             {
                 Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9, TournamentNbSeatsPerTable = 9,
-                EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5,
-                ReBuyNbLimit = 1, ReBuyPeriod = 2,
+                EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5, ReBuyNbLimit = 1, ReBuyPeriod = 2,
             });
         }
 
-        #region Start, stop, framing
+        // Connections
 
         /// <summary>
-        /// Listens on 127.0.0.1, port basePort + 1, as WebsocketConnection.ConnectSocket connects.
-        /// The runtime's websocket is used on the server side: WebSocketSharp's server drops a
-        /// connection whose first frame arrives while it is still opening it (it calls
-        /// Delegate.BeginInvoke, which .NET Core does not support).
+        /// Listens on 127.0.0.1, port basePort + 1, as WebsocketConnection.ConnectSocket connects. The
+        /// runtime's websocket serves the connections: WebSocketSharp's server drops a connection whose
+        /// first frame arrives while it is opening it (it calls Delegate.BeginInvoke, not supported on .NET).
         /// </summary>
         public void Start(int basePort)
         {
             _basePort = basePort;
-            _listener = new TcpListener(IPAddress.Loopback, basePort + 1);
-            _listener.Start();
-            var listener = _listener;
+            var listener = _listener = new TcpListener(IPAddress.Loopback, basePort + 1);
+            listener.Start();
             Task.Run(async () =>
             {
                 while (true)
@@ -215,15 +233,11 @@ namespace PokerServer
         public void Stop()
         {
             _listener?.Stop();
-            _listener = null;
             lock (Lock)
             {
-                foreach (var t in Tables.Values)
-                    t.Stop();
-                foreach (var t in Tournaments.Values)
-                    t.Stop();
-                foreach (var s in _sessions)
-                    s.Abort();
+                Tables.Values.ToList().ForEach(t => t.Stop());
+                Tournaments.Values.ToList().ForEach(t => t.Stop());
+                _sessions.ToList().ForEach(s => s.Abort());
             }
         }
 
@@ -244,8 +258,7 @@ namespace PokerServer
                     if (key == null)
                         return;
                     var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n"
-                        + "Sec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n"));
                     var session = new Session(this, WebSocket.CreateFromStream(stream, new WebSocketCreationOptions { IsServer = true, KeepAliveInterval = TimeSpan.FromSeconds(30) }));
                     lock (Lock)
                         _sessions.Add(session);
@@ -258,24 +271,6 @@ namespace PokerServer
             }
         }
 
-        /// <summary>{"Response": name, name: payload}, as WebsocketConnection reads it.</summary>
-        internal static string Frame(CustomMessageType type, object payload)
-        {
-            var name = type.ToString();
-            return new JObject { ["Response"] = name, [name] = payload == null ? JValue.CreateNull() : JToken.FromObject(payload, Json) }
-                .ToString(Newtonsoft.Json.Formatting.None);
-        }
-
-        internal void Send(Session s, CustomMessageType type, object payload) => s?.SendText(Frame(type, payload));
-        internal void Send(Account a, CustomMessageType type, object payload) => Send(a?.Session, type, payload);
-        internal void Send(Session s, ServerMsg m) => Send(s, CustomMessageType.ServerMsg, new[] { m });
-        internal void Send(Account a, ServerMsg m) => Send(a?.Session, m);
-
-        internal static ServerMsg Err(Error e, int idTable = 0) => new ServerMsg(ServerMsgType.Error) { ErrorCode = e, Value = (int)e, IdTable = idTable };
-
-        private static ServerMsg Response(ServerMsgType type, Error e = Error.NoError, string text = null) =>
-            new ServerMsg(type) { ErrorCode = e, Value = (int)e, Text = text };
-
         internal void Closed(Session s)
         {
             lock (Lock)
@@ -285,6 +280,34 @@ namespace PokerServer
                     s.Account.Session = null;
             }
         }
+
+        internal static void Safely(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("error: " + ex);
+            }
+        }
+
+        /// <summary>{"Response": name, name: payload}, as WebsocketConnection reads it.</summary>
+        internal static string Frame(CustomMessageType type, object payload) =>
+            new JObject { ["Response"] = type.ToString(), [type.ToString()] = payload == null ? JValue.CreateNull() : JToken.FromObject(payload, Json) }
+                .ToString(Newtonsoft.Json.Formatting.None);
+
+        internal void Send(Session s, CustomMessageType type, object payload) => s?.SendText(Frame(type, payload));
+        internal void Send(Account a, CustomMessageType type, object payload) => Send(a?.Session, type, payload);
+        internal void Send(Session s, ServerMsg m) => Send(s, CustomMessageType.ServerMsg, new[] { m });
+        internal void Send(Account a, ServerMsg m) => Send(a?.Session, m);
+
+        /// <summary>An error as the client reads it: Value = the error number (CPGE.RaiseEvent), ErrorCode = the error.</summary>
+        internal static ServerMsg Err(Error e, int idTable = 0, ServerMsgType type = ServerMsgType.Error, string text = null) =>
+            new ServerMsg(type) { ErrorCode = e, Value = (int)e, IdTable = idTable, Text = text };
+
+        // Requests: JSON with a numeric Type (WebsocketConnection.Send), a ClientMsg or, to create an account, a MemberProfile.
 
         internal void Receive(Session s, string data)
         {
@@ -299,21 +322,8 @@ namespace PokerServer
             }
             var type = (ClientMsgType)(o.Value<int?>("Type") ?? 0);
             lock (Lock)
-            {
-                try
-                {
-                    Handle(s, type, o);
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine($"error on {type}: {ex}");
-                }
-            }
+                Safely(() => Handle(s, type, o));
         }
-
-        #endregion
-
-        #region Dispatch
 
         private void Handle(Session s, ClientMsgType type, JObject o)
         {
@@ -324,10 +334,13 @@ namespace PokerServer
             }
             o.Remove("MsgTypeLog");
             var m = o.ToObject<ClientMsg>();
+            var a = s.Account;
+            Tables.TryGetValue(m.IdTable, out var t);
+            Tournaments.TryGetValue(m.IdTournament, out var mtt);
             switch (type)
             {
                 case ClientMsgType.Version:
-                    Console.WriteLine($"client {m.Str3} on {(Platform)m.Value2} ({m.Str4})");
+                    Console.WriteLine($"client {m.Str3} on {(Platform)m.Value2}");
                     SendWelcome(s);
                     return;
                 case ClientMsgType.Ping:
@@ -336,82 +349,52 @@ namespace PokerServer
                 case ClientMsgType.Connect:
                     Login(s, m);
                     return;
-                case ClientMsgType.AccountVerifyUsernameUnique:
-                case ClientMsgType.AccountVerifyEmailUnique:
-                    bool taken = FindAccount(m.Str1) != null;
-                    var r = type == ClientMsgType.AccountVerifyUsernameUnique
-                        ? Response(ServerMsgType.AccountUsernameUniqueResponse, taken ? Error.CreateAccountUsernameTaken : Error.NoError)
-                        : Response(ServerMsgType.AccountEmailUniqueResponse, taken ? Error.CreateAccountEmailTaken : Error.NoError);
-                    r.Value2 = taken ? 0 : 1;
-                    Send(s, r);
-                    return;
                 case ClientMsgType.GetTables:
                     SendLists(s, m);
                     return;
                 case ClientMsgType.GetTableSummary:
-                    if (Tables.TryGetValue(m.IdTable, out var ts) && ts.Tour == null)
-                        Send(s, CustomMessageType.TableSummary, ts.Summary());
+                    if (t?.Tour == null && t != null)
+                        Send(s, CustomMessageType.TableSummary, t.Summary());
                     else
                         Send(s, Err(Error.TableDoesntExist));
                     return;
                 case ClientMsgType.GetTournamentSummary:
-                    if (Tournaments.TryGetValue(m.IdTournament, out var tsum))
-                        Send(s, CustomMessageType.TournamentSummary, tsum.Summary(s.Account));
+                    if (mtt != null)
+                        Send(s, CustomMessageType.TournamentSummary, mtt.Summary(a));
                     else
                         Send(s, Err(Error.TournamentDoNotExist));
                     return;
             }
-
-            var a = s.Account;
             if (a == null)
             {
                 Send(s, Err(Error.NotConnected));
                 return;
             }
-            Tables.TryGetValue(m.IdTable, out var t);
-            Tournaments.TryGetValue(m.IdTournament, out var mtt);
+            if (Refused.TryGetValue(type, out var refusal))
+            {
+                Send(a, Err(refusal.Error, m.IdTable, refusal.Type, NoBilling));
+                return;
+            }
+            if (TableRequests.TryGetValue(type, out var request))
+            {
+                if (t == null)
+                    Send(a, Err(Error.TableDoesntExist));
+                else
+                    request(t, a, m);
+                return;
+            }
             switch (type)
             {
                 case ClientMsgType.Disconnect:
                     a.Session = null;
                     s.Account = null;
                     break;
-                case ClientMsgType.JoinTable:
-                case ClientMsgType.GetTableDetail:
-                    if (t == null)
-                        Send(a, Err(Error.TableDoesntExist));
-                    else
-                        t.Join(a, m.Str1);
-                    break;
                 case ClientMsgType.PrivateTablePassword:
-                    bool ok = t != null && t.Password != null && m.Str1 == t.Password;
+                    bool ok = t?.Password != null && m.Str1 == t.Password;
                     Send(a, new ServerMsg(ServerMsgType.PrivateTablePasswordResponse) { Value = ok ? 1 : 0, Value2 = m.IdTable, ErrorCode = ok ? Error.NoError : Error.PasswordMismatch });
                     if (ok)
                         t.Join(a, m.Str1);
                     break;
-                case ClientMsgType.LeaveTable:
-                    t?.Leave(a);
-                    break;
-                case ClientMsgType.TakeSeat:
-                case ClientMsgType.ChangeStatus:
-                case ClientMsgType.BuyChips:
-                case ClientMsgType.Bid:
-                case ClientMsgType.Muck:
-                case ClientMsgType.SetRunItTwice:
-                case ClientMsgType.Chat:
-                case ClientMsgType.TableSetWaiting:
-                case ClientMsgType.SetAutoReload:
-                    if (t == null)
-                        Send(a, Err(Error.TableDoesntExist));
-                    else
-                        TableRequest(a, t, type, m);
-                    break;
-                case ClientMsgType.PayBBOnNextHand:
-                case ClientMsgType.SitoutOnNextBb:
-                case ClientMsgType.SetMakeDeal:
-                case ClientMsgType.SetJumpToTable:
-                case ClientMsgType.PlayStatisticsReset:
-                    break; // accepted, no effect in the stand-in
                 case ClientMsgType.MTTView:
                 case ClientMsgType.MTTRegister:
                     if (mtt == null)
@@ -425,58 +408,6 @@ namespace PokerServer
                     a.AutoRebuy = m.Value > 0;
                     Send(a, new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = m.Value });
                     break;
-                case ClientMsgType.SetMTTAutoAddOn:
-                    Send(a, new ServerMsg(ServerMsgType.SetMTTAutoAddOnReponse) { Value = m.Value });
-                    break;
-                default:
-                    AccountRequest(a, type, m);
-                    break;
-            }
-        }
-
-        private void TableRequest(Account a, GameTable t, ClientMsgType type, ClientMsg m)
-        {
-            switch (type)
-            {
-                case ClientMsgType.TakeSeat:
-                    t.TakeSeat(a, (int)m.Value2);
-                    break;
-                case ClientMsgType.ChangeStatus:
-                    t.ChangeStatus(a, (PlayerStatus)m.Value2);
-                    break;
-                case ClientMsgType.BuyChips:
-                    if (t.Tour != null)
-                        t.Tour.Rebuy(a, m.Value2);
-                    else
-                        t.BuyChips(a, m.Value2);
-                    break;
-                case ClientMsgType.Bid:
-                    t.Bid(a, m.HandNumber, m.Value2);
-                    break;
-                case ClientMsgType.Muck:
-                    if (m.Value2 == 1)
-                        t.ShowCards(a, m.HandNumber);
-                    break;
-                case ClientMsgType.SetRunItTwice:
-                    t.SetRunItTwice(a, m.Value == 1);
-                    break;
-                case ClientMsgType.Chat:
-                    t.Chat(a, m.Str1);
-                    break;
-                case ClientMsgType.TableSetWaiting:
-                    t.SetWaiting(a, m.Value2 == 1);
-                    break;
-                case ClientMsgType.SetAutoReload:
-                    t.SetAutoReload(a, (AutoRebuyTrigger)m.Value2, (AutoRebuyAddChipsTo)m.Value3);
-                    break;
-            }
-        }
-
-        private void AccountRequest(Account a, ClientMsgType type, ClientMsg m)
-        {
-            const string noBilling = "Billing is not part of the stand-in server.";
-            switch (type)
-            {
                 case ClientMsgType.RequestPlayMoney:
                     Credit(a, Currency.PlayMoney, PlayMoneyGiven, TransactionLineType.Deposit);
                     SendBalance(a, Currency.PlayMoney);
@@ -493,50 +424,19 @@ namespace PokerServer
                     Send(a, CustomMessageType.GiftUnlocked, gift);
                     SendBalance(a, gift.Currency);
                     break;
-                case ClientMsgType.DepositInitiate:
-                case ClientMsgType.DepositNetTeller:
-                    Send(a, Response(ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted, noBilling));
-                    break;
-                case ClientMsgType.WithdrawalRequest:
-                    Send(a, Response(ServerMsgType.RequestWithdrawalResponse, Error.InvalidParameters, noBilling));
-                    break;
-                case ClientMsgType.WithdrawalCancel:
-                    Send(a, Err(Error.NotFound));
-                    break;
-                case ClientMsgType.TDSTransferPreview:
-                    Send(a, Response(ServerMsgType.TDSTransferPreviewResponse, Error.InvalidParameters, noBilling));
-                    break;
-                case ClientMsgType.TDSTransfer:
-                    Send(a, Response(ServerMsgType.TDSTransferResponse, Error.InvalidParameters, noBilling));
-                    break;
-                case ClientMsgType.TransferMoney:
-                    Send(a, Response(ServerMsgType.TransferMoneyResponse, Error.TransferP2PDisabled));
-                    break;
-                case ClientMsgType.CheckPromoCode:
-                    Send(a, Response(ServerMsgType.CheckPromoCodeResponse, Error.NotFound));
-                    break;
                 case ClientMsgType.RequestTransactionHistory:
-                    Send(a, CustomMessageType.TransactionsHistory, a.Ledger
-                        .Where(l => m.Currency == Currency.All || l.Currency == m.Currency).OrderByDescending(l => l.Date).ToList());
+                    Send(a, CustomMessageType.TransactionsHistory, a.Ledger.Where(l => m.Currency == Currency.All || l.Currency == m.Currency).OrderByDescending(l => l.Date).ToList());
                     break;
                 case ClientMsgType.RequestPhoneCode:
                     a.PhoneCode = Rnd.Next(100000, 1000000).ToString();
                     Console.WriteLine($"Phone verification code for {a.Username}: {a.PhoneCode}");
-                    Send(a, Response(ServerMsgType.RequestPhoneCodeResponse));
+                    Send(a, Err(Error.NoError, 0, ServerMsgType.RequestPhoneCodeResponse));
                     break;
                 case ClientMsgType.SubmitPhoneCode:
                     bool right = a.PhoneCode != null && m.Str1?.Trim() == a.PhoneCode;
-                    a.PhoneVerified |= right;
-                    var reply = Response(ServerMsgType.SubmitPhoneCodeResponse, right ? Error.NoError : Error.InvalidParameters);
+                    var reply = Err(right ? Error.NoError : Error.InvalidParameters, 0, ServerMsgType.SubmitPhoneCodeResponse);
                     reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
                     Send(a, reply);
-                    break;
-                case ClientMsgType.AccountChangePassword:
-                    var e = m.Str2 != a.Password ? Error.ChangePasswordWrongOldPassword
-                        : string.IsNullOrEmpty(m.Str1) || m.Str1.Length < 4 ? Error.PasswordTooShort : Error.NoError;
-                    if (e == Error.NoError)
-                        a.Password = m.Str1;
-                    Send(a, Response(ServerMsgType.AccountPasswordChangeResponse, e));
                     break;
                 case ClientMsgType.HandReplay:
                 case ClientMsgType.HandReplay2:
@@ -548,6 +448,7 @@ namespace PokerServer
                     Send(a, CustomMessageType.HandReplayData, data);
                     break;
                 case ClientMsgType.HandHistory:
+                    // The player's hands at the table of that hand, the 20 nearest, newest first.
                     int table = _hands.TryGetValue(m.Value, out var near) ? near.IdTable : a.Hands.LastOrDefault().Table;
                     Send(a, CustomMessageType.HandHistory, new HandHistory
                     {
@@ -562,8 +463,7 @@ namespace PokerServer
                     if (found.Online)
                     {
                         found.Tables = Tables.Values.Where(x => x.Tour == null && x.FindSeat(p) != null).Select(x => x.Summary()).ToList();
-                        found.Tournaments = Tournaments.Values.Where(x => x.Players.Contains(p) && x.S.Status2 != TournamentStatus2.Completed)
-                            .Select(x => x.Summary(a)).ToList();
+                        found.Tournaments = Tournaments.Values.Where(x => x.Players.Contains(p) && x.S.Status2 != TournamentStatus2.Completed).Select(x => x.Summary(a)).ToList();
                     }
                     Send(a, CustomMessageType.FindPlayerResult, found);
                     break;
@@ -574,26 +474,23 @@ namespace PokerServer
                         a.Preference.PlayerNotes[(int)m.Value] = m.Str1;
                     Send(a, CustomMessageType.MemberPreference, a.Preference);
                     break;
-                case ClientMsgType.SetAutoMuck:
-                    a.Preference.AutoMuck = m.Value == 1;
-                    Send(a, CustomMessageType.MemberPreference, a.Preference);
-                    break;
                 case ClientMsgType.LogError:
                     Console.WriteLine($"client log from {a.Username}: {m.Str1}");
                     break;
-                case ClientMsgType.TipUpgrade:
-                case ClientMsgType.TipChange:
-                    Send(a, Err(Error.TipRejected, m.IdTable));
-                    break;
+                case ClientMsgType.SetAutoReload:
+                case ClientMsgType.PayBBOnNextHand:
+                case ClientMsgType.SitoutOnNextBb:
+                case ClientMsgType.SetMakeDeal:
+                case ClientMsgType.SetMTTAutoAddOn:
+                case ClientMsgType.PlayStatisticsReset:
+                    break; // accepted, no effect in the stand-in
                 default:
                     Console.WriteLine($"not answered: {type} from {a.Username}");
                     break;
             }
         }
 
-        #endregion
-
-        #region Accounts
+        // Accounts
 
         private Account FindAccount(string nameOrEmail, bool email = true) =>
             _accounts.FirstOrDefault(x => string.Equals(x.Username, nameOrEmail, StringComparison.OrdinalIgnoreCase)
@@ -604,13 +501,14 @@ namespace PokerServer
             var a = new Account
             {
                 Id = _accounts.Count + 1, Username = p.Username.Trim(), Password = p.Password ?? "", Email = p.Email,
-                Gender = p.Gender, AgeGroup = p.AgeGroup, Avatar = p.Avatar, ReferalCode = p.ReferalCode,
+                Gender = p.Gender, AgeGroup = p.AgeGroup, Avatar = p.Avatar,
             };
             _accounts.Add(a);
             Credit(a, Currency.PlayMoney, PlayMoneyStart, TransactionLineType.GiftSignupBonus);
             return a;
         }
 
+        /// <summary>A MemberProfile sent with Type = MemberProfile (the bots): AccountCreateResponse.</summary>
         private void CreateAccount(Session s, MemberProfile p)
         {
             var e = string.IsNullOrWhiteSpace(p?.Username) ? Error.UsernameTooShort
@@ -618,41 +516,39 @@ namespace PokerServer
                 : p.Email != null && FindAccount(p.Email) != null ? Error.CreateAccountEmailTaken : Error.NoError;
             if (e == Error.NoError)
                 Console.WriteLine($"account created: {NewAccount(p).Username}");
-            Send(s, Response(ServerMsgType.AccountCreateResponse, e));
+            Send(s, Err(e, 0, ServerMsgType.AccountCreateResponse));
         }
 
-        /// <summary>What the client needs before the login: the currencies and the settings.</summary>
+        /// <summary>What the client waits for once connected (ucConnecting): the currencies and the settings SettingsLocal.Hydrate reads.</summary>
         private void SendWelcome(Session s)
         {
             s.WelcomeSent = true;
             Send(s, CustomMessageType.CurrenciesInfo, new[] { CurrencyInfo.GetCurrencyInfo(Currency.PlayMoney), CurrencyInfo.GetCurrencyInfo(RealCurrency) });
-            int seconds = Options.ActionTimeoutMs / 1000;
+            var seconds = (Options.ActionTimeoutMs / 1000).ToString();
             Send(s, CustomMessageType.Settings, new Dictionary<string, string>
             {
-                ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}",
-                ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0",
-                ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
-                ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
+                ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}", ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
+                ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0", ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
                 ["Banner1"] = "", ["Banner2"] = "", ["AddText"] = "", ["AddLink"] = "", ["AddTextTournaments"] = "",
                 ["Welcome"] = "Welcome to the stand-in game server.",
                 // Card faces are looked up under this address; the stand-in serves no files there.
                 ["EmailTemplates"] = $"http://127.0.0.1:{_basePort}",
                 ["PopupTitle"] = "", ["PopupBannerUrl"] = "", ["PopupDescription"] = "", ["PopupIdTournament"] = "0", ["PopupExpiration"] = "0",
-                ["TimeToPlayNormal"] = seconds.ToString(), ["TimeToPlayFast"] = seconds.ToString(),
-                ["SpectroCoin"] = "0", ["TimeWaitWinnerOfPot"] = "4", ["TimeWaitMoveChipsToPot"] = "1", ["EmailMustBeVerified"] = "0",
-                ["Club"] = "", ["ClubDescription"] = "", ["LobbyClubLogo"] = "", ["TableClubLogo"] = "",
+                ["TimeToPlayNormal"] = seconds, ["TimeToPlayFast"] = seconds, ["TimeWaitWinnerOfPot"] = "4", ["TimeWaitMoveChipsToPot"] = "1",
+                ["SpectroCoin"] = "0", ["EmailMustBeVerified"] = "0", ["Club"] = "", ["ClubDescription"] = "", ["LobbyClubLogo"] = "", ["TableClubLogo"] = "",
             });
         }
 
+        /// <summary>Connect (Str1 = username or email, Str2 = password): ConnectResponse, then the profile, preferences, balances, gifts and tickets.</summary>
         private void Login(Session s, ClientMsg m)
         {
             var a = FindAccount(m.Str1?.Trim());
             var e = a == null ? Error.LoginUserNotFound : a.Password != m.Str2 ? Error.LoginWrongPassword : Error.NoError;
+            var response = Err(e, 0, ServerMsgType.ConnectResponse);
+            response.IdPlayer = a != null && e == Error.NoError ? a.Id : 0;
+            Send(s, response);
             if (e != Error.NoError)
-            {
-                Send(s, Response(ServerMsgType.ConnectResponse, e));
                 return;
-            }
             if (a.Session != null && a.Session != s)
             {
                 Send(a.Session, Err(Error.LoginConnectionFromAnotherDevice));
@@ -660,15 +556,9 @@ namespace PokerServer
             }
             a.Session = s;
             s.Account = a;
-            var ok = Response(ServerMsgType.ConnectResponse);
-            ok.IdPlayer = a.Id;
-            Send(s, ok);
             if (!s.WelcomeSent)
                 SendWelcome(s);
-            Send(s, CustomMessageType.MemberProfile, new MemberProfile
-            {
-                Id = a.Id, Username = a.Username, Email = a.Email, Gender = a.Gender, AgeGroup = a.AgeGroup, Avatar = a.Avatar,
-            });
+            Send(s, CustomMessageType.MemberProfile, new MemberProfile { Id = a.Id, Username = a.Username, Email = a.Email, Gender = a.Gender, AgeGroup = a.AgeGroup, Avatar = a.Avatar });
             Send(s, CustomMessageType.MemberPreference, a.Preference);
             SendBalance(a, Currency.PlayMoney);
             SendBalance(a, RealCurrency);
@@ -676,51 +566,55 @@ namespace PokerServer
             Send(s, CustomMessageType.Tickets, new List<TicketInfo>());
         }
 
-        /// <summary>PlayerBalance: Value = amount, Value2 = currency, Values[0] = account type.</summary>
+        private static ServerMsg Balance(Currency c, AccountType type, long amount) =>
+            new ServerMsg(ServerMsgType.PlayerBalance) { Value = amount, Value2 = (int)c, Values = new List<long> { (int)type } };
+
+        /// <summary>PlayerBalance: Value = amount, Value2 = currency, Values[0] = account type; no IdTable, so CPGE keeps it.</summary>
         internal void SendBalance(Account a, Currency c)
         {
-            long onTables = Tables.Values.Where(t => t.Tour == null && t.Currency == c).Select(t => t.FindSeat(a))
-                .Where(s => s != null).Sum(s => s.P.Money + s.P.MoneyBid);
-            ServerMsg Balance(AccountType type, long amount) =>
-                new ServerMsg(ServerMsgType.PlayerBalance) { Value = amount, Value2 = (int)c, Values = new List<long> { (int)type } };
+            long onTables = Tables.Values.Where(t => t.Tour == null && t.Currency == c).Select(t => t.FindSeat(a)).Where(s => s != null).Sum(s => s.P.Money + s.P.MoneyBid);
             Send(a, CustomMessageType.ServerMsg, new[]
             {
-                Balance(AccountType.CashAvailable, a.CashOf(c)), Balance(AccountType.CashOnTable, onTables),
-                Balance(AccountType.PointsToUnlock, a.PointsOf(c)),
+                Balance(c, AccountType.CashAvailable, a.CashOf(c)), Balance(c, AccountType.CashOnTable, onTables), Balance(c, AccountType.PointsToUnlock, a.PointsOf(c)),
             });
         }
 
+        /// <summary>Moves money on the account and writes it in the ledger the cashier history shows.</summary>
         internal void Credit(Account a, Currency c, long amount, TransactionLineType type)
         {
+            if (amount == 0)
+                return;
             a.Cash[c] = a.CashOf(c) + amount;
             a.Ledger.Add(new TransactionsHistory { Date = DateTime.UtcNow, Type = type, Currency = c, Amount = amount, Status = TransactionsHistoryStatus.Confirmed });
         }
 
+        /// <summary>A point per hand dealt at a ring table, in its currency, towards the gifts.</summary>
         internal void AddPoints(Account a, Currency c, long points)
         {
             a.Points[c] = a.PointsOf(c) + points;
-            Send(a, new ServerMsg(ServerMsgType.PlayerBalance) { Value = a.Points[c], Value2 = (int)c, Values = new List<long> { (int)AccountType.PointsToUnlock } });
+            Send(a, Balance(c, AccountType.PointsToUnlock, a.Points[c]));
         }
 
-        #endregion
-
-        #region Lobby, hands
+        // Lobby and hands
 
         private void AddTable(string name, Currency c, VariantType v, LimitType l, int seats, long blind, bool fast = false, string password = null)
         {
-            var t = new GameTable(this, _nextTableId++, name, c, v, l, seats, blind, fast, password);
+            var t = new GameTable(this, _nextTableId++, seats) { Name = name, Currency = c, Variant = v, Limit = l, Blind = blind, IsFast = fast, Password = password };
             Tables.Add(t.Id, t);
         }
 
         internal GameTable AddTournamentTable(Tournament mtt)
         {
             var s = mtt.S;
-            var t = new GameTable(this, _nextTableId++, s.Name, Currency.Tournament, s.Variant, s.Limit, s.TournamentNbSeatsPerTable, s.BlindStart, s.IsFast) { Tour = mtt };
+            var t = new GameTable(this, _nextTableId++, s.TournamentNbSeatsPerTable)
+            {
+                Name = s.Name, Currency = Currency.Tournament, Variant = s.Variant, Limit = s.Limit, Blind = s.BlindStart, IsFast = s.IsFast, Tour = mtt,
+            };
             Tables.Add(t.Id, t);
             return t;
         }
 
-        /// <summary>A fresh copy of a tournament's settings, open for registration.</summary>
+        /// <summary>A fresh copy of a tournament's settings, open for registration; the lobbies hear of it.</summary>
         internal void AddTournament(TournamentSummary template)
         {
             var s = Utility.Clone(template);
@@ -729,9 +623,9 @@ namespace PokerServer
             s.Status = TournamentStatus.RegistrationOpen;
             s.Status2 = TournamentStatus2.RegistrationOpen;
             s.Blind = s.BlindStart;
-            Tournaments.Add(s.Id, new Tournament(this, s, template));
-            foreach (var session in _sessions.Where(x => x.ListedTournaments.Count > 0))
-                Send(session, CustomMessageType.LiveLobbyTournament, Tournaments[s.Id].Live());
+            var x = Tournaments[s.Id] = new Tournament(this, s, template);
+            foreach (var session in _sessions.Where(y => y.ListedTournaments.Count > 0))
+                Send(session, CustomMessageType.LiveLobbyTournament, x.Live());
         }
 
         internal void RemoveTable(GameTable t)
@@ -757,18 +651,10 @@ namespace PokerServer
             }
         }
 
-        private static RefreshTableOption VariantFlag(VariantType v, bool hiLo)
-        {
-            switch (v)
-            {
-                case VariantType.Omaha: return hiLo ? RefreshTableOption.VariantOmahaHiLow : RefreshTableOption.VariantOmaha;
-                case VariantType.Omaha5: return hiLo ? RefreshTableOption.VariantOmaha5HiLow : RefreshTableOption.VariantOmaha5;
-                case VariantType.SevenStud: return RefreshTableOption.Variant7Stud;
-                case VariantType.TriOmaha: return RefreshTableOption.VariantTriOmaha;
-                case VariantType.MixTable: return RefreshTableOption.VariantMixTable;
-                default: return RefreshTableOption.VariantHoldem;
-            }
-        }
+        private static RefreshTableOption VariantFlag(VariantType v) =>
+            v == VariantType.Omaha ? RefreshTableOption.VariantOmaha : v == VariantType.Omaha5 ? RefreshTableOption.VariantOmaha5
+            : v == VariantType.SevenStud ? RefreshTableOption.Variant7Stud : v == VariantType.TriOmaha ? RefreshTableOption.VariantTriOmaha
+            : v == VariantType.MixTable ? RefreshTableOption.VariantMixTable : RefreshTableOption.VariantHoldem;
 
         private static RefreshTableOption LimitFlag(LimitType l) =>
             l == LimitType.PotLimit ? RefreshTableOption.LimitPot : l == LimitType.FixedLimit ? RefreshTableOption.LimitFixed : RefreshTableOption.LimitNo;
@@ -777,70 +663,55 @@ namespace PokerServer
         private static RefreshTableOption StakeFlag(long bb, Currency c)
         {
             var units = bb.RawNumberToDecimalForCurrency(c);
-            return units <= 0.1m ? RefreshTableOption.StakeMicro : units <= 1 ? RefreshTableOption.StakeLow
-                : units <= 10 ? RefreshTableOption.StakeMed : RefreshTableOption.StakeHigh;
+            return units <= 0.1m ? RefreshTableOption.StakeMicro : units <= 1 ? RefreshTableOption.StakeLow : units <= 10 ? RefreshTableOption.StakeMed : RefreshTableOption.StakeHigh;
         }
 
         /// <summary>A group of flags filters only when one of its flags is set.</summary>
         private static bool Match(RefreshTableOption f, RefreshTableOption group, RefreshTableOption value) => (f & group) == 0 || (f & value) != 0;
 
-        private static bool Match(ClientMsg m, Currency c, VariantType v, LimitType l, bool fast, int seats)
+        private static bool Match(ClientMsg m, Currency c, VariantType v, LimitType l, bool fast, int seats, bool full)
         {
             var f = (RefreshTableOption)m.Value2;
-            var want = (Currency)m.Value;
-            return (want == Currency.All || want == c)
-                && Match(f, RefreshTableOption.VariantAny, VariantFlag(v, false))
-                && Match(f, RefreshTableOption.LimitAny, LimitFlag(l))
-                && Match(f, RefreshTableOption.SpeedAny, fast ? RefreshTableOption.SpeedFast : RefreshTableOption.SpeedNormal)
-                && (m.Value3 == 0 || (m.Value3 & (1L << (seats - 2))) != 0);
+            return ((Currency)m.Value == Currency.All || (Currency)m.Value == c) && Match(f, RefreshTableOption.VariantAny, VariantFlag(v))
+                && Match(f, RefreshTableOption.LimitAny, LimitFlag(l)) && Match(f, RefreshTableOption.SpeedAny, fast ? RefreshTableOption.SpeedFast : RefreshTableOption.SpeedNormal)
+                && (m.Value3 == 0 || (m.Value3 & (1L << (seats - 2))) != 0) && !(full && f.HasFlag(RefreshTableOption.HideFull));
         }
 
-        /// <summary>GetTables: Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats.</summary>
+        /// <summary>GetTables (Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats): TableSummaries, and SitNGoSummaries or TournamentsSummaries.</summary>
         private void SendLists(Session s, ClientMsg m)
         {
             var f = (RefreshTableOption)m.Value2;
-            const RefreshTableOption types = RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament
-                | RefreshTableOption.TypePlayNow | RefreshTableOption.TypeSpinNGo;
-            bool all = (f & types) == 0;
+            bool all = (f & (RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament | RefreshTableOption.TypePlayNow | RefreshTableOption.TypeSpinNGo)) == 0;
             bool ring = all || f.HasFlag(RefreshTableOption.TypeRing);
             bool sng = all || f.HasFlag(RefreshTableOption.TypeSitnGo), mtt = all || f.HasFlag(RefreshTableOption.TypeTournament);
             if (ring || (!sng && !mtt))
             {
-                var list = !ring ? new List<GameTable>() : Tables.Values.Where(t => t.Tour == null
-                    && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length)
-                    && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency))
-                    && !(f.HasFlag(RefreshTableOption.HideFull) && t.SeatedCount == t.Seats.Length)
-                    && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
+                var list = Tables.Values.Where(t => ring && t.Tour == null && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length, t.SeatedCount == t.Seats.Length)
+                    && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency)) && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
                     && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip)).ToList();
                 s.ListedTables = new HashSet<int>(list.Select(t => t.Id));
                 Send(s, CustomMessageType.TableSummaries, list.Select(t => t.Summary()).ToList());
             }
             if (sng || mtt)
             {
-                var list = Tournaments.Values.Where(x => x.S.Status2 != TournamentStatus2.Completed
-                    && ((sng && x.S.Type == TableType.SitnGo) || (mtt && x.S.Type == TableType.Tournament))
-                    && Match(m, x.S.Currency, x.S.Variant, x.S.Limit, x.S.IsFast, x.S.TournamentNbSeatsPerTable)
-                    && !(f.HasFlag(RefreshTableOption.HideFull) && x.Players.Count >= x.S.MaxPlayers)
+                // The client keeps one list of both kinds: both asked for together come as TournamentsSummaries.
+                var list = Tournaments.Values.Where(x => x.S.Status2 != TournamentStatus2.Completed && ((sng && x.S.Type == TableType.SitnGo) || (mtt && x.S.Type == TableType.Tournament))
+                    && Match(m, x.S.Currency, x.S.Variant, x.S.Limit, x.S.IsFast, x.S.TournamentNbSeatsPerTable, x.Players.Count >= x.S.MaxPlayers)
                     && !(f.HasFlag(RefreshTableOption.FreerollOnly) && !x.S.Freeroll)).ToList();
                 s.ListedTournaments = new HashSet<int>(list.Select(x => x.S.Id));
-                Send(s, sng && !mtt ? CustomMessageType.SitNGoSummaries : CustomMessageType.TournamentsSummaries,
-                    list.Select(x => x.Summary(s.Account)).ToList());
+                Send(s, sng && !mtt ? CustomMessageType.SitNGoSummaries : CustomMessageType.TournamentsSummaries, list.Select(x => x.Summary(s.Account)).ToList());
             }
         }
 
-        /// <summary>Live lobby update to the sessions that listed the table.</summary>
+        /// <summary>LiveLobbyRing to the sessions whose last list held the table.</summary>
         internal void TableChanged(GameTable t)
         {
-            var sum = t.Summary();
-            var live = new LiveLobbyRing
-            {
-                IdTable = t.Id, NbPlayers = sum.PlayerCount, WaitingList = sum.WaitingList,
-                AveragePot = sum.AveragePot, HandPerHour = sum.HandPerHour, PlayerFlop = sum.PlayerFlop,
-            };
+            var live = new LiveLobbyRing { IdTable = t.Id, NbPlayers = t.SeatedCount, WaitingList = t.Waiting.Count };
             foreach (var s in _sessions.Where(x => x.ListedTables.Contains(t.Id)))
                 Send(s, CustomMessageType.LiveLobbyRing, live);
         }
 
+        /// <summary>TournamentInformation to the players and viewers, LiveLobbyTournament to them and to the lobbies listing it.</summary>
         internal void TournamentChanged(Tournament x)
         {
             var info = x.Info();
@@ -850,7 +721,5 @@ namespace PokerServer
             foreach (var s in _sessions.Where(s => s.ListedTournaments.Contains(x.S.Id) || (s.Account != null && (x.Players.Contains(s.Account) || x.Viewers.Contains(s.Account)))))
                 Send(s, CustomMessageType.LiveLobbyTournament, live);
         }
-
-        #endregion
     }
 }

@@ -7,20 +7,14 @@ using PokerGameServer.Models;
 
 namespace PokerServer
 {
-    /// <summary>
-    /// Runs one delayed action at a time under the server lock; a new Run or a Cancel drops the
-    /// pending one.
-    /// </summary>
+    /// <summary>One delayed action at a time, run under the server lock; Run or Cancel drops the pending one.</summary>
     internal class Scheduler
     {
         private readonly object _lock;
         private Timer _timer;
         private int _gen;
 
-        public Scheduler(object serverLock)
-        {
-            _lock = serverLock;
-        }
+        public Scheduler(object serverLock) => _lock = serverLock;
 
         public void Run(int ms, Action action)
         {
@@ -30,17 +24,8 @@ namespace PokerServer
             {
                 lock (_lock)
                 {
-                    if (gen != _gen)
-                        return;
-                    _gen++;
-                    try
-                    {
-                        action();
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.WriteLine("timer error: " + ex);
-                    }
+                    if (gen == _gen)
+                        GameServer.Safely(action);
                 }
             }, null, Math.Max(0, ms), Timeout.Infinite);
         }
@@ -49,13 +34,10 @@ namespace PokerServer
         {
             _gen++;
             _timer?.Dispose();
-            _timer = null;
         }
     }
 
-    /// <summary>
-    /// A seat: the Player the clients see plus what only the server knows (cards, hand state).
-    /// </summary>
+    /// <summary>A seat: the Player the clients see, plus the cards and hand state only the server knows.</summary>
     internal class Seat
     {
         public Account A;
@@ -64,64 +46,51 @@ namespace PokerServer
         public readonly List<bool> Up = new List<bool>();
         public bool InHand, Acted, Revealed, LeaveAfterHand;
         public long StartStack;
-        public AutoRebuyTrigger ReloadTrigger;
-        public AutoRebuyAddChipsTo ReloadTo;
 
         public bool Live => InHand && !P.HasFold;
         public bool CanBet => Live && P.Money > 0;
     }
 
     /// <summary>
-    /// A table and its hands. Amounts a player puts in during a street are P.MoneyBid (the total
-    /// for the street, as the client sends and reads them), earlier streets P.MoneyBidTotal.
+    /// A table and its hands. What a player puts in during a street is P.MoneyBid (the street total,
+    /// as the client sends and reads bids), what he put in on earlier streets P.MoneyBidTotal.
     /// </summary>
     internal class GameTable
     {
         public const int TakeSeatMin = 20, TakeSeatMax = 100, TakeSeatDefault = 50;
 
         private readonly GameServer _srv;
+        private readonly Scheduler _timer;
         public readonly int Id;
-        public readonly string Name, Password;
-        public readonly Currency Currency;
-        public readonly VariantType Variant;
-        public readonly LimitType Limit;
-        public readonly bool IsFast;
-        public long Blind;
         public readonly Seat[] Seats;
+        public string Name, Password;
+        public Currency Currency;
+        public VariantType Variant;
+        public LimitType Limit;
+        public bool IsFast, Closed;
+        public long Blind;
         public Tournament Tour;
-        public bool Closed;
         public readonly HashSet<Account> Watchers = new HashSet<Account>();
         public readonly List<Account> Waiting = new List<Account>();
 
         public long HandNumber;
         public GameStatus Status = GameStatus.WaitingPlayers;
-        /// <summary>From the hand start to the end of the pause after its result.</summary>
+        /// <summary>From the hand start to the end of the pause after its result (_over).</summary>
         public bool InHand;
-        private bool _over;
+        private bool _over, _startPending;
         private List<Seat> _hand = new List<Seat>();
         private readonly List<Card> _board = new List<Card>();
         private List<(long Amount, List<Seat> Eligible)> _pots = new List<(long, List<Seat>)>();
         private Stack<Card> _deck;
-        private int _dealer = -1, _turn = -1, _raises, _sawFlop;
+        private int _dealer = -1, _turn = -1, _raises;
         private long _highest, _lastRaise;
         private HandRecord _record;
-        private readonly Scheduler _timer;
-        private bool _startPending;
-        private readonly Queue<(DateTime Time, long Pot, int Players, int SawFlop)> _stats = new Queue<(DateTime, long, int, int)>();
 
-        public GameTable(GameServer srv, int id, string name, Currency currency, VariantType variant, LimitType limit,
-            int seats, long blind, bool fast = false, string password = null)
+        public GameTable(GameServer srv, int id, int seats)
         {
             _srv = srv;
             Id = id;
-            Name = name;
-            Currency = currency;
-            Variant = variant;
-            Limit = limit;
             Seats = new Seat[seats];
-            Blind = blind;
-            IsFast = fast;
-            Password = password;
             _timer = new Scheduler(srv.Lock);
         }
 
@@ -129,103 +98,90 @@ namespace PokerServer
         public int SeatedCount => Seats.Count(s => s != null);
         public Seat FindSeat(Account a) => Seats.FirstOrDefault(s => s != null && s.A == a);
         private IEnumerable<Seat> ReadyToPlay => Seats.Where(s => s != null && s.P.Status == PlayerStatus.Ready && s.P.Money > 0);
-
-        /// <summary>Hand players in seat order, starting at seat index start (wrapping round).</summary>
-        private IEnumerable<Seat> From(int start) => _hand.OrderBy(s => (s.P.Rank - start % Seats.Length + Seats.Length * 2) % Seats.Length);
+        private int Distance(int from, int rank) => ((rank - from) % Seats.Length + Seats.Length) % Seats.Length;
+        /// <summary>The hand's players in seat order from seat index start, wrapping round.</summary>
+        private IEnumerable<Seat> From(int start) => _hand.OrderBy(s => Distance(start, s.P.Rank));
 
         public void Stop() => _timer.Cancel();
 
-        #region Messages
+        // Messages
 
         private ServerMsg Stamp(ServerMsg m)
         {
             m.IdTable = Id;
-            if (Tour != null)
-                m.IdTournament = Tour.S.Id;
+            m.IdTournament = Tour?.S.Id ?? 0;
             return m;
         }
 
-        /// <summary>To everyone at the table (watchers include the seated); recorded for the replay.</summary>
-        public void Broadcast(ServerMsg m, bool record = true)
+        /// <summary>To everyone watching (the seated included), and into the replay of the hand.</summary>
+        public void Broadcast(ServerMsg m, bool record = true, Account except = null)
         {
             var frame = GameServer.Frame(CustomMessageType.ServerMsg, new[] { Stamp(m) });
-            foreach (var w in Watchers)
+            foreach (var w in Watchers.Where(w => w != except))
                 w.Session?.SendText(frame);
             if (record)
                 _record?.Events.Add(m);
         }
 
+        /// <summary>Broadcast that also reaches a player who does not watch the table.</summary>
+        private void Tell(Account a, ServerMsg m)
+        {
+            Broadcast(m, false);
+            if (!Watchers.Contains(a))
+                SendTo(a, m);
+        }
+
         public void SendTo(Account a, ServerMsg m) => _srv.Send(a, Stamp(m));
 
-        private ServerMsg Msg(ServerMsgType type, Seat s, long value = 0, long value2 = 0) =>
-            new ServerMsg(type, s?.A.Id ?? 0, value, value2);
+        private static ServerMsg Msg(ServerMsgType type, Seat s, long value = 0, long value2 = 0) => new ServerMsg(type, s.A.Id, value, value2);
+
+        private bool Refuse(Account a, Error e)
+        {
+            if (e != Error.NoError)
+                SendTo(a, GameServer.Err(e, Id));
+            return e != Error.NoError;
+        }
 
         private Card Hidden() => new Card { IsHidden = true, HandNumber = HandNumber };
 
-        /// <summary>The player as viewer sees him: others' face-down cards hidden until shown.</summary>
+        /// <summary>The player as viewer sees him: the face-down cards of others hidden until shown.</summary>
         public Player View(Seat s, Account viewer)
         {
             var p = s.P;
-            var v = new Player
+            return new Player
             {
                 Id = p.Id, Name = p.Name, Rank = p.Rank, Avatar = p.Avatar, Money = p.Money, MoneyBid = p.MoneyBid,
                 MoneyBidTotal = p.MoneyBidTotal, HasFold = p.HasFold, Status = p.Status, IsDealer = p.IsDealer,
                 IsBigBlind = p.IsBigBlind, RunItTwice = p.RunItTwice, NbRebuy = p.NbRebuy,
+                Cards = s.Live && s.Cards.Count > 0 ? s.Cards.Select((c, i) => viewer == s.A || s.Revealed || s.Up[i] ? c : Hidden()).ToList() : null,
             };
-            if (s.Live && s.Cards.Count > 0)
-                v.Cards = s.Cards.Select((c, i) => viewer == s.A || s.Revealed || s.Up[i] ? c : Hidden()).ToList();
-            return v;
         }
 
-        public TableInfo Snapshot(Account viewer)
+        public void SendInfo(Account viewer)
         {
             var turn = _turn >= 0 ? Seats[_turn] : null;
-            var info = new TableInfo
+            var o = turn != null ? Options(turn) : default;
+            SendTo(viewer, new ServerMsg(ServerMsgType.Info)
             {
-                Id = Id,
-                HandNumber = HandNumber,
-                Status = Status,
-                Players = Seats.Select(s => s == null ? null : View(s, viewer)).ToList(),
-                PublicCards = _board.ToList(),
-                PotsDetails = PotDetails(),
-                CurrentPlayerTurn = turn?.A.Id ?? (InHand ? -1 : 0),
-                IdPlayersWaiting = Waiting.Select(a => a.Id).ToList(),
-            };
-            if (turn != null)
-            {
-                var o = Options(turn);
-                info.MinimunBid = o.Call;
-                info.MinimunRaise = o.MinRaise;
-                info.MaximumBid = o.Max;
-                info.PotBet = o.PotBet;
-                info.HighestBet = _highest;
-            }
-            return info;
+                Info = new TableInfo
+                {
+                    Id = Id, HandNumber = HandNumber, Status = Status, PublicCards = _board.ToList(), PotsDetails = PotDetails(),
+                    Players = Seats.Select(s => s == null ? null : View(s, viewer)).ToList(),
+                    CurrentPlayerTurn = turn?.A.Id ?? (InHand ? -1 : 0), IdPlayersWaiting = Waiting.Select(a => a.Id).ToList(),
+                    MinimunBid = o.Call, MinimunRaise = o.MinRaise, MaximumBid = o.Max, PotBet = o.PotBet, HighestBet = turn != null ? _highest : 0,
+                },
+            });
         }
 
-        public void SendInfo(Account a) => SendTo(a, new ServerMsg(ServerMsgType.Info) { Info = Snapshot(a) });
-
-        public TableSummary Summary()
+        public TableSummary Summary() => new TableSummary
         {
-            var stats = _stats.ToList();
-            return new TableSummary
-            {
-                Id = Id, Name = Name, Type = TableType.Ring, Currency = Currency, Variant = Variant, Limit = Limit,
-                IsFast = IsFast, Blind = Blind, MaxPlayers = Seats.Length, PlayerCount = SeatedCount,
-                TakeSeatMin = TakeSeatMin, TakeSeatMax = TakeSeatMax, TakeSeatDefault = TakeSeatDefault,
-                Started = InHand, WaitingList = Waiting.Count,
-                WaitingListName = Waiting.Count > 0 ? Waiting.Select(a => a.Username).ToList() : null,
-                AveragePot = stats.Count > 0 ? (long)stats.Average(x => x.Pot) : 0,
-                HandPerHour = stats.Count(x => x.Time > DateTime.UtcNow.AddHours(-1)),
-                PlayerFlop = stats.Sum(x => x.Players) > 0 ? 100 * stats.Sum(x => x.SawFlop) / stats.Sum(x => x.Players) : 0,
-            };
-        }
+            Id = Id, Name = Name, Type = TableType.Ring, Currency = Currency, Variant = Variant, Limit = Limit, IsFast = IsFast,
+            Blind = Blind, MaxPlayers = Seats.Length, PlayerCount = SeatedCount, Started = InHand,
+            TakeSeatMin = TakeSeatMin, TakeSeatMax = TakeSeatMax, TakeSeatDefault = TakeSeatDefault,
+            WaitingList = Waiting.Count, WaitingListName = Waiting.Count > 0 ? Waiting.Select(a => a.Username).ToList() : null,
+        };
 
-        private ServerMsg Err(Error e) => GameServer.Err(e, Id);
-
-        #endregion
-
-        #region Requests
+        // Requests
 
         /// <summary>JoinTable: watch the table; the private table wants its password once.</summary>
         public void Join(Account a, string password)
@@ -251,18 +207,9 @@ namespace PokerServer
             Watchers.Remove(a);
         }
 
+        /// <summary>TakeSeat: Value2 = the seat index, a negative one takes the first free seat.</summary>
         public void TakeSeat(Account a, int seat)
         {
-            if (Tour != null || Closed)
-            {
-                SendTo(a, Err(Error.TakeSeatNotAvailable));
-                return;
-            }
-            if (FindSeat(a) != null)
-            {
-                SendTo(a, Err(Error.JoinTableRejectedAlreadySit));
-                return;
-            }
             if (Password != null && !a.UnlockedTables.Contains(Id))
             {
                 Join(a, null);
@@ -270,20 +217,12 @@ namespace PokerServer
             }
             if (seat < 0)
                 seat = Array.FindIndex(Seats, x => x == null);
-            if (seat < 0 || seat >= Seats.Length)
-            {
-                SendTo(a, Err(seat < 0 ? Error.TakeSeatNotAvailable : Error.TakeSeatInvalidPosition));
+            if (Refuse(a, Tour != null || Closed || seat < 0 ? Error.TakeSeatNotAvailable : FindSeat(a) != null ? Error.JoinTableRejectedAlreadySit
+                    : seat >= Seats.Length ? Error.TakeSeatInvalidPosition : Seats[seat] != null ? Error.TakeSeatAlreadyTaken : Error.NoError))
                 return;
-            }
-            if (Seats[seat] != null)
-            {
-                SendTo(a, Err(Error.TakeSeatAlreadyTaken));
-                return;
-            }
             if (Watchers.Add(a))
                 SendInfo(a);
-            var s = new Seat { A = a, P = new Player { Id = a.Id, Name = a.Username, Rank = (byte)seat, Avatar = a.Avatar, Status = PlayerStatus.Ready } };
-            Seats[seat] = s;
+            var s = Seats[seat] = new Seat { A = a, P = new Player { Id = a.Id, Name = a.Username, Rank = (byte)seat, Avatar = a.Avatar, Status = PlayerStatus.Ready } };
             SetWaiting(a, false);
             Broadcast(new ServerMsg(ServerMsgType.PlayerTakeSeat) { IdPlayer = a.Id, Value = seat, PlayerData = View(s, null) }, false);
             AskBuyIn(s);
@@ -291,87 +230,49 @@ namespace PokerServer
         }
 
         /// <summary>Only the player is asked: the others would see a pause waiting on him.</summary>
-        private void AskBuyIn(Seat s) =>
-            SendTo(s.A, new ServerMsg(ServerMsgType.AskPlayerRebuy) { Values = new List<long> { s.A.Id }, Value2 = 60 });
+        private void AskBuyIn(Seat s) => SendTo(s.A, new ServerMsg(ServerMsgType.AskPlayerRebuy) { Values = new List<long> { s.A.Id }, Value2 = 60 });
 
-        /// <summary>BuyChips at a ring table: amount is added to the stack; 0 or -1 means no.</summary>
+        /// <summary>BuyChips at a ring table: Value2 is added to the stack; 0 or -1 means no (and leaves an empty seat).</summary>
         public void BuyChips(Account a, long amount)
         {
-            var s = FindSeat(a);
-            if (s == null)
+            if (Tour != null)
             {
-                SendTo(a, Err(Error.InvalidParameters));
+                Tour.Rebuy(a, amount);
                 return;
             }
-            if (amount <= 0)
+            var s = FindSeat(a);
+            if (s != null && amount <= 0)
             {
                 if (s.P.Money == 0)
                     StandUp(s);
                 return;
             }
-            if (InHand && s.InHand)
-            {
-                SendTo(a, Err(Error.BuyChipsWhilePlaying));
+            long total = (s?.P.Money ?? 0) + amount;
+            if (Refuse(a, s == null ? Error.InvalidParameters : InHand && s.InHand ? Error.BuyChipsWhilePlaying
+                    : total < TakeSeatMin * BB ? Error.BuyChipsUnderMinimumBuyIn : total > TakeSeatMax * BB ? Error.BuyChipsOverMaximumBuyIn
+                    : amount > a.CashOf(Currency) ? Error.BuyChipsInsuficientFunds : Error.NoError))
                 return;
-            }
-            long total = s.P.Money + amount;
-            var e = total < TakeSeatMin * BB ? Error.BuyChipsUnderMinimumBuyIn
-                : total > TakeSeatMax * BB ? Error.BuyChipsOverMaximumBuyIn
-                : amount > a.CashOf(Currency) ? Error.BuyChipsInsuficientFunds : Error.NoError;
-            if (e != Error.NoError)
-            {
-                SendTo(a, Err(e));
-                return;
-            }
-            AddChips(s, amount, TransactionLineType.BuyChips);
+            _srv.Credit(a, Currency, -amount, TransactionLineType.BuyChips);
+            s.P.Money = total;
+            Broadcast(Msg(ServerMsgType.PlayerBuyChips, s, total), false);
+            _srv.SendBalance(a, Currency);
             TryStart();
         }
 
-        private void AddChips(Seat s, long amount, TransactionLineType type)
-        {
-            _srv.Credit(s.A, Currency, -amount, type);
-            s.P.Money += amount;
-            Broadcast(Msg(ServerMsgType.PlayerBuyChips, s, s.P.Money), false);
-            _srv.SendBalance(s.A, Currency);
-        }
-
+        /// <summary>Status only decides who is dealt the next hand; tournament players stay dealt in until they bust.</summary>
         public void ChangeStatus(Account a, PlayerStatus status)
         {
             var s = FindSeat(a);
-            if (s == null)
+            if (s == null || (Tour != null && status != PlayerStatus.Ready))
                 return;
-            if (Tour != null)
+            if (status == PlayerStatus.LeaveSeat || (status == PlayerStatus.LeftNextHand && !(InHand && s.InHand)))
             {
-                // Tournament players stay dealt in until they bust; only "back" is taken.
-                if (status == PlayerStatus.Ready && s.P.Status != PlayerStatus.Ready)
-                    SetStatus(s, PlayerStatus.Ready);
+                StandUp(s);
                 return;
             }
-            switch (status)
-            {
-                case PlayerStatus.Ready:
-                    s.LeaveAfterHand = false;
-                    SetStatus(s, PlayerStatus.Ready);
-                    TryStart();
-                    break;
-                case PlayerStatus.Sitout:
-                case PlayerStatus.SitoutNextHand:
-                case PlayerStatus.Cashier:
-                    SetStatus(s, status == PlayerStatus.Cashier ? PlayerStatus.Sitout : status);
-                    break;
-                case PlayerStatus.LeftNextHand:
-                    if (InHand && s.InHand)
-                    {
-                        s.LeaveAfterHand = true;
-                        SetStatus(s, status);
-                    }
-                    else
-                        StandUp(s);
-                    break;
-                case PlayerStatus.LeaveSeat:
-                    StandUp(s);
-                    break;
-            }
+            s.LeaveAfterHand = status == PlayerStatus.LeftNextHand;
+            SetStatus(s, status == PlayerStatus.Cashier ? PlayerStatus.Sitout : status);
+            TryStart();
         }
 
         private void SetStatus(Seat s, PlayerStatus status)
@@ -380,26 +281,28 @@ namespace PokerServer
             Broadcast(Msg(ServerMsgType.PlayerStatus, s, (long)status), false);
         }
 
-        /// <summary>Leaves the seat: folds a live hand, gives the stack back to the balance.</summary>
+        /// <summary>Leaves the seat: folds a live hand, gives a ring stack back to the balance.</summary>
         public void StandUp(Seat s)
         {
             if (InHand && !_over && s.Live)
-                FoldNow(s);
+                Act(s, -1, null);
             if (Seats[s.P.Rank] != s)
                 return;
             Seats[s.P.Rank] = null;
-            var leave = Msg(ServerMsgType.PlayerLeave, s);
-            Broadcast(leave, false);
-            if (!Watchers.Contains(s.A))
-                SendTo(s.A, leave);
+            Tell(s.A, Msg(ServerMsgType.PlayerLeave, s));
             if (Tour == null)
             {
-                if (s.P.Money > 0)
-                    _srv.Credit(s.A, Currency, s.P.Money, TransactionLineType.SellChips);
+                _srv.Credit(s.A, Currency, s.P.Money, TransactionLineType.SellChips);
                 s.P.Money = 0;
                 _srv.SendBalance(s.A, Currency);
             }
-            CallWaiting();
+            if (Waiting.Count > 0)
+            {
+                // The first on the waiting list is told a seat is free (PlayerWaiting Value2 = 1).
+                var first = Waiting[0];
+                Waiting.RemoveAt(0);
+                SendWaiting(first, 0, 1);
+            }
             _srv.TableChanged(this);
         }
 
@@ -414,38 +317,24 @@ namespace PokerServer
             SendWaiting(a, on ? 1 : 0, 0);
         }
 
-        /// <summary>PlayerWaiting: Value 1 = added, 0 = removed; Value2 1 = a seat is free for him.</summary>
-        private void SendWaiting(Account a, long value, long value2)
+        /// <summary>PlayerWaiting: Value 1 = added, 0 = removed; Text = the names waiting.</summary>
+        private void SendWaiting(Account a, long value, long seatFree)
         {
-            var m = new ServerMsg(ServerMsgType.PlayerWaiting) { IdPlayer = a.Id, Value = value, Value2 = value2, Text = string.Join(",", Waiting.Select(w => w.Username)) };
-            Broadcast(m, false);
-            if (!Watchers.Contains(a))
-                SendTo(a, m);
+            Tell(a, new ServerMsg(ServerMsgType.PlayerWaiting) { IdPlayer = a.Id, Value = value, Value2 = seatFree, Text = string.Join(",", Waiting.Select(w => w.Username)) });
             _srv.TableChanged(this);
         }
 
-        private void CallWaiting()
-        {
-            if (Waiting.Count == 0 || SeatedCount >= Seats.Length)
-                return;
-            var first = Waiting[0];
-            Waiting.RemoveAt(0);
-            SendWaiting(first, 0, 1);
-        }
-
+        /// <summary>Chat from a seated player, to the table; PlayerData carries the name ucChatMsg shows.</summary>
         public void Chat(Account a, string text)
         {
             var s = FindSeat(a);
-            if (s == null || string.IsNullOrWhiteSpace(text))
-            {
-                SendTo(a, Err(Error.ChatRejected));
+            if (Refuse(a, s == null || string.IsNullOrWhiteSpace(text) ? Error.ChatRejected : Error.NoError))
                 return;
-            }
-            if (text.Length > 200)
-                text = text.Substring(0, 200);
+            text = text.Length > 200 ? text.Substring(0, 200) : text;
             Broadcast(new ServerMsg(ServerMsgType.Chat) { IdPlayer = a.Id, Text = text, PlayerData = new Player { Id = a.Id, Name = a.Username, Rank = s.P.Rank } }, false);
         }
 
+        /// <summary>Accepted and echoed; the stand-in deals the board once.</summary>
         public void SetRunItTwice(Account a, bool on)
         {
             var s = FindSeat(a);
@@ -455,21 +344,11 @@ namespace PokerServer
             Broadcast(Msg(ServerMsgType.PlayerSetRunItTwice, s, on ? 1 : 0), false);
         }
 
-        public void SetAutoReload(Account a, AutoRebuyTrigger trigger, AutoRebuyAddChipsTo to)
-        {
-            var s = FindSeat(a);
-            if (s != null)
-            {
-                s.ReloadTrigger = trigger;
-                s.ReloadTo = to;
-            }
-        }
-
         /// <summary>Muck with Value2 = 1 after the result: shows the player's cards.</summary>
-        public void ShowCards(Account a, long handNumber)
+        public void ShowCards(Account a, long handNumber, bool show)
         {
             var s = _hand.FirstOrDefault(x => x.A == a);
-            if (!_over || handNumber != HandNumber || s == null || s.Revealed || s.Cards.Count == 0)
+            if (!show || !_over || handNumber != HandNumber || s == null || s.Revealed || s.Cards.Count == 0)
                 return;
             s.Revealed = true;
             Broadcast(new ServerMsg(ServerMsgType.RevealCard) { IdPlayer = a.Id, Cards = s.Cards.ToList() }, false);
@@ -482,9 +361,7 @@ namespace PokerServer
                 Act(s, amount, null);
         }
 
-        #endregion
-
-        #region Hand
+        // The hand
 
         public void TryStart()
         {
@@ -511,11 +388,10 @@ namespace PokerServer
             foreach (var s in Seats.Where(x => x != null))
             {
                 s.InHand = players.Contains(s);
-                s.Acted = s.Revealed = false;
+                s.Acted = s.Revealed = s.P.HasFold = s.P.IsDealer = s.P.IsBigBlind = false;
                 s.Cards.Clear();
                 s.Up.Clear();
                 s.StartStack = s.P.Money;
-                s.P.HasFold = s.P.IsDealer = s.P.IsBigBlind = false;
                 s.P.MoneyBid = s.P.MoneyBidTotal = 0;
             }
             var dealer = From(_dealer + 1).First();
@@ -523,16 +399,14 @@ namespace PokerServer
             dealer.P.IsDealer = true;
             _board.Clear();
             _pots.Clear();
-            _sawFlop = 0;
-            _deck = new Stack<Card>(Enumerable.Range(2, 13).SelectMany(n => Enum.GetValues<CardSuit>().Select(u => new Card(n, u)))
+            _deck = new Stack<Card>(Enumerable.Range(2, 13).SelectMany(n => Enum.GetValues<CardSuit>().Select(u => new Card(n, u) { HandNumber = HandNumber }))
                 .OrderBy(_ => _srv.Rnd.Next()));
 
+            // The replay starts with what a spectator knew before the hand (WinTable.ReplayMoveToNextAction).
             _record = new HandRecord { HandNumber = HandNumber, IdTable = Id, Players = new HashSet<int>(players.Select(s => s.A.Id)) };
-            _record.Events.Add(Stamp(new ServerMsg(Tour != null ? ServerMsgType.InfoTournament : ServerMsgType.InfoTable)
-                { Text = Tour != null ? Tour.S.Name : Name, Value3 = (long)Variant }));
+            _record.Events.Add(Stamp(new ServerMsg(Tour != null ? ServerMsgType.InfoTournament : ServerMsgType.InfoTable) { Text = Tour?.S.Name ?? Name, Value3 = (long)Variant }));
             _record.Events.Add(Stamp(new ServerMsg(ServerMsgType.InfoCurrency) { Value = (long)Currency }));
-            foreach (var s in Seats.Where(x => x != null))
-                _record.Events.Add(Stamp(new ServerMsg(ServerMsgType.InfoPlayer) { IdPlayer = s.A.Id, PlayerData = View(s, null) }));
+            _record.Events.AddRange(Seats.Where(x => x != null).Select(s => Stamp(new ServerMsg(ServerMsgType.InfoPlayer) { IdPlayer = s.A.Id, PlayerData = View(s, null) })));
 
             Broadcast(new ServerMsg(ServerMsgType.HandStart) { Value = HandNumber, Value2 = players.Count, Values = new List<long> { dealer.A.Id, Seats.Length } });
             Broadcast(new ServerMsg(ServerMsgType.HandStartWithPlayers) { Values = players.Select(s => (long)s.A.Id).ToList() });
@@ -540,6 +414,7 @@ namespace PokerServer
             Broadcast(Msg(ServerMsgType.Dealer, dealer));
             Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)GameStatus.PreFlop });
 
+            // Heads-up the dealer posts the small blind and acts first before the flop.
             var order = From(_dealer + 1).ToList();
             var sb = players.Count == 2 ? dealer : order[0];
             var bb = players.Count == 2 ? order[0] : order[1];
@@ -550,13 +425,11 @@ namespace PokerServer
             _lastRaise = BB;
             _raises = 1;
 
+            // Seven stud: two cards down and one up; the others one card at a time round the table.
             int holeCards = Variant == VariantType.SevenStud ? 3 : VariantTypeUtil.NbCards(Variant);
             for (int i = 0; i < holeCards; i++)
-                foreach (var s in order)
-                    Deal(s, Variant == VariantType.SevenStud && i == 2);
-            foreach (var s in order)
-                SendTo(s.A, new ServerMsg(ServerMsgType.SendAllCardsToPlayer) { IdPlayer = s.A.Id, Cards = s.Cards.ToList() });
-
+                order.ForEach(s => Deal(s, Variant == VariantType.SevenStud && i == 2));
+            order.ForEach(s => SendTo(s.A, new ServerMsg(ServerMsgType.SendAllCardsToPlayer) { IdPlayer = s.A.Id, Cards = s.Cards.ToList() }));
             NextTurn(players.Count == 2 ? dealer.P.Rank : bb.P.Rank + 1);
         }
 
@@ -568,43 +441,37 @@ namespace PokerServer
             Broadcast(Msg(type, s, s.P.MoneyBid, s.P.Money));
         }
 
-        /// <summary>The owner gets the card, the others (and the replay) a hidden one unless face up.</summary>
+        /// <summary>SendCardHidden: the owner gets the card, the others (and the replay) a hidden one unless it is face up.</summary>
         private void Deal(Seat s, bool up)
         {
             var card = _deck.Pop();
-            card.HandNumber = HandNumber;
             s.Cards.Add(card);
             s.Up.Add(up);
             var seen = new ServerMsg(ServerMsgType.SendCardHidden) { IdPlayer = s.A.Id, Cards = new List<Card> { up ? card : Hidden() } };
-            var frame = GameServer.Frame(CustomMessageType.ServerMsg, new[] { Stamp(seen) });
-            foreach (var w in Watchers.Where(w => w != s.A))
-                w.Session?.SendText(frame);
-            _record.Events.Add(seen);
+            Broadcast(seen, true, s.A);
             SendTo(s.A, new ServerMsg(ServerMsgType.SendCardHidden) { IdPlayer = s.A.Id, Cards = new List<Card> { card } });
         }
 
         /// <summary>
-        /// Call = the street total that calls, MinRaise = the smallest total that raises (0 when no
-        /// raise is possible), Max = the largest total allowed (0 likewise), PotBet = a pot-sized raise.
+        /// Call = the street total that checks or calls; MinRaise = the smallest total that raises, Max =
+        /// the largest one (both 0 when no raise is possible); PotBet = a pot-sized raise.
         /// </summary>
         private (long Call, long MinRaise, long Max, long PotBet) Options(Seat s)
         {
             long bet = s.P.MoneyBid, all = bet + s.P.Money;
             long call = Math.Min(_highest, all);
             long potBet = Math.Min(all, _highest + _hand.Sum(x => x.P.MoneyBidTotal + x.P.MoneyBid) + (_highest - bet));
-            bool others = _hand.Any(x => x != s && x.CanBet);
-            if (!others || all <= _highest || (Limit == LimitType.FixedLimit && _raises >= 4))
+            if (!_hand.Any(x => x != s && x.CanBet) || all <= _highest || (Limit == LimitType.FixedLimit && _raises >= 4))
                 return (call, 0, 0, potBet);
-            long minRaise = _highest + (Limit == LimitType.FixedLimit ? BetSize() : Math.Max(_lastRaise, BB));
-            long max = Math.Min(all, Limit == LimitType.NoLimit ? all : Limit == LimitType.PotLimit ? potBet : minRaise);
-            return (call, Math.Min(minRaise, max), max, potBet);
+            // Fixed limit: one big blind a bet on the first two streets, two after.
+            long step = Limit != LimitType.FixedLimit ? Math.Max(_lastRaise, BB) : Status == GameStatus.PreFlop || Status == GameStatus.Flop ? BB : 2 * BB;
+            long max = Math.Min(all, Limit == LimitType.NoLimit ? all : Limit == LimitType.PotLimit ? potBet : _highest + step);
+            return (call, Math.Min(_highest + step, max), max, potBet);
         }
-
-        /// <summary>Fixed limit: one big blind on the first two streets, two after.</summary>
-        private long BetSize() => Status == GameStatus.PreFlop || Status == GameStatus.Flop ? BB : 2 * BB;
 
         private bool NeedsAction(Seat s) => s.CanBet && (s.P.MoneyBid < _highest || (!s.Acted && _hand.Count(x => x.CanBet) > 1));
 
+        /// <summary>PlayerTurnChange: Value/Value2/Value3 = Options, Values = stack, bet, seconds to act, pot bet, highest bet.</summary>
         private void NextTurn(int fromRank)
         {
             var s = From(fromRank).FirstOrDefault(NeedsAction);
@@ -615,29 +482,32 @@ namespace PokerServer
             }
             _turn = s.P.Rank;
             var o = Options(s);
-            int seconds = _srv.Options.ActionTimeoutMs / 1000;
             Broadcast(new ServerMsg(ServerMsgType.PlayerTurnChange)
             {
                 IdPlayer = s.A.Id, Value = o.Call, Value2 = o.MinRaise, Value3 = o.Max,
-                Values = new List<long> { s.P.Money, s.P.MoneyBid, seconds, o.PotBet, _highest },
+                Values = new List<long> { s.P.Money, s.P.MoneyBid, _srv.Options.ActionTimeoutMs / 1000, o.PotBet, _highest },
             });
-            _timer.Run(_srv.Options.ActionTimeoutMs, () => TimedOut(s));
+            _timer.Run(_srv.Options.ActionTimeoutMs, () =>
+            {
+                // Checks if it is free, folds otherwise; at a ring table the player then sits out.
+                Act(s, s.P.MoneyBid >= _highest ? s.P.MoneyBid : -1, "timeout");
+                if (Tour == null && Seats[s.P.Rank] == s)
+                    SetStatus(s, PlayerStatus.Sitout);
+            });
         }
 
-        private void TimedOut(Seat s)
-        {
-            if (!InHand || _over || _turn != s.P.Rank || Seats[s.P.Rank] != s)
-                return;
-            Act(s, s.P.MoneyBid >= _highest ? s.P.MoneyBid : -1, "timeout");
-            if (Tour == null && Seats[s.P.Rank] == s)
-                SetStatus(s, PlayerStatus.Sitout);
-        }
-
-        /// <summary>amount: -1 folds; below the minimum raise checks or calls; above, raises to it.</summary>
+        /// <summary>
+        /// Bid: -1 folds; an amount below the minimum raise checks or calls; above it raises to it (at
+        /// most Max). A fold out of turn comes from a player leaving his seat.
+        /// </summary>
         private void Act(Seat s, long amount, string text)
         {
-            _timer.Cancel();
-            _turn = -1;
+            bool turn = _turn == s.P.Rank;
+            if (turn)
+            {
+                _timer.Cancel();
+                _turn = -1;
+            }
             s.Acted = true;
             if (amount < 0)
             {
@@ -647,146 +517,95 @@ namespace PokerServer
             else
             {
                 var o = Options(s);
-                long bet = s.P.MoneyBid;
-                long target = Math.Max(bet, o.MinRaise > 0 && amount >= o.MinRaise ? Math.Min(amount, o.Max) : o.Call);
-                long add = target - bet;
+                long target = Math.Max(s.P.MoneyBid, o.MinRaise > 0 && amount >= o.MinRaise ? Math.Min(amount, o.Max) : o.Call);
+                long add = target - s.P.MoneyBid;
                 s.P.Money -= add;
                 s.P.MoneyBid = target;
-                var type = s.P.Money == 0 && add > 0 ? ServerMsgType.BidAllIn
-                    : add == 0 ? ServerMsgType.BidCheck
-                    : target <= _highest ? ServerMsgType.BidCall
-                    : _highest == 0 ? ServerMsgType.BidBet : ServerMsgType.BidRaise;
+                var type = s.P.Money == 0 && add > 0 ? ServerMsgType.BidAllIn : add == 0 ? ServerMsgType.BidCheck
+                    : target <= _highest ? ServerMsgType.BidCall : _highest == 0 ? ServerMsgType.BidBet : ServerMsgType.BidRaise;
                 if (target > _highest)
                 {
                     _lastRaise = Math.Max(_lastRaise, target - _highest);
                     _highest = target;
                     _raises++;
-                    foreach (var other in _hand.Where(x => x != s))
-                        other.Acted = false;
+                    _hand.Where(x => x != s).ToList().ForEach(x => x.Acted = false);
                 }
                 Broadcast(new ServerMsg(type) { IdPlayer = s.A.Id, Value = target, Value2 = s.P.Money, Text = text });
             }
             var live = _hand.Where(x => x.Live).ToList();
             if (live.Count == 1)
                 WinByFold(live[0]);
-            else
+            else if (turn)
                 NextTurn(s.P.Rank + 1);
         }
 
-        /// <summary>A fold out of turn (the player leaves the seat during the hand).</summary>
-        private void FoldNow(Seat s)
-        {
-            if (_turn == s.P.Rank)
-            {
-                Act(s, -1, null);
-                return;
-            }
-            s.P.HasFold = true;
-            Broadcast(new ServerMsg(ServerMsgType.Fold) { IdPlayer = s.A.Id });
-            var live = _hand.Where(x => x.Live).ToList();
-            if (live.Count == 1)
-            {
-                _timer.Cancel();
-                WinByFold(live[0]);
-            }
-        }
-
-        /// <summary>The part of the top bet nobody matched goes back to its owner.</summary>
-        private void ReturnUncalled()
-        {
-            var top = _hand.OrderByDescending(s => s.P.MoneyBid).First();
-            long second = _hand.Where(s => s != top).Max(s => s.P.MoneyBid);
-            if (top.P.MoneyBid <= second)
-                return;
-            long back = top.P.MoneyBid - second;
-            top.P.MoneyBid = second;
-            top.P.Money += back;
-            Broadcast(Msg(ServerMsgType.ReturnBackMoney, top, back, top.P.Money));
-        }
-
+        /// <summary>The part of the top bet nobody matched goes back (ReturnBackMoney), the bets to the pots (MoveToPot).</summary>
         private void GatherBets()
         {
-            ReturnUncalled();
+            var top = _hand.OrderByDescending(s => s.P.MoneyBid).First();
+            long back = top.P.MoneyBid - _hand.Where(s => s != top).Max(s => s.P.MoneyBid);
+            if (back > 0)
+            {
+                top.P.MoneyBid -= back;
+                top.P.Money += back;
+                Broadcast(Msg(ServerMsgType.ReturnBackMoney, top, back, top.P.Money));
+            }
             foreach (var s in _hand)
             {
                 s.P.MoneyBidTotal += s.P.MoneyBid;
                 s.P.MoneyBid = 0;
                 s.Acted = false;
             }
-            _pots = ComputePots();
-            Broadcast(new ServerMsg(ServerMsgType.MoveToPot) { Pots = PotDetails() });
-            _highest = 0;
-            _lastRaise = BB;
-            _raises = 0;
-        }
-
-        /// <summary>Main pot and side pots, one per all-in level of the players still in.</summary>
-        private List<(long Amount, List<Seat> Eligible)> ComputePots()
-        {
-            var pots = new List<(long Amount, List<Seat> Eligible)>();
+            // A main pot and a side pot per all-in level of the players still in.
+            _pots = new List<(long, List<Seat>)>();
             long prev = 0;
             foreach (var level in _hand.Where(s => s.Live).Select(s => s.P.MoneyBidTotal).Distinct().OrderBy(x => x))
             {
                 long amount = _hand.Sum(s => Math.Max(0, Math.Min(s.P.MoneyBidTotal, level) - prev));
                 if (amount > 0)
-                    pots.Add((amount, _hand.Where(s => s.Live && s.P.MoneyBidTotal >= level).ToList()));
+                    _pots.Add((amount, _hand.Where(s => s.Live && s.P.MoneyBidTotal >= level).ToList()));
                 prev = level;
             }
             long rest = _hand.Sum(s => Math.Max(0, s.P.MoneyBidTotal - prev));
-            if (rest > 0 && pots.Count > 0)
-                pots[^1] = (pots[^1].Amount + rest, pots[^1].Eligible);
-            return pots;
+            if (rest > 0 && _pots.Count > 0)
+                _pots[^1] = (_pots[^1].Amount + rest, _pots[^1].Eligible);
+            Broadcast(new ServerMsg(ServerMsgType.MoveToPot) { Pots = PotDetails() });
+            _highest = _raises = 0;
+            _lastRaise = BB;
         }
 
         private List<PotDetail> PotDetails() => _pots.Select(p => new PotDetail { Amount = p.Amount }).ToList();
 
+        /// <summary>Next street (GameStatusChanged with the new board cards), dealt out without betting once at most one player can bet.</summary>
         private void EndStreet()
         {
             GatherBets();
-            var next = NextStatus(Status);
+            // Seven stud streets as the client names them: 4th Flop, 5th Turn, 6th SeventhStreet, 7th River.
+            var next = Status == GameStatus.PreFlop ? GameStatus.Flop : Status == GameStatus.Flop ? GameStatus.Turn
+                : Status == GameStatus.Turn ? (Variant == VariantType.SevenStud ? GameStatus.SeventhStreet : GameStatus.River)
+                : Status == GameStatus.SeventhStreet ? GameStatus.River : GameStatus.Showdown;
+            if (next == GameStatus.Showdown || _hand.Count(x => x.CanBet) <= 1)
+                Reveal();
+            Status = next;
+            if (next == GameStatus.Showdown || Variant == VariantType.SevenStud)
+                Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)next });
             if (next == GameStatus.Showdown)
             {
-                Status = next;
-                Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)next });
-                Reveal();
                 Award(true);
                 return;
             }
-            if (_hand.Count(x => x.CanBet) <= 1)
-                Reveal();
-            Status = next;
             if (Variant == VariantType.SevenStud)
-            {
-                Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)next });
-                foreach (var s in From(_dealer + 1).Where(x => x.Live))
-                    Deal(s, next != GameStatus.River);
-            }
+                From(_dealer + 1).Where(x => x.Live).ToList().ForEach(s => Deal(s, next != GameStatus.River));
             else
             {
                 var cards = Enumerable.Range(0, next == GameStatus.Flop ? 3 : 1).Select(_ => _deck.Pop()).ToList();
-                cards.ForEach(c => c.HandNumber = HandNumber);
                 _board.AddRange(cards);
                 Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)next, Cards = cards });
             }
-            if (next == GameStatus.Flop)
-                _sawFlop = _hand.Count(x => x.Live);
             if (_hand.Count(x => x.CanBet) <= 1)
                 EndStreet();
             else
                 NextTurn(_dealer + 1);
-        }
-
-        /// <summary>Seven stud streets as the client names them: 4th Flop, 5th Turn, 6th SeventhStreet, 7th River.</summary>
-        private GameStatus NextStatus(GameStatus s)
-        {
-            switch (s)
-            {
-                case GameStatus.PreFlop: return GameStatus.Flop;
-                case GameStatus.Flop: return GameStatus.Turn;
-                case GameStatus.Turn: return Variant == VariantType.SevenStud ? GameStatus.SeventhStreet : GameStatus.River;
-                case GameStatus.SeventhStreet: return GameStatus.River;
-                default: return GameStatus.Showdown;
-            }
         }
 
         private void Reveal()
@@ -800,12 +619,14 @@ namespace PokerServer
 
         private void WinByFold(Seat winner)
         {
+            _timer.Cancel();
+            _turn = -1;
             GatherBets();
             Award(false);
             SendTo(winner.A, new ServerMsg(ServerMsgType.AskShowCard) { IdPlayer = winner.A.Id, Value = 5 });
         }
 
-        public Hand Evaluate(Seat s)
+        private Hand Evaluate(Seat s)
         {
             var h = new Hand(Variant, false);
             h.PlayerCards.AddRange(s.Cards);
@@ -815,7 +636,7 @@ namespace PokerServer
             return h;
         }
 
-        /// <summary>Each pot to the best hand among its players (split on a tie, odd chip to the first from the dealer's left).</summary>
+        /// <summary>PotResult per pot: the best hands among its players (split on a tie, the odd chip to the first from the dealer's left).</summary>
         private void Award(bool showdown)
         {
             var hands = _hand.Where(s => s.Live).ToDictionary(s => s, Evaluate);
@@ -823,54 +644,39 @@ namespace PokerServer
             {
                 var (amount, eligible) = _pots[i];
                 var winners = eligible.Where(s => !showdown || !eligible.Any(o => hands[o].IsBetterThan(hands[s])))
-                    .OrderBy(s => (s.P.Rank - _dealer - 1 + Seats.Length * 2) % Seats.Length).ToList();
+                    .OrderBy(s => Distance(_dealer + 1, s.P.Rank)).ToList();
                 var result = new PotResult { IndexPot = i, Amount = amount, NbPlayer = eligible.Count };
-                for (int w = 0; w < winners.Count; w++)
+                foreach (var s in winners)
                 {
-                    var s = winners[w];
-                    long win = amount / winners.Count + (w == 0 ? amount % winners.Count : 0);
+                    long win = amount / winners.Count + (s == winners[0] ? amount % winners.Count : 0);
                     s.P.Money += win;
-                    result.Winners.Add(new PlayerHand
-                    {
-                        IdPlayer = s.A.Id, MoneyWin = win,
-                        HandResult = showdown ? hands[s].Type : HandType.Hidden, Cards = showdown ? hands[s].Best : null,
-                    });
+                    result.Winners.Add(new PlayerHand { IdPlayer = s.A.Id, MoneyWin = win, HandResult = showdown ? hands[s].Type : HandType.Hidden, Cards = showdown ? hands[s].Best : null });
                 }
                 Broadcast(new ServerMsg(ServerMsgType.PotResult) { Pot = result });
                 var type = !showdown ? ServerMsgType.WinnerByFold : winners.Count > 1 ? ServerMsgType.WinnerSplit : ServerMsgType.WinnerByStrongestHand;
-                foreach (var ph in result.Winners)
-                    Broadcast(new ServerMsg(type) { IdPlayer = ph.IdPlayer, Value = ph.MoneyWin });
+                result.Winners.ForEach(w => Broadcast(new ServerMsg(type) { IdPlayer = w.IdPlayer, Value = w.MoneyWin }));
             }
-            EndHand();
-        }
-
-        private void EndHand()
-        {
             _over = true;
             _turn = -1;
             _srv.StoreHand(_record);
             _record = null;
-            _stats.Enqueue((DateTime.UtcNow, _pots.Sum(p => p.Amount), _hand.Count, _sawFlop));
-            while (_stats.Count > 50)
-                _stats.Dequeue();
             if (Tour == null)
-                foreach (var s in _hand)
-                    _srv.AddPoints(s.A, Currency, 1);
+                _hand.ForEach(s => _srv.AddPoints(s.A, Currency, 1));
             _timer.Run(_srv.Options.HandEndDelayMs, FinishHand);
         }
 
+        /// <summary>After the pause on the result: EndOfHand, leaves, buy-in requests, tournament eliminations, next hand.</summary>
         private void FinishHand()
         {
             Broadcast(new ServerMsg(ServerMsgType.EndOfHand), false);
             Status = GameStatus.WaitingPlayers;
-            Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)GameStatus.WaitingPlayers }, false);
+            Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)Status }, false);
             InHand = _over = false;
             foreach (var s in _hand)
             {
-                s.InHand = s.Revealed = false;
+                s.InHand = s.Revealed = s.P.HasFold = false;
                 s.Cards.Clear();
                 s.Up.Clear();
-                s.P.HasFold = false;
                 s.P.MoneyBid = s.P.MoneyBidTotal = 0;
             }
             _pots.Clear();
@@ -884,47 +690,28 @@ namespace PokerServer
             {
                 if (s.LeaveAfterHand)
                     StandUp(s);
-                else if (!AutoReload(s) && s.P.Money == 0)
+                else if (s.P.Money == 0)
                     AskBuyIn(s);
             }
             _srv.TableChanged(this);
             TryStart();
         }
-
-        /// <summary>SetAutoReload: tops the stack up to the chosen level when it falls under the trigger.</summary>
-        private bool AutoReload(Seat s)
-        {
-            long min = TakeSeatMin * BB, def = TakeSeatDefault * BB, max = TakeSeatMax * BB;
-            var t = s.ReloadTrigger;
-            bool low = t == AutoRebuyTrigger.OutOfChips ? s.P.Money == 0
-                : t == AutoRebuyTrigger.UnderTableMin ? s.P.Money < min
-                : t == AutoRebuyTrigger.UnderTableDefault ? s.P.Money < def
-                : t == AutoRebuyTrigger.UnderTableMax && s.P.Money < max;
-            long target = s.ReloadTo == AutoRebuyAddChipsTo.TableMaximum ? max : s.ReloadTo == AutoRebuyAddChipsTo.TableDefault ? def : min;
-            long amount = Math.Min(target - s.P.Money, s.A.CashOf(Currency));
-            if (!low || amount <= 0 || s.P.Money + amount < min)
-                return false;
-            AddChips(s, amount, TransactionLineType.BuyChipsReloadAuto);
-            return true;
-        }
-
-        #endregion
     }
 
     /// <summary>
     /// A sit'n'go (starts when full) or a tournament (starts a while after MinPlayers registered),
-    /// played on one table with tournament chips; busted players rebuy or are out.
+    /// played on one table with tournament chips; a busted player rebuys or is out.
     /// </summary>
     internal class Tournament
     {
         private readonly GameServer _srv;
-        public readonly TournamentSummary S;
         private readonly TournamentSummary _template;
+        private readonly Scheduler _timer;
+        public readonly TournamentSummary S;
         public readonly List<Account> Players = new List<Account>();
         public readonly HashSet<Account> Viewers = new HashSet<Account>();
         private readonly Dictionary<int, PlayerInfo> _standings = new Dictionary<int, PlayerInfo>();
         private readonly HashSet<Seat> _rebuyPending = new HashSet<Seat>();
-        private readonly Scheduler _timer;
         private GameTable _table;
         private long _pool;
         private DateTime _startAt, _started, _ended;
@@ -943,17 +730,12 @@ namespace PokerServer
 
         private static int SecondsTo(DateTime d) => d == default ? 0 : (int)(d - DateTime.UtcNow).TotalSeconds;
 
-        private void Refresh()
+        public TournamentSummary Summary(Account a)
         {
             S.NbPlayerRegistered = Players.Count;
             S.StartIn = SecondsTo(_started != default ? _started : _startAt);
             S.BlindIncreaseIn = S.IsRunning() ? SecondsTo(_started.AddMinutes(S.PeriodDuration * S.BlindLevel)) : 0;
-            S.EndedSince = _ended != default ? -SecondsTo(_ended) : 0;
-        }
-
-        public TournamentSummary Summary(Account a)
-        {
-            Refresh();
+            S.EndedSince = -SecondsTo(_ended);
             var t = Utility.Clone(S);
             t.ImRegistered = a != null && Players.Contains(a);
             return t;
@@ -961,11 +743,11 @@ namespace PokerServer
 
         public LiveLobbyTournament Live()
         {
-            Refresh();
+            var s = Summary(null);
             return new LiveLobbyTournament
             {
-                IdTournament = S.Id, Status = S.Status, Status2 = S.Status2, NbPlayersRegistered = Players.Count,
-                NbPlayersActive = S.NbPlayersActive, StartIn = S.StartIn, BlindIncreaseIn = S.BlindIncreaseIn, EndedSince = S.EndedSince,
+                IdTournament = s.Id, Status = s.Status, Status2 = s.Status2, NbPlayersRegistered = s.NbPlayerRegistered,
+                NbPlayersActive = s.NbPlayersActive, StartIn = s.StartIn, BlindIncreaseIn = s.BlindIncreaseIn, EndedSince = s.EndedSince,
             };
         }
 
@@ -985,7 +767,7 @@ namespace PokerServer
             return list;
         }
 
-        /// <summary>MTTView: the viewer gets the summary, the standings and the live status, then the updates.</summary>
+        /// <summary>MTTView: the summary, standings and live status, then the updates until the view is closed.</summary>
         public void View(Account a, bool on)
         {
             if (!on)
@@ -999,21 +781,18 @@ namespace PokerServer
             _srv.Send(a, CustomMessageType.LiveLobbyTournament, Live());
         }
 
+        /// <summary>MTTRegister: Value2 = 1 registers (pays the entry and house fees), 0 unregisters (refunded) before the start.</summary>
         public void Register(Account a, bool on)
         {
-            Error e;
             long cost = S.EntryFeeWithHouseFee;
-            if (on)
-                e = Players.Contains(a) ? Error.InvalidParameters
-                    : S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationClose
-                    : Players.Count >= S.MaxPlayers ? Error.TournamentRegistrationFull
-                    : a.CashOf(S.Currency) < cost ? Error.TournamentRegistrationNotEnoughFund : Error.NoError;
-            else
-                e = !Players.Contains(a) ? Error.InvalidParameters
-                    : S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationCannotUnregister : Error.NoError;
+            var e = on == Players.Contains(a) ? Error.InvalidParameters
+                : !on ? (S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationCannotUnregister : Error.NoError)
+                : S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationClose
+                : Players.Count >= S.MaxPlayers ? Error.TournamentRegistrationFull
+                : a.CashOf(S.Currency) < cost ? Error.TournamentRegistrationNotEnoughFund : Error.NoError;
             if (e != Error.NoError)
             {
-                // No IdTournament: the client drops tournament errors it has no lobby for.
+                // No IdTournament: the client drops tournament errors for a tournament it holds no lobby of.
                 var err = GameServer.Err(e);
                 err.Value2 = S.Id;
                 _srv.Send(a, err);
@@ -1052,6 +831,7 @@ namespace PokerServer
             _srv.TournamentChanged(this);
         }
 
+        /// <summary>GameStart, then MTTTableAssigned (Value = the table) for each player and the table's Info to the players.</summary>
         private void Start()
         {
             _timer.Cancel();
@@ -1085,18 +865,18 @@ namespace PokerServer
             _table.TryStart();
         }
 
-        /// <summary>The blinds double every PeriodDuration minutes, from the next hand on.</summary>
+        /// <summary>The blinds double every PeriodDuration minutes, from the next hand on (BlindLevel: Value = level, Value2 = small blind).</summary>
         public void BeforeHand(GameTable t)
         {
             int level = 1 + (int)((DateTime.UtcNow - _started).TotalMinutes / Math.Max(1, S.PeriodDuration));
             if (level == S.BlindLevel)
                 return;
             S.BlindLevel = (byte)level;
-            S.Blind = S.BlindStart << Math.Min(level - 1, 20);
-            t.Blind = S.Blind;
+            t.Blind = S.Blind = S.BlindStart << Math.Min(level - 1, 20);
             t.Broadcast(new ServerMsg(ServerMsgType.BlindLevel) { Value = level, Value2 = S.Blind }, false);
         }
 
+        /// <summary>Busted players may rebuy (AskPlayerRebuy, Values = their ids) while rebuys last; the others are out.</summary>
         public void AfterHand(GameTable t)
         {
             var declined = new List<Seat>();
@@ -1123,18 +903,15 @@ namespace PokerServer
             Eliminate(declined);
         }
 
-        /// <summary>BuyChips at the tournament table: Value2 packs of chips (1, or 2 with double rebuy); 0 or -1 declines.</summary>
+        /// <summary>BuyChips at the tournament table: Value2 = packs of chips (1, or 2 with double rebuy); 0 or -1 declines.</summary>
         public void Rebuy(Account a, long packs)
         {
             var s = _table?.FindSeat(a);
-            if (s == null || !_rebuyPending.Contains(s))
+            var e = s == null || !_rebuyPending.Contains(s) ? Error.RebuyRejectedMaxLimitAllowed
+                : packs > 0 && !BuyRebuy(s, S.DoubleRebuy ? (int)Math.Min(packs, 2) : 1) ? Error.BuyChipsInsuficientFunds : Error.NoError;
+            if (e != Error.NoError)
             {
-                _srv.Send(a, GameServer.Err(Error.RebuyRejectedMaxLimitAllowed, _table?.Id ?? 0));
-                return;
-            }
-            if (packs > 0 && !BuyRebuy(s, S.DoubleRebuy ? (int)Math.Min(packs, 2) : 1))
-            {
-                _srv.Send(a, GameServer.Err(Error.BuyChipsInsuficientFunds, _table.Id));
+                _srv.Send(a, GameServer.Err(e, _table?.Id ?? 0));
                 return;
             }
             _rebuyPending.Remove(s);
@@ -1143,8 +920,7 @@ namespace PokerServer
 
         private void Resolved(List<Seat> declined)
         {
-            foreach (var s in declined)
-                _table.Broadcast(new ServerMsg(ServerMsgType.PlayerDoNotRebuy) { IdPlayer = s.A.Id }, false);
+            declined.ForEach(s => _table.Broadcast(new ServerMsg(ServerMsgType.PlayerDoNotRebuy) { IdPlayer = s.A.Id }, false));
             if (_rebuyPending.Count == 0)
                 _timer.Cancel();
             Eliminate(declined);
@@ -1157,16 +933,15 @@ namespace PokerServer
                 return false;
             _srv.Credit(s.A, S.Currency, -cost, TransactionLineType.TournamentRebuy);
             _pool += packs * S.EntryFee;
-            s.P.Money += packs * S.TournamentStartupChips;
+            _standings[s.A.Id].NbChips = s.P.Money += packs * S.TournamentStartupChips;
             s.P.NbRebuy++;
             S.NbRebuyUsed += packs;
-            _standings[s.A.Id].NbChips = s.P.Money;
             _table.Broadcast(new ServerMsg(ServerMsgType.PlayerBuyChips) { IdPlayer = s.A.Id, Value = s.P.Money, Value2 = 1 }, false);
             _srv.SendBalance(s.A, S.Currency);
             return true;
         }
 
-        /// <summary>Busted players leave in the order of their stacks at the hand start; the last one wins.</summary>
+        /// <summary>Busted players are placed by their stacks at the hand start; the last one left wins and the tournament is replaced by a fresh one.</summary>
         private void Eliminate(List<Seat> busted)
         {
             int alive = _table.Seats.Count(s => s != null && (s.P.Money > 0 || _rebuyPending.Contains(s)));
@@ -1174,23 +949,24 @@ namespace PokerServer
             foreach (var s in busted.OrderByDescending(x => x.StartStack))
                 Finish(s, ++place);
             S.NbPlayersActive = alive;
-            if (alive <= 1 && _rebuyPending.Count == 0)
+            if (alive > 1 || _rebuyPending.Count > 0)
             {
-                var winner = _table.Seats.FirstOrDefault(s => s != null);
-                if (winner != null)
-                    Finish(winner, 1);
-                S.Status = TournamentStatus.Completed;
-                S.Status2 = TournamentStatus2.Completed;
-                _ended = DateTime.UtcNow;
                 _srv.TournamentChanged(this);
-                _srv.RemoveTable(_table);
-                _srv.AddTournament(_template);
+                _table.TryStart();
                 return;
             }
+            var winner = _table.Seats.FirstOrDefault(s => s != null);
+            if (winner != null)
+                Finish(winner, 1);
+            S.Status = TournamentStatus.Completed;
+            S.Status2 = TournamentStatus2.Completed;
+            _ended = DateTime.UtcNow;
             _srv.TournamentChanged(this);
-            _table.TryStart();
+            _srv.RemoveTable(_table);
+            _srv.AddTournament(_template);
         }
 
+        /// <summary>TournamentEndResult: Value = place, Value2 = prize (credited); a loser leaves the table.</summary>
         private void Finish(Seat s, int place)
         {
             var payouts = Payouts();
@@ -1200,11 +976,8 @@ namespace PokerServer
             st.EndingPrice = prize;
             st.NbChips = s.P.Money;
             _table.Broadcast(new ServerMsg(ServerMsgType.TournamentEndResult) { IdPlayer = s.A.Id, Value = place, Value2 = prize }, false);
-            if (prize > 0)
-            {
-                _srv.Credit(s.A, S.Currency, prize, TransactionLineType.TournamentWinner);
-                _srv.SendBalance(s.A, S.Currency);
-            }
+            _srv.Credit(s.A, S.Currency, prize, TransactionLineType.TournamentWinner);
+            _srv.SendBalance(s.A, S.Currency);
             if (place > 1)
             {
                 st.IdTable = 0;
