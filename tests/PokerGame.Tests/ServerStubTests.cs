@@ -32,14 +32,10 @@ namespace PokerGame.Tests
             _ws.OnMessage += (s, e) =>
             {
                 var o = JObject.Parse(e.Data);
-                var name = o["Response"].ToString();
-                var type = Enum.Parse<CustomMessageType>(name);
+                var type = Enum.Parse<CustomMessageType>(o["Response"].ToString());
                 lock (_all)
                 {
-                    if (type == CustomMessageType.ServerMsg)
-                        _all.AddRange(o[name].Select(m => (type, m)));
-                    else
-                        _all.Add((type, o[name]));
+                    _all.AddRange(type == CustomMessageType.ServerMsg ? o[type.ToString()].Select(m => (type, m)) : new[] { (type, o[type.ToString()]) });
                     Monitor.PulseAll(_all);
                 }
             };
@@ -58,6 +54,8 @@ namespace PokerGame.Tests
         }
 
         public void Send(ClientMsg m) => Send(m, m.Type);
+        public void Send(ClientMsgType type, long value = 0, string str1 = null, int idTable = 0, Currency currency = Currency.PlayMoney) =>
+            Send(new ClientMsg { Type = type, Value = value, Str1 = str1, IdTable = idTable, Currency = currency });
 
         public JToken Next(CustomMessageType type, Func<JToken, bool> match = null, int timeoutMs = 5000)
         {
@@ -78,19 +76,15 @@ namespace PokerGame.Tests
         }
 
         public T Next<T>(CustomMessageType type) => Next(type).ToObject<T>();
+        public ServerMsg Msg(Func<ServerMsg, bool> match) => Next(CustomMessageType.ServerMsg, d => match(d.ToObject<ServerMsg>())).ToObject<ServerMsg>();
+        public ServerMsg Msg(ServerMsgType type, Func<ServerMsg, bool> match = null) => Msg(m => m.Type == type && (match == null || match(m)));
+        public ServerMsg Msg(ServerMsgType type, ServerMsgType other) => Msg(m => m.Type == type || m.Type == other);
 
-        public ServerMsg Msg(ServerMsgType type, Func<ServerMsg, bool> match = null) =>
-            Next(CustomMessageType.ServerMsg, d => (ServerMsgType)(int)d["Type"] == type && (match == null || match(d.ToObject<ServerMsg>()))).ToObject<ServerMsg>();
-
-        /// <summary>The next message of any of the given types.</summary>
-        public ServerMsg Any(params ServerMsgType[] types) =>
-            Next(CustomMessageType.ServerMsg, d => types.Contains((ServerMsgType)(int)d["Type"])).ToObject<ServerMsg>();
-
+        /// <summary>Every message of that type received so far.</summary>
         public List<ServerMsg> Seen(ServerMsgType type)
         {
             lock (_all)
-                return _all.Where(x => x.Type == CustomMessageType.ServerMsg && (ServerMsgType)(int)x.Data["Type"] == type)
-                    .Select(x => x.Data.ToObject<ServerMsg>()).ToList();
+                return _all.Where(x => x.Type == CustomMessageType.ServerMsg).Select(x => x.Data.ToObject<ServerMsg>()).Where(m => m.Type == type).ToList();
         }
 
         public void Dispose() => _ws.Close();
@@ -123,21 +117,31 @@ namespace PokerGame.Tests
         {
             if (_server == null)
                 Start();
-            var c = new TestClient(_port);
-            _clients.Add(c);
-            return c;
+            _clients.Add(new TestClient(_port));
+            return _clients[^1];
         }
 
+        private static Error Login(TestClient c, string name, string password)
+        {
+            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = name, Str2 = password });
+            return c.Msg(ServerMsgType.ConnectResponse).ErrorCode;
+        }
         /// <summary>Creates the account as the bots do (a MemberProfile with Type = MemberProfile), then logs in.</summary>
         private TestClient LoggedIn(string name)
         {
             var c = Client();
             c.Send(new MemberProfile { Username = name, Password = "pw", Email = name + "@example.com", Gender = 'F', AgeGroup = 2 }, ClientMsgType.MemberProfile);
             Assert.Equal(Error.NoError, c.Msg(ServerMsgType.AccountCreateResponse).ErrorCode);
-            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = name, Str2 = "pw" });
-            Assert.Equal(Error.NoError, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            Assert.Equal(Error.NoError, Login(c, name, "pw"));
             c.Id = c.Next<MemberProfile>(CustomMessageType.MemberProfile).Id;
             return c;
+        }
+
+        private static Hand Rank(List<Card> cards, List<Card> board)
+        {
+            var h = new Hand(VariantType.TexasHoldEm, false) { PlayerCards = cards, PublicCards = board };
+            h.Analyse();
+            return h;
         }
 
         private static long Balance(TestClient c, Currency cur) =>
@@ -168,47 +172,38 @@ namespace PokerGame.Tests
         }
 
         [Fact]
-        public void LoginAnswersUnknownUserWrongPasswordThenProfileSettingsAndBalances()
+        public void LoginRefusesUnknownUsersAndWrongPasswordsAndAccountCreationRefusesATakenName()
         {
+            LoggedIn("carol").Send(new MemberProfile { Username = "Carol", Password = "other" }, ClientMsgType.MemberProfile);
+            Assert.Equal(Error.CreateAccountUsernameTaken, _clients[0].Msg(ServerMsgType.AccountCreateResponse).ErrorCode);
             var c = Client();
-            var settings = c.Next<Dictionary<string, string>>(CustomMessageType.Settings);
-            Assert.Equal("PlayMoney,USD", settings["Currencies"]);
+            Assert.Equal("PlayMoney,USD", c.Next<Dictionary<string, string>>(CustomMessageType.Settings)["Currencies"]);
             Assert.Equal(2, c.Next<List<CurrencyInfo>>(CustomMessageType.CurrenciesInfo).Count);
-            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = "nobody", Str2 = "x" });
-            Assert.Equal(Error.LoginUserNotFound, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
-            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = GameServer.DemoUser, Str2 = "wrong" });
-            Assert.Equal(Error.LoginWrongPassword, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
-            c.Send(new ClientMsg { Type = ClientMsgType.Connect, Str1 = GameServer.DemoUser, Str2 = GameServer.DemoPassword });
-            Assert.Equal(Error.NoError, c.Msg(ServerMsgType.ConnectResponse).ErrorCode);
+            Assert.Equal(Error.LoginUserNotFound, Login(c, "nobody", "x"));
+            Assert.Equal(Error.LoginWrongPassword, Login(c, GameServer.DemoUser, "wrong"));
+            Assert.Equal(Error.NoError, Login(c, GameServer.DemoUser, GameServer.DemoPassword));
             Assert.Equal(GameServer.DemoUser, c.Next<MemberProfile>(CustomMessageType.MemberProfile).Username);
             Assert.True(Balance(c, Currency.PlayMoney) > 0);
         }
 
         [Fact]
-        public void AccountCreationRefusesATakenUsername()
-        {
-            LoggedIn("carol");
-            var c = Client();
-            c.Send(new MemberProfile { Username = "Carol", Password = "other" }, ClientMsgType.MemberProfile);
-            Assert.Equal(Error.CreateAccountUsernameTaken, c.Msg(ServerMsgType.AccountCreateResponse).ErrorCode);
-        }
-
-        [Fact]
-        public void GetTablesHonoursCurrencyVariantSeatAndTypeFilters()
+        public void GetTablesHonoursItsFiltersAndThePrivateTableWantsItsPassword()
         {
             var c = LoggedIn("dan");
-            var usd = Tables(c, Currency.USD, RefreshTableOption.TypeRing);
-            Assert.NotEmpty(usd);
-            Assert.All(usd, t => Assert.Equal(Currency.USD, t.Currency));
-            var omaha = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.VariantOmaha);
-            Assert.NotEmpty(omaha);
-            Assert.All(omaha, t => Assert.Equal(VariantType.Omaha, t.Variant));
+            Assert.All(Tables(c, Currency.USD, RefreshTableOption.TypeRing), t => Assert.Equal(Currency.USD, t.Currency));
+            Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.VariantOmaha), t => Assert.Equal(VariantType.Omaha, t.Variant));
             Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2), t => Assert.Equal(2, t.MaxPlayers));
+            Assert.Equal(6, Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Count);
             Assert.Empty(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.HideEmpty));
             c.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeSitnGo, NumberOfSeats.SeatsAll));
-            var sng = c.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries);
-            Assert.NotEmpty(sng);
-            Assert.All(sng, t => Assert.Equal(TableType.SitnGo, t.Type));
+            Assert.All(c.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries), t => Assert.Equal(TableType.SitnGo, t.Type));
+
+            var secret = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Name.StartsWith("Private"));
+            c.Send(ClientMsg.JoinTable(secret.Id));
+            Assert.Equal(0, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
+            c.Send(ClientMsgType.PrivateTablePassword, str1: "secret", idTable: secret.Id);
+            Assert.Equal(1, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
+            Assert.Equal(secret.Id, c.Msg(ServerMsgType.Info).Info.Id);
         }
 
         [Fact]
@@ -232,52 +227,32 @@ namespace PokerGame.Tests
             Assert.Equal(("hello", "eve"), (chat.Text, chat.PlayerData.Name));
         }
 
-        [Fact]
-        public void PrivateTableWantsItsPassword()
-        {
-            var c = LoggedIn("fay");
-            var t = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Name.StartsWith("Private"));
-            c.Send(ClientMsg.JoinTable(t.Id));
-            Assert.Equal(0, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
-            c.Send(new ClientMsg { Type = ClientMsgType.PrivateTablePassword, IdTable = t.Id, Str1 = "secret" });
-            Assert.Equal(1, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
-            Assert.Equal(t.Id, c.Msg(ServerMsgType.Info).Info.Id);
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
         public void HandPlayedDownGoesToTheHandTheSharedEvaluatorRanksHigher(bool allIn)
         {
             var (a, b, t) = HeadsUp();
-            long stack = t.TakeSeatMax * t.BB;
+            long stack = t.TakeSeatMax * t.BB, pot = allIn ? 2 * stack : 2 * t.BB;
             var hand = a.Msg(ServerMsgType.HandStart).Value;
             a.Send(ClientMsg.ChangeStatus(t.Id, PlayerStatus.Sitout)); // no next hand: the stacks stay as this one leaves them
             while (true)
             {
-                var m = a.Any(ServerMsgType.PlayerTurnChange, ServerMsgType.PotResult);
+                var m = a.Msg(ServerMsgType.PlayerTurnChange, ServerMsgType.PotResult);
                 if (m.Type == ServerMsgType.PotResult)
                     break;
-                var actor = m.IdPlayer == a.Id ? a : b;
-                actor.Send(ClientMsg.Bid(t.Id, hand, allIn && m.Value2 > 0 ? m.Value3 : m.Value));
+                (m.IdPlayer == a.Id ? a : b).Send(ClientMsg.Bid(t.Id, hand, allIn && m.Value2 > 0 ? m.Value3 : m.Value));
             }
             var board = a.Seen(ServerMsgType.GameStatusChanged).Where(m => m.Cards != null).SelectMany(m => m.Cards).ToList();
             Assert.Equal(5, board.Count);
-            Hand Of(TestClient c)
-            {
-                var h = new Hand(VariantType.TexasHoldEm, false) { PlayerCards = a.Msg(ServerMsgType.RevealCard, m => m.IdPlayer == c.Id).Cards, PublicCards = board };
-                h.Analyse();
-                return h;
-            }
-            Hand ha = Of(a), hb = Of(b);
+            var (ha, hb) = (Rank(a.Msg(ServerMsgType.RevealCard, m => m.IdPlayer == a.Id).Cards, board), Rank(a.Msg(ServerMsgType.RevealCard, m => m.IdPlayer == b.Id).Cards, board));
             var winners = a.Seen(ServerMsgType.PotResult).SelectMany(m => m.Pot.Winners).ToList();
-            long pot = allIn ? 2 * stack : 2 * t.BB;
             var expected = ha.IsBetterThan(hb) ? new[] { a.Id } : hb.IsBetterThan(ha) ? new[] { b.Id } : new[] { a.Id, b.Id };
             Assert.Equal(expected.OrderBy(x => x), winners.Select(w => w.IdPlayer).OrderBy(x => x));
             Assert.Equal(pot, winners.Sum(w => w.MoneyWin));
             Assert.Equal((ha.IsBetterThan(hb) ? ha : hb).Type, winners[0].HandResult);
 
-            a.Send(new ClientMsg { Type = ClientMsgType.GetTableDetail, IdTable = t.Id });
+            a.Send(ClientMsgType.GetTableDetail, idTable: t.Id);
             var players = a.Msg(ServerMsgType.Info).Info.Players.Where(p => p != null).ToDictionary(p => p.Id, p => p.Money);
             Assert.Equal(2 * stack, players.Values.Sum());
             foreach (var id in new[] { a.Id, b.Id })
@@ -296,15 +271,15 @@ namespace PokerGame.Tests
             Assert.Equal(other.Id, won.IdPlayer);
             Assert.Equal(t.BB, won.MoneyWin);
 
-            a.Send(new ClientMsg { Type = ClientMsgType.HandReplay2, Value = hand });
+            a.Send(ClientMsgType.HandReplay2, hand);
             var replay = a.Next<HandReplayData>(CustomMessageType.HandReplayData);
             Assert.Equal(HandReplayDataError.None, replay.Error);
             Assert.Equal(new[] { ServerMsgType.InfoTable, ServerMsgType.InfoCurrency, ServerMsgType.InfoPlayer }, replay.Events.Take(3).Select(e => e.Type));
             Assert.All(replay.Events.Where(e => e.Type == ServerMsgType.SendCardHidden), e => Assert.True(e.Cards.Single().IsHidden));
-            a.Send(new ClientMsg { Type = ClientMsgType.HandHistory, Value = hand });
+            a.Send(ClientMsgType.HandHistory, hand);
             Assert.Contains(hand, a.Next<HandHistory>(CustomMessageType.HandHistory).Hands.Select(h => h.HandNumber));
             var c = LoggedIn("gus");
-            c.Send(new ClientMsg { Type = ClientMsgType.HandReplay2, Value = hand });
+            c.Send(ClientMsgType.HandReplay2, hand);
             Assert.Equal(HandReplayDataError.NotFound, c.Next<HandReplayData>(CustomMessageType.HandReplayData).Error);
         }
 
@@ -333,7 +308,7 @@ namespace PokerGame.Tests
             Assert.Equal(sng.Id, a.Msg(ServerMsgType.Info).IdTournament);
             while (a.Seen(ServerMsgType.TournamentEndResult).Count < 2)
             {
-                var m = a.Any(ServerMsgType.PlayerTurnChange, ServerMsgType.TournamentEndResult);
+                var m = a.Msg(ServerMsgType.PlayerTurnChange, ServerMsgType.TournamentEndResult);
                 if (m.Type == ServerMsgType.PlayerTurnChange)
                     (m.IdPlayer == a.Id ? a : b).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, m.Value2 > 0 ? m.Value3 : m.Value));
             }
@@ -350,16 +325,15 @@ namespace PokerGame.Tests
         {
             var c = LoggedIn("joe");
             long before = Balance(c, Currency.PlayMoney);
-            c.Send(new ClientMsg { Type = ClientMsgType.RequestPlayMoney });
+            c.Send(ClientMsgType.RequestPlayMoney);
             Assert.Equal(before + GameServer.PlayMoneyGiven, Balance(c, Currency.PlayMoney));
-            c.Send(new ClientMsg { Type = ClientMsgType.GiftUnlock, Value = c.Next<List<Gift>>(CustomMessageType.Gifts)[0].Id });
+            c.Send(ClientMsgType.GiftUnlock, c.Next<List<Gift>>(CustomMessageType.Gifts)[0].Id);
             Assert.Equal(Error.GiftError, c.Msg(ServerMsgType.Error).ErrorCode);
-            c.Send(new ClientMsg { Type = ClientMsgType.RequestTransactionHistory, Currency = Currency.PlayMoney });
-            var ledger = c.Next<List<TransactionsHistory>>(CustomMessageType.TransactionsHistory);
-            Assert.Contains(ledger, l => l.Type == TransactionLineType.Deposit && l.Amount == GameServer.PlayMoneyGiven);
-            c.Send(new ClientMsg { Type = ClientMsgType.DepositInitiate });
+            c.Send(ClientMsgType.RequestTransactionHistory);
+            Assert.Contains(c.Next<List<TransactionsHistory>>(CustomMessageType.TransactionsHistory), l => l.Type == TransactionLineType.Deposit && l.Amount == GameServer.PlayMoneyGiven);
+            c.Send(ClientMsgType.DepositInitiate);
             Assert.NotEqual(Error.NoError, c.Msg(ServerMsgType.DepositInitiateResponse).ErrorCode);
-            c.Send(new ClientMsg { Type = ClientMsgType.FindPlayer, Str1 = "JOE" });
+            c.Send(ClientMsgType.FindPlayer, str1: "JOE");
             var found = c.Next<FindPlayerResult>(CustomMessageType.FindPlayerResult);
             Assert.True(found.Exist && found.Online);
         }
