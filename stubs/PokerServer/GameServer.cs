@@ -248,6 +248,7 @@ namespace PokerServer
             {
                 try
                 {
+                    tcp.NoDelay = true;
                     var stream = tcp.GetStream();
                     var head = new StringBuilder();
                     var one = new byte[1];
@@ -620,6 +621,7 @@ namespace PokerServer
             var s = Utility.Clone(template);
             s.Id = _nextTournamentId++;
             s.Currency = Currency.PlayMoney;
+            s.Limit = LimitType.NoLimit;
             s.Status = TournamentStatus.RegistrationOpen;
             s.Status2 = TournamentStatus2.RegistrationOpen;
             s.Blind = s.BlindStart;
