@@ -74,6 +74,9 @@ namespace PokerServer
             });
             try
             {
+                // The client's WebSocketSharp drops the connection if a frame reaches it while it is still
+                // opening it, and CPGE sends Version while opening: the first answer waits a little.
+                await Task.Delay(50);
                 var buffer = new byte[8192];
                 var message = new MemoryStream();
                 for (var r = await _ws.ReceiveAsync(buffer, CancellationToken.None); r.MessageType != WebSocketMessageType.Close; r = await _ws.ReceiveAsync(buffer, CancellationToken.None))
