@@ -357,7 +357,7 @@ namespace PokerServer
                     SendLists(s, m);
                     return;
                 case ClientMsgType.GetTableSummary:
-                    if (t?.Tour == null && t != null)
+                    if (t != null && t.Tour == null)
                         Send(s, CustomMessageType.TableSummary, t.Summary());
                     else
                         Send(s, Err(Error.TableDoesntExist));
