@@ -93,14 +93,14 @@ namespace PokerGame
                 Dispatcher.BeginInvoke(new Action(ShowBalance));
             else if (msg.Type == ServerMsgType.Error && msg.ErrorCode == Error.PasswordMismatch)
             {
-                // A private table answers a join without its password so; the join is sent again
-                // once WinPassword has had the password accepted.
+                // A private table answers a join without its password so, with its id in Value2;
+                // the join is sent again once WinPassword has had the password accepted.
                 ServerMsgExt.Handled(msg);
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var win = new WinPassword { Owner = this, IdTable = (int)msg.Value };
+                    var win = new WinPassword { Owner = this, IdTable = (int)msg.Value2 };
                     if (win.ShowDialog() == true)
-                        CPGE.Current.Send(ClientMsg.JoinTable((int)msg.Value));
+                        CPGE.Current.Send(ClientMsg.JoinTable((int)msg.Value2));
                 }));
             }
         }
