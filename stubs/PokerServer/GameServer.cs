@@ -185,6 +185,9 @@ namespace PokerServer
             AddTable("Hold'em FL 0.10/0.20", RealCurrency, VariantType.TexasHoldEm, LimitType.FixedLimit, 9, 500);
             AddTable("Hold'em 0.01/0.02 fast", RealCurrency, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 100, true);
             AddTable("Private Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 10_000, false, "secret");
+            AddTable("Training Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 9, 10_000, type: TableType.Training);
+            AddTable("Tutorial Heads-up 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 2, 10_000, type: TableType.Tutorial);
+            AddTable("Play Now Hold'em 6-max 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 10_000, type: TableType.PlayNow);
 
             AddTournament(new TournamentSummary
             {
@@ -200,6 +203,7 @@ namespace PokerServer
             {
                 Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9, TournamentNbSeatsPerTable = 9,
                 EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5, ReBuyNbLimit = 1, ReBuyPeriod = 2,
+                OptionReEntry = true, LateRegistrationDuration = 2,
             });
         }
 
@@ -408,6 +412,9 @@ namespace PokerServer
                     else
                         mtt.Register(a, m.Value2 == 1);
                     break;
+                case ClientMsgType.SetMakeDeal:
+                    mtt?.MakeDeal(a, m.Value == 1);
+                    break;
                 case ClientMsgType.SetMTTAutoRebuy:
                     a.AutoRebuy = m.Value > 0;
                     Send(a, new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = m.Value });
@@ -484,7 +491,7 @@ namespace PokerServer
                 case ClientMsgType.SetAutoReload:
                 case ClientMsgType.PayBBOnNextHand:
                 case ClientMsgType.SitoutOnNextBb:
-                case ClientMsgType.SetMakeDeal:
+                case ClientMsgType.TrainingGamePlay:
                 case ClientMsgType.SetMTTAutoAddOn:
                 case ClientMsgType.PlayStatisticsReset:
                     break; // accepted, no effect in the stand-in
@@ -552,7 +559,11 @@ namespace PokerServer
             response.IdPlayer = a != null && e == Error.NoError ? a.Id : 0;
             Send(s, response);
             if (e != Error.NoError)
+            {
+                // The bots read the ConnectResponse, the client's catch-all error box (CPGE.RaiseEvent) the Error.
+                Send(s, Err(e));
                 return;
+            }
             if (a.Session != null && a.Session != s)
             {
                 Send(a.Session, Err(Error.LoginConnectionFromAnotherDevice));
@@ -601,9 +612,9 @@ namespace PokerServer
 
         // Lobby and hands
 
-        private void AddTable(string name, Currency c, VariantType v, LimitType l, int seats, long blind, bool fast = false, string password = null)
+        private void AddTable(string name, Currency c, VariantType v, LimitType l, int seats, long blind, bool fast = false, string password = null, TableType type = TableType.Ring)
         {
-            var t = new GameTable(this, _nextTableId++, seats) { Name = name, Currency = c, Variant = v, Limit = l, Blind = blind, IsFast = fast, Password = password };
+            var t = new GameTable(this, _nextTableId++, seats) { Name = name, Currency = c, Variant = v, Limit = l, Blind = blind, IsFast = fast, Password = password, Type = type };
             Tables.Add(t.Id, t);
         }
 
@@ -682,16 +693,19 @@ namespace PokerServer
                 && (m.Value3 == 0 || (m.Value3 & (1L << (seats - 2))) != 0) && !(full && f.HasFlag(RefreshTableOption.HideFull));
         }
 
-        /// <summary>GetTables (Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats): TableSummaries, and SitNGoSummaries or TournamentsSummaries.</summary>
+        /// <summary>
+        /// GetTables (Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats): TableSummaries (TypeRing lists
+        /// the ring, training and tutorial tables, TypePlayNow the play now ones), and SitNGoSummaries or TournamentsSummaries.
+        /// </summary>
         private void SendLists(Session s, ClientMsg m)
         {
             var f = (RefreshTableOption)m.Value2;
             bool all = (f & (RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament | RefreshTableOption.TypePlayNow | RefreshTableOption.TypeSpinNGo)) == 0;
-            bool ring = all || f.HasFlag(RefreshTableOption.TypeRing);
+            bool ring = all || f.HasFlag(RefreshTableOption.TypeRing), playNow = all || f.HasFlag(RefreshTableOption.TypePlayNow);
             bool sng = all || f.HasFlag(RefreshTableOption.TypeSitnGo), mtt = all || f.HasFlag(RefreshTableOption.TypeTournament);
-            if (ring || (!sng && !mtt))
+            if (ring || playNow || (!sng && !mtt))
             {
-                var list = Tables.Values.Where(t => ring && t.Tour == null && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length, t.SeatedCount == t.Seats.Length)
+                var list = Tables.Values.Where(t => t.Tour == null && (t.Type == TableType.PlayNow ? playNow : ring) && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length, t.SeatedCount == t.Seats.Length)
                     && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency)) && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
                     && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip)).ToList();
                 s.ListedTables = new HashSet<int>(list.Select(t => t.Id));

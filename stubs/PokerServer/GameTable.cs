@@ -65,6 +65,7 @@ namespace PokerServer
         public readonly Seat[] Seats;
         public string Name, Password;
         public Currency Currency;
+        public TableType Type = TableType.Ring;
         public VariantType Variant;
         public LimitType Limit;
         public bool IsFast, Closed;
@@ -124,7 +125,7 @@ namespace PokerServer
         }
 
         /// <summary>Broadcast that also reaches a player who does not watch the table.</summary>
-        private void Tell(Account a, ServerMsg m)
+        public void Tell(Account a, ServerMsg m)
         {
             Broadcast(m, false);
             if (!Watchers.Contains(a))
@@ -175,7 +176,7 @@ namespace PokerServer
 
         public TableSummary Summary() => new TableSummary
         {
-            Id = Id, Name = Name, Type = TableType.Ring, Currency = Currency, Variant = Variant, Limit = Limit, IsFast = IsFast,
+            Id = Id, Name = Name, Type = Type, Currency = Currency, Variant = Variant, Limit = Limit, IsFast = IsFast,
             Blind = Blind, MaxPlayers = Seats.Length, PlayerCount = SeatedCount, Started = InHand,
             TakeSeatMin = TakeSeatMin, TakeSeatMax = TakeSeatMax, TakeSeatDefault = TakeSeatDefault,
             WaitingList = Waiting.Count, WaitingListName = Waiting.Count > 0 ? Waiting.Select(a => a.Username).ToList() : null,
@@ -183,13 +184,15 @@ namespace PokerServer
 
         // Requests
 
-        /// <summary>JoinTable: watch the table; the private table wants its password once.</summary>
+        /// <summary>JoinTable: watch the table; the private table wants its password once (Error PasswordMismatch, Value2 = the table).</summary>
         public void Join(Account a, string password)
         {
             if (Password != null && !a.UnlockedTables.Contains(Id) && password != Password && FindSeat(a) == null)
             {
-                // No IdTable: the client's Table has no Info yet and would drop the message.
-                _srv.Send(a, new ServerMsg(ServerMsgType.PrivateTablePasswordResponse) { Value = 0, Value2 = Id, ErrorCode = Error.PasswordMismatch });
+                // No IdTable: the client's Table has no Info yet and would drop the message; the lobby asks for the password.
+                var err = GameServer.Err(Error.PasswordMismatch);
+                err.Value2 = Id;
+                _srv.Send(a, err);
                 return;
             }
             if (Password != null)
@@ -259,15 +262,23 @@ namespace PokerServer
             TryStart();
         }
 
-        /// <summary>Status only decides who is dealt the next hand; tournament players stay dealt in until they bust.</summary>
+        /// <summary>
+        /// Status only decides who is dealt the next hand; tournament players stay dealt in until they bust.
+        /// LookingForTable stands up and sends the TableSummary of the fullest other table of the currency with a free seat.
+        /// </summary>
         public void ChangeStatus(Account a, PlayerStatus status)
         {
             var s = FindSeat(a);
             if (s == null || (Tour != null && status != PlayerStatus.Ready))
                 return;
-            if (status == PlayerStatus.LeaveSeat || (status == PlayerStatus.LeftNextHand && !(InHand && s.InHand)))
+            if (status == PlayerStatus.LeaveSeat || status == PlayerStatus.LookingForTable || (status == PlayerStatus.LeftNextHand && !(InHand && s.InHand)))
             {
                 StandUp(s);
+                var other = status != PlayerStatus.LookingForTable ? null : _srv.Tables.Values
+                    .Where(t => t != this && t.Tour == null && t.Password == null && t.Currency == Currency && t.SeatedCount < t.Seats.Length)
+                    .OrderByDescending(t => t.SeatedCount).FirstOrDefault();
+                if (other != null)
+                    _srv.Send(a, CustomMessageType.TableSummary, other.Summary());
                 return;
             }
             s.LeaveAfterHand = status == PlayerStatus.LeftNextHand;
@@ -700,21 +711,27 @@ namespace PokerServer
 
     /// <summary>
     /// A sit'n'go (starts when full) or a tournament (starts a while after MinPlayers registered),
-    /// played on one table with tournament chips; a busted player rebuys or is out.
+    /// played on one table with tournament chips; a busted player rebuys, re-enters during the late
+    /// registration, or is out.
     /// </summary>
     internal class Tournament
     {
         private readonly GameServer _srv;
         private readonly TournamentSummary _template;
-        private readonly Scheduler _timer;
+        private readonly Scheduler _timer, _lateTimer;
         public readonly TournamentSummary S;
         public readonly List<Account> Players = new List<Account>();
         public readonly HashSet<Account> Viewers = new HashSet<Account>();
         private readonly Dictionary<int, PlayerInfo> _standings = new Dictionary<int, PlayerInfo>();
         private readonly HashSet<Seat> _rebuyPending = new HashSet<Seat>();
+        /// <summary>Busted during the late registration, best first: placed when it closes.</summary>
+        private readonly List<Seat> _lateBusted = new List<Seat>();
+        private readonly Dictionary<int, int> _reEntries = new Dictionary<int, int>();
+        private readonly HashSet<Account> _dealAgreed = new HashSet<Account>();
+        private bool _dealAsked, _dealRefused;
         private GameTable _table;
         private long _pool;
-        private DateTime _startAt, _started, _ended;
+        private DateTime _startAt, _started, _ended, _lateUntil;
 
         public Tournament(GameServer srv, TournamentSummary s, TournamentSummary template)
         {
@@ -722,11 +739,17 @@ namespace PokerServer
             S = s;
             _template = template;
             _timer = new Scheduler(srv.Lock);
+            _lateTimer = new Scheduler(srv.Lock);
         }
 
         public bool CanDeal => _rebuyPending.Count == 0 && S.IsRunning();
+        private bool LateOpen => S.Status2 == TournamentStatus2.RunningWithLateRegistration;
 
-        public void Stop() => _timer.Cancel();
+        public void Stop()
+        {
+            _timer.Cancel();
+            _lateTimer.Cancel();
+        }
 
         private static int SecondsTo(DateTime d) => d == default ? 0 : (int)(d - DateTime.UtcNow).TotalSeconds;
 
@@ -736,6 +759,7 @@ namespace PokerServer
             S.StartIn = SecondsTo(_started != default ? _started : _startAt);
             S.BlindIncreaseIn = S.IsRunning() ? SecondsTo(_started.AddMinutes(S.PeriodDuration * S.BlindLevel)) : 0;
             S.EndedSince = -SecondsTo(_ended);
+            S.RegistrationEndIn = LateOpen ? SecondsTo(_lateUntil) : 0;
             var t = Utility.Clone(S);
             t.ImRegistered = a != null && Players.Contains(a);
             return t;
@@ -781,14 +805,18 @@ namespace PokerServer
             _srv.Send(a, CustomMessageType.LiveLobbyTournament, Live());
         }
 
-        /// <summary>MTTRegister: Value2 = 1 registers (pays the entry and house fees), 0 unregisters (refunded) before the start.</summary>
+        /// <summary>
+        /// MTTRegister: Value2 = 1 registers (pays the entry and house fees), 0 unregisters (refunded) before the start.
+        /// During the late registration a new player, or a busted one re-entering, is seated at once.
+        /// </summary>
         public void Register(Account a, bool on)
         {
             long cost = S.EntryFeeWithHouseFee;
-            var e = on == Players.Contains(a) ? Error.InvalidParameters
+            bool reEntry = on && LateOpen && S.OptionReEntry && Players.Contains(a) && _table.FindSeat(a) == null;
+            var e = on == Players.Contains(a) && !reEntry ? Error.InvalidParameters
                 : !on ? (S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationCannotUnregister : Error.NoError)
-                : S.Status2 != TournamentStatus2.RegistrationOpen ? Error.TournamentRegistrationClose
-                : Players.Count >= S.MaxPlayers ? Error.TournamentRegistrationFull
+                : S.Status2 != TournamentStatus2.RegistrationOpen && !LateOpen ? Error.TournamentRegistrationClose
+                : Players.Count >= S.MaxPlayers && !reEntry ? Error.TournamentRegistrationFull
                 : a.CashOf(S.Currency) < cost ? Error.TournamentRegistrationNotEnoughFund : Error.NoError;
             if (e != Error.NoError)
             {
@@ -800,6 +828,11 @@ namespace PokerServer
             }
             _srv.Credit(a, S.Currency, on ? -cost : cost, on ? TransactionLineType.TournamentEntryFee : TransactionLineType.TournamentEntryFeeRefund);
             _pool += on ? S.EntryFee : -S.EntryFee;
+            if (LateOpen)
+            {
+                LateEntry(a, reEntry);
+                return;
+            }
             if (on)
             {
                 Players.Add(a);
@@ -831,14 +864,43 @@ namespace PokerServer
             _srv.TournamentChanged(this);
         }
 
-        /// <summary>GameStart, then MTTTableAssigned (Value = the table) for each player and the table's Info to the players.</summary>
+        /// <summary>A late registration or a re-entry: MTTTableAssigned, a free seat with the startup chips and the table's Info to him.</summary>
+        private void LateEntry(Account a, bool reEntry)
+        {
+            if (reEntry)
+                _reEntries[a.Id] = _reEntries.GetValueOrDefault(a.Id) + 1;
+            else
+                Players.Add(a);
+            _lateBusted.RemoveAll(x => x.A == a);
+            int rank = Array.IndexOf(_table.Seats, null);
+            _srv.Send(a, new ServerMsg(ServerMsgType.MTTTableAssigned) { IdTournament = S.Id, IdPlayer = a.Id, Value = _table.Id });
+            var s = Sit(a, rank);
+            _table.Broadcast(new ServerMsg(ServerMsgType.PlayerTakeSeat) { IdPlayer = a.Id, Value = rank, PlayerData = _table.View(s, null) }, false, a);
+            _table.SendInfo(a);
+            S.NbPlayersActive++;
+            _srv.SendBalance(a, S.Currency);
+            _srv.TournamentChanged(this);
+            _table.TryStart();
+        }
+
+        private Seat Sit(Account a, int rank)
+        {
+            _table.Watchers.Add(a);
+            _standings[a.Id] = new PlayerInfo { IdPlayer = a.Id, Name = a.Username, NbChips = S.TournamentStartupChips, IdTable = _table.Id };
+            return _table.Seats[rank] = new Seat { A = a, P = new Player { Id = a.Id, Name = a.Username, Rank = (byte)rank, Avatar = a.Avatar, Money = S.TournamentStartupChips, Status = PlayerStatus.Ready } };
+        }
+
+        /// <summary>
+        /// GameStart, then MTTTableAssigned (Value = the table) for each player and the table's Info to the players;
+        /// with a late registration the tournament runs with it (RunningWithLateRegistration) for its minutes.
+        /// </summary>
         private void Start()
         {
             _timer.Cancel();
             if (S.Status2 != TournamentStatus2.RegistrationOpen || Players.Count < Math.Max(2, S.MinPlayers))
                 return;
             S.Status = TournamentStatus.Running;
-            S.Status2 = TournamentStatus2.RunningRegistrationClosed;
+            S.Status2 = S.LateRegistrationDuration > 0 ? TournamentStatus2.RunningWithLateRegistration : TournamentStatus2.RunningRegistrationClosed;
             _started = S.DateStarting = DateTime.UtcNow;
             S.NbPlayersActive = Players.Count;
             S.BlindLevel = 1;
@@ -846,11 +908,11 @@ namespace PokerServer
             _table = _srv.AddTournamentTable(this);
             var order = Players.OrderBy(_ => _srv.Rnd.Next()).ToList();
             for (int i = 0; i < order.Count; i++)
+                Sit(order[i], i);
+            if (LateOpen)
             {
-                var a = order[i];
-                _table.Seats[i] = new Seat { A = a, P = new Player { Id = a.Id, Name = a.Username, Rank = (byte)i, Avatar = a.Avatar, Money = S.TournamentStartupChips, Status = PlayerStatus.Ready } };
-                _table.Watchers.Add(a);
-                _standings[a.Id].IdTable = _table.Id;
+                _lateUntil = _started.AddMinutes(S.LateRegistrationDuration);
+                _lateTimer.Run(S.LateRegistrationDuration * 60_000, CloseRegistration);
             }
             var to = Players.Union(Viewers).ToList();
             var start = new ServerMsg(ServerMsgType.GameStart) { IdTournament = S.Id, Value = Players.Count, Value2 = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
@@ -941,15 +1003,45 @@ namespace PokerServer
             return true;
         }
 
-        /// <summary>Busted players are placed by their stacks at the hand start; the last one left wins and the tournament is replaced by a fresh one.</summary>
+        /// <summary>The late registration ends: those busted during it are placed now between hands, else at the hand's end.</summary>
+        private void CloseRegistration()
+        {
+            S.Status2 = TournamentStatus2.RunningRegistrationClosed;
+            if (_table.InHand || _rebuyPending.Count > 0)
+                _srv.TournamentChanged(this);
+            else
+                Eliminate(new List<Seat>());
+        }
+
+        /// <summary>
+        /// Busted players are placed by their stacks at the hand start, below those still in. During the late registration
+        /// they leave the table, are offered a re-entry (AskPlayerReEntry: Value = re-entries used) and are placed once it
+        /// closes. The last one left wins when nobody can enter any more.
+        /// </summary>
         private void Eliminate(List<Seat> busted)
         {
+            busted = busted.OrderByDescending(x => x.StartStack).ToList();
+            if (LateOpen)
+            {
+                foreach (var s in busted.Where(_ => S.OptionReEntry))
+                    _srv.Send(s.A, new ServerMsg(ServerMsgType.AskPlayerReEntry) { IdTournament = S.Id, IdPlayer = s.A.Id, Value = _reEntries.GetValueOrDefault(s.A.Id) });
+                busted.ForEach(_table.StandUp);
+                _lateBusted.InsertRange(0, busted);
+                busted.Clear();
+            }
+            else
+            {
+                busted.AddRange(_lateBusted);
+                _lateBusted.Clear();
+            }
             int alive = _table.Seats.Count(s => s != null && (s.P.Money > 0 || _rebuyPending.Contains(s)));
             int place = alive;
-            foreach (var s in busted.OrderByDescending(x => x.StartStack))
+            foreach (var s in busted)
                 Finish(s, ++place);
             S.NbPlayersActive = alive;
-            if (alive > 1 || _rebuyPending.Count > 0)
+            if (alive > 1 && _rebuyPending.Count == 0 && !LateOpen && Deal())
+                return;
+            if (alive > 1 || _rebuyPending.Count > 0 || LateOpen)
             {
                 _srv.TournamentChanged(this);
                 _table.TryStart();
@@ -958,6 +1050,44 @@ namespace PokerServer
             var winner = _table.Seats.FirstOrDefault(s => s != null);
             if (winner != null)
                 Finish(winner, 1);
+            Complete();
+        }
+
+        /// <summary>SetMakeDeal: Value 1 agrees, 0 refuses (no deal in this tournament); the deal is made between hands.</summary>
+        public void MakeDeal(Account a, bool agree)
+        {
+            if (!_dealAsked || _dealRefused || !S.IsRunning() || _table.FindSeat(a) == null)
+                return;
+            _dealRefused = !agree;
+            _dealAgreed.Add(a);
+            if (!_table.InHand && _rebuyPending.Count == 0)
+                Deal();
+        }
+
+        /// <summary>
+        /// Between hands, with two left and nobody to come: AskMakeDeal (IdTournament) to both, once. Once all still in agreed, the
+        /// payouts of the places still open are shared equally (the odd chips to the biggest stack), places by chip count.
+        /// </summary>
+        private bool Deal()
+        {
+            var left = _table.Seats.Where(s => s != null).OrderByDescending(s => s.P.Money).ToList();
+            if (!_dealAsked && left.Count == 2)
+            {
+                _dealAsked = true;
+                left.ForEach(s => _srv.Send(s.A, new ServerMsg(ServerMsgType.AskMakeDeal) { IdTournament = S.Id }));
+            }
+            if (!_dealAsked || _dealRefused || !left.All(s => _dealAgreed.Contains(s.A)))
+                return false;
+            long shared = Payouts().Take(left.Count).Sum();
+            for (int i = 0; i < left.Count; i++)
+                Finish(left[i], i + 1, shared / left.Count + (i == 0 ? shared % left.Count : 0));
+            Complete();
+            return true;
+        }
+
+        /// <summary>The tournament is over: lobbies told, its table closed, a fresh one opens.</summary>
+        private void Complete()
+        {
             S.Status = TournamentStatus.Completed;
             S.Status2 = TournamentStatus2.Completed;
             _ended = DateTime.UtcNow;
@@ -966,16 +1096,16 @@ namespace PokerServer
             _srv.AddTournament(_template);
         }
 
-        /// <summary>TournamentEndResult: Value = place, Value2 = prize (credited); a loser leaves the table.</summary>
-        private void Finish(Seat s, int place)
+        /// <summary>TournamentEndResult: Value = place, Value2 = prize (credited: the place's payout or the deal's share); a loser leaves the table.</summary>
+        private void Finish(Seat s, int place, long? deal = null)
         {
             var payouts = Payouts();
-            long prize = place <= payouts.Count ? payouts[place - 1] : 0;
+            long prize = deal ?? (place <= payouts.Count ? payouts[place - 1] : 0);
             var st = _standings[s.A.Id];
             st.PositionEnded = place;
             st.EndingPrice = prize;
             st.NbChips = s.P.Money;
-            _table.Broadcast(new ServerMsg(ServerMsgType.TournamentEndResult) { IdPlayer = s.A.Id, Value = place, Value2 = prize }, false);
+            _table.Tell(s.A, new ServerMsg(ServerMsgType.TournamentEndResult) { IdPlayer = s.A.Id, Value = place, Value2 = prize });
             _srv.Credit(s.A, S.Currency, prize, TransactionLineType.TournamentWinner);
             _srv.SendBalance(s.A, S.Currency);
             if (place > 1)

@@ -158,7 +158,7 @@ namespace PokerGame.Tests
         {
             var a = LoggedIn("ann");
             var b = LoggedIn("bob");
-            var t = Tables(a, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2).Single();
+            var t = Tables(a, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2).Single(x => x.Type == TableType.Ring);
             foreach (var (c, seat) in new[] { (a, 0), (b, 1) })
             {
                 c.Send(ClientMsg.JoinTable(t.Id));
@@ -181,6 +181,7 @@ namespace PokerGame.Tests
             Assert.Equal(2, c.Next<List<CurrencyInfo>>(CustomMessageType.CurrenciesInfo).Count);
             Assert.Equal(Error.LoginUserNotFound, Login(c, "nobody", "x"));
             Assert.Equal(Error.LoginWrongPassword, Login(c, GameServer.DemoUser, "wrong"));
+            Assert.Equal(new[] { Error.LoginUserNotFound, Error.LoginWrongPassword }, new[] { c.Msg(ServerMsgType.Error), c.Msg(ServerMsgType.Error) }.Select(m => (Error)m.Value));
             Assert.Equal(Error.NoError, Login(c, GameServer.DemoUser, GameServer.DemoPassword));
             Assert.Equal(GameServer.DemoUser, c.Next<MemberProfile>(CustomMessageType.MemberProfile).Username);
             Assert.True(Balance(c, Currency.PlayMoney) > 0);
@@ -193,13 +194,18 @@ namespace PokerGame.Tests
             Assert.All(Tables(c, Currency.USD, RefreshTableOption.TypeRing), t => Assert.Equal(Currency.USD, t.Currency));
             Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.VariantOmaha), t => Assert.Equal(VariantType.Omaha, t.Variant));
             Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2), t => Assert.Equal(2, t.MaxPlayers));
-            Assert.Equal(6, Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Count);
+            var ring = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing);
+            Assert.Equal((6, 1, 1), (ring.Count(x => x.Type == TableType.Ring), ring.Count(x => x.Type == TableType.Training), ring.Count(x => x.Type == TableType.Tutorial)));
+            Assert.Equal(TableType.PlayNow, Tables(c, Currency.PlayMoney, RefreshTableOption.TypePlayNow).Single().Type);
             Assert.Empty(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.HideEmpty));
             c.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeSitnGo, NumberOfSeats.SeatsAll));
             Assert.All(c.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries), t => Assert.Equal(TableType.SitnGo, t.Type));
 
             var secret = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Name.StartsWith("Private"));
             c.Send(ClientMsg.JoinTable(secret.Id));
+            var refused = c.Msg(ServerMsgType.Error);
+            Assert.Equal((Error.PasswordMismatch, (long)Error.PasswordMismatch, 0, (long)secret.Id), (refused.ErrorCode, refused.Value, refused.IdTable, refused.Value2));
+            c.Send(ClientMsgType.PrivateTablePassword, str1: "wrong", idTable: secret.Id);
             Assert.Equal(0, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
             c.Send(ClientMsgType.PrivateTablePassword, str1: "secret", idTable: secret.Id);
             Assert.Equal(1, c.Msg(ServerMsgType.PrivateTablePasswordResponse).Value);
@@ -294,7 +300,26 @@ namespace PokerGame.Tests
         }
 
         [Fact]
-        public void HeadsUpSitAndGoStartsWhenFullAndPaysTheWinner()
+        public void LookingForTableGivesTheChipsBackAndSendsAnotherTablesSummary()
+        {
+            var c = LoggedIn("kim");
+            var t = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Type == TableType.Training);
+            Assert.Equal(GameServer.PlayMoneyStart, Balance(c, Currency.PlayMoney));
+            c.Send(ClientMsg.TakeSeat(t.Id, 3));
+            c.Send(ClientMsg.BuyChips(t.Id, t.TakeSeatMin * t.BB));
+            Assert.Equal(GameServer.PlayMoneyStart - t.TakeSeatMin * t.BB, Balance(c, Currency.PlayMoney));
+            c.Send(ClientMsg.ChangeStatus(t.Id, PlayerStatus.LookingForTable));
+            var other = c.Next<TableSummary>(CustomMessageType.TableSummary);
+            Assert.True(other.Id != t.Id && other.Currency == Currency.PlayMoney && other.PlayerCount < other.MaxPlayers);
+            c.Msg(ServerMsgType.PlayerLeave, m => m.IdPlayer == c.Id);
+            Assert.Equal(GameServer.PlayMoneyStart, Balance(c, Currency.PlayMoney));
+        }
+
+        /// <summary>Played all in, or with a deal: both only call (nobody busts) and agree when asked, after the first hand.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HeadsUpSitAndGoStartsWhenFullAndPaysTheWinnerOrTheDeal(bool deal)
         {
             var a = LoggedIn("hal");
             var b = LoggedIn("ivy");
@@ -306,18 +331,44 @@ namespace PokerGame.Tests
             Assert.Equal(before - sng.EntryFeeWithHouseFee, Balance(a, Currency.PlayMoney));
             var table = (int)a.Msg(ServerMsgType.MTTTableAssigned, m => m.IdPlayer == a.Id).Value;
             Assert.Equal(sng.Id, a.Msg(ServerMsgType.Info).IdTournament);
-            while (a.Seen(ServerMsgType.TournamentEndResult).Count < 2)
+            bool asked = false;
+            while (a.Seen(ServerMsgType.TournamentEndResult).Count < 2 && a.Seen(ServerMsgType.HandStart).Count < 50)
             {
                 var m = a.Msg(ServerMsgType.PlayerTurnChange, ServerMsgType.TournamentEndResult);
+                if (deal && !asked && (asked = a.Seen(ServerMsgType.AskMakeDeal).Count > 0))
+                    new[] { a, b }.ToList().ForEach(c => c.Send(new ClientMsg { Type = ClientMsgType.SetMakeDeal, IdTournament = sng.Id, Value = 1 }));
                 if (m.Type == ServerMsgType.PlayerTurnChange)
-                    (m.IdPlayer == a.Id ? a : b).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, m.Value2 > 0 ? m.Value3 : m.Value));
+                    (m.IdPlayer == a.Id ? a : b).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, !deal && m.Value2 > 0 ? m.Value3 : m.Value));
             }
             var results = a.Seen(ServerMsgType.TournamentEndResult).ToDictionary(m => m.Value, m => m);
-            Assert.Equal(2 * sng.EntryFee, results[1].Value2);
-            Assert.Equal(0, results[2].Value2);
+            Assert.Equal(deal ? (sng.EntryFee, sng.EntryFee) : (2 * sng.EntryFee, 0L), (results[1].Value2, results[2].Value2));
             var winner = results[1].IdPlayer == a.Id ? a : b;
-            long paid = before - sng.EntryFeeWithHouseFee + 2 * sng.EntryFee;
+            long paid = before - sng.EntryFeeWithHouseFee + results[1].Value2;
             winner.Msg(ServerMsgType.PlayerBalance, m => m.Value2 == (int)Currency.PlayMoney && m.Values[0] == (int)AccountType.CashAvailable && m.Value == paid);
+            a.Next(CustomMessageType.LiveLobbyTournament, d => d.ToObject<LiveLobbyTournament>().Status2 == TournamentStatus2.Completed);
+        }
+
+        [Fact]
+        public void ABustedPlayerReEntersDuringTheLateRegistration()
+        {
+            var all = new[] { LoggedIn("liz"), LoggedIn("max"), LoggedIn("ned") };
+            var a = all[0];
+            a.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeTournament, NumberOfSeats.SeatsAll));
+            var mtt = a.Next<List<TournamentSummary>>(CustomMessageType.TournamentsSummaries).Single();
+            foreach (var c in all)
+                c.Send(ClientMsg.MTTRegister(mtt.Id, true));
+            int table = (int)a.Msg(ServerMsgType.MTTTableAssigned).Value;
+            a.Next(CustomMessageType.LiveLobbyTournament, d => d.ToObject<LiveLobbyTournament>().Status2 == TournamentStatus2.RunningWithLateRegistration);
+            // All in until someone busts: with no rebuy he leaves the table, offered a re-entry.
+            ServerMsg m;
+            while ((m = a.Msg(ServerMsgType.PlayerTurnChange, ServerMsgType.PlayerLeave)).Type == ServerMsgType.PlayerTurnChange)
+                all.Single(c => c.Id == m.IdPlayer).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, m.Value2 > 0 ? m.Value3 : m.Value));
+            var busted = all.Single(c => c.Id == m.IdPlayer);
+            Assert.Equal(0, busted.Msg(ServerMsgType.AskPlayerReEntry).Value);
+            busted.Send(ClientMsg.MTTRegister(mtt.Id, true));
+            Assert.Equal(mtt.TournamentStartupChips, busted.Msg(ServerMsgType.Info, x => x.Info.HandNumber > 0).Info.Players.Single(p => p?.Id == busted.Id).Money);
+            Assert.Equal(2, busted.Seen(ServerMsgType.MTTTableAssigned).Count(x => x.IdPlayer == busted.Id));
+            busted.Msg(ServerMsgType.PlayerBalance, x => x.Values[0] == (int)AccountType.CashAvailable && x.Value == GameServer.PlayMoneyStart - 2 * mtt.EntryFeeWithHouseFee);
         }
 
         [Fact]
