@@ -124,7 +124,7 @@ namespace PokerGame
             if (!CPGE.Current.IsAuthenticated)
                 return;
             var filter = RefreshTableOption.LimitAny | RefreshTableOption.StakeAny | RefreshTableOption.SpeedAny
-                | RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament
+                | RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament | RefreshTableOption.ShowPrivate
                 | Variants[Math.Max(0, cbVariant.SelectedIndex)];
             if (chkHideFull.IsChecked == true)
                 filter |= RefreshTableOption.HideFull;

@@ -575,9 +575,10 @@ namespace PokerServer
                 SendWelcome(s);
             Send(s, CustomMessageType.MemberProfile, new MemberProfile { Id = a.Id, Username = a.Username, Email = a.Email, Gender = a.Gender, AgeGroup = a.AgeGroup, Avatar = a.Avatar });
             Send(s, CustomMessageType.MemberPreference, a.Preference);
+            // The gifts come before the balances: the bots check for a gift on their first balance.
+            Send(s, CustomMessageType.Gifts, _gifts);
             SendBalance(a, Currency.PlayMoney);
             SendBalance(a, RealCurrency);
-            Send(s, CustomMessageType.Gifts, _gifts);
             Send(s, CustomMessageType.Tickets, new List<TicketInfo>());
         }
 
@@ -707,7 +708,7 @@ namespace PokerServer
             {
                 var list = Tables.Values.Where(t => t.Tour == null && (t.Type == TableType.PlayNow ? playNow : ring) && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length, t.SeatedCount == t.Seats.Length)
                     && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency)) && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
-                    && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip)).ToList();
+                    && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip) && (t.Password == null || f.HasFlag(RefreshTableOption.ShowPrivate))).ToList();
                 s.ListedTables = new HashSet<int>(list.Select(t => t.Id));
                 Send(s, CustomMessageType.TableSummaries, list.Select(t => t.Summary()).ToList());
             }

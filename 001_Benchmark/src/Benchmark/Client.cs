@@ -63,7 +63,6 @@ namespace Benchmark
             _timerActive.Start();
 
             OnCustomMessage += Client_OnCustomMessage;
-            OnServerMsg += c_OnServerMsg;
             OnDataSent += Client_OnDataSent;
             OnConnected += Client_OnConnected;
             OnDisconnect += Client_OnDisconnect;
@@ -93,6 +92,10 @@ namespace Benchmark
                 Platform = Platform.Html;
             else if (rnd == 5)
                 Platform = Platform.iOs;
+
+            // Hooked here, after the window's own handlers, so the window counts an error before
+            // this bot marks it handled.
+            OnServerMsg += c_OnServerMsg;
 
             Connect(SettingsProgram.ServerIP, SettingsProgram.Port, true);
 
@@ -191,7 +194,9 @@ namespace Benchmark
 
         void Client_OnDisconnect()
         {
-            OnClientDisconnect?.Invoke(this);
+            // CPGE may already have reconnected (it retries before this handler runs).
+            if (!IsConnected)
+                OnClientDisconnect?.Invoke(this);
         }
 
         private void RefreshTournaments(CPGE sender, List<TournamentSummary> tournaments)
@@ -242,11 +247,12 @@ namespace Benchmark
         }
 
         /// <summary>
-        /// Joins one of the listed tables at random, unless the bot already sits at one of them.
+        /// Joins one of the listed tables at random, unless the bot already sits at one of them or
+        /// waits for the snapshot of a table it joined.
         /// </summary>
         private void RefreshTables(CPGE sender, List<TableSummary> tables)
         {
-            if (tables == null || Tables.Any(t => t.Info?.Players?.Any(IsMe) == true))
+            if (tables == null || Tables.Any(t => t.Info == null ? !t.IsTournament : t.Info.Players?.Any(IsMe) == true))
                 return;
 
             var candidates = tables.Where(CanJoinTable).ToList();

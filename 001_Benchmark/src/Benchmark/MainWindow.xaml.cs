@@ -111,14 +111,16 @@ namespace Benchmark
       while (true)
       {
         Client added = null, surplus = null;
+        AvatarClass gender = AvatarClass.Male;
         lock (_clients)
         {
           if (_clients.Count < RequestedClientNumber)
           {
-            var name = NameGenerator.GetRandomName(out AvatarClass gender);
+            var name = NameGenerator.GetRandomName(out gender);
             if (name != null)
             {
-              added = new Client(_s.NamePrefix + name, gender);
+              // Names given back to the pool already carry the prefix.
+              added = new Client(name.StartsWith(_s.NamePrefix ?? "") ? name : _s.NamePrefix + name, gender);
               added.Log += C_Log;
               added.OnServerMsg += c_OnServerMsg;
               added.OnDataSent += c_OnDataSent;
@@ -142,7 +144,23 @@ namespace Benchmark
         if (added != null)
         {
           UpdateClientCount();
-          added.Connect();
+          try
+          {
+            added.Connect();
+          }
+          catch (Exception ex)
+          {
+            // A bad host (e.g. an empty custom server) ends this bot, not the loop.
+            ExceptionLog.Log($"Cannot connect {added.Username} to {SettingsProgram.ServerIP}", ex);
+            lock (_clients)
+            {
+              _clients.Remove(added);
+            }
+            NameGenerator.AddName(added.Username, gender == AvatarClass.Male ? 'M' : 'F');
+            added.Dispose();
+            UpdateClientCount();
+            System.Threading.Thread.Sleep(1000);
+          }
         }
         else if (surplus != null)
         {

@@ -4,7 +4,8 @@ using System.Diagnostics;
 namespace PokerGameServer
 {
     /// <summary>
-    /// Logs errors to the console and hands them to whoever listens (the Benchmark shows them).
+    /// Logs errors to the console and hands the exceptions to whoever listens (the Benchmark counts
+    /// and shows them).
     /// </summary>
     public static class ExceptionLog
     {
@@ -17,7 +18,8 @@ namespace PokerGameServer
             var text = ex == null ? message : message + Environment.NewLine + ex;
             Console.Error.WriteLine((critical ? "CRITICAL " : "") + text);
             Debug.WriteLine(text);
-            OnException?.Invoke(message, ex, critical);
+            if (ex != null)
+                OnException?.Invoke(message, ex, critical);
         }
     }
 }
