@@ -419,12 +419,6 @@ namespace PokerGame
 
                             var list = obj.ToObject<List<TournamentSummary>>();
                             list = list.OrderBy(t => t.DateStarting).ToList();
-                            TournamentsSummaries.ReplaceRange(list);
-
-                            //rafrachir les timers
-                            foreach (var summaries in TournamentsSummaries)
-                                summaries.CalculateTimers();
-
 
                             //on essai de mettre a jour avec le tournois qui pourrait etre en mémoire
                             for (var iIdx=0; iIdx < list.Count; iIdx++)
@@ -433,9 +427,8 @@ namespace PokerGame
                                 Tournament currentTournent;
                                 // A tournament already held in _mtt keeps its own Summary object:
                                 // it receives the server data, and it also replaces the entry in
-                                // the list passed to OnCustomMessage. TournamentsSummaries was
-                                // filled from the list before this loop, so it still holds the new
-                                // server objects.
+                                // the list passed to OnCustomMessage and TournamentsSummaries, so
+                                // the live updates keep reaching it.
                                 if (_mtt.TryGetValue(serverSummary.Id, out currentTournent))
                                 {
                                     currentTournent.Summary.CopyDataFrom(serverSummary);
@@ -443,6 +436,11 @@ namespace PokerGame
                                     list[iIdx] = currentTournent.Summary;
                                 }
                             }
+                            TournamentsSummaries.ReplaceRange(list);
+
+                            //rafrachir les timers
+                            foreach (var summaries in TournamentsSummaries)
+                                summaries.CalculateTimers();
 
                             OnCustomMessage?.Invoke(this, type, list);
                             break;

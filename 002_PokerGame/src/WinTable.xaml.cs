@@ -1840,7 +1840,7 @@ namespace PokerGame
                 var winner = Table.FindPlayer(potTotal.WinInfo.IdPlayer);
 
                 tbWinnerName.Text = winner.Name;
-                if (potTotal.WinInfo.HandResult == HandType.High)
+                if (potTotal.WinInfo.HandResult <= HandType.High)
                 {
                     tbWinsWith.Text = "won the pot!";
                     tbWinningHand.Text = "";

@@ -79,6 +79,7 @@ namespace PokerGame.uc
                 _untilLocal = _table.Tour.Summary.DateRebuyUntil;
             }
             cmdReEntry.Visibility = Visibility.Collapsed;
+            cmdRebuy.Visibility = Visibility.Visible;
 
             Display(ActionType.Rebuy);
             lblNbRebuyUsed.Content = player.NbRebuy;
@@ -172,15 +173,15 @@ namespace PokerGame.uc
         }
 
         /// <summary>
-        /// Hides the rebuy buttons but never re-shows them. A later DisplayRebuy call does not
-        /// restore their visibility, although double rebuy can still make the 2X button visible
-        /// again.
+        /// Shows the re-entry button in place of the rebuy buttons; DisplayRebuy shows the rebuy
+        /// button again, and double rebuy the 2X one.
         /// </summary>
         public void DisplayReEntry(Table table, int nbReEntryAlreadyUsed)
         {
             _table = table;
             cmdRebuy.Visibility = Visibility.Collapsed;
             cmdRebuy2X.Visibility = Visibility.Collapsed;
+            cmdReEntry.Visibility = Visibility.Visible;
             Display(ActionType.ReEntry);
             lblNbRebuyUsed.Content = nbReEntryAlreadyUsed;
             lblTimeRemainingText.Visibility = Visibility.Collapsed;

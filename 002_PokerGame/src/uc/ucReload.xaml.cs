@@ -146,7 +146,7 @@ namespace PokerGame.uc
 			Player self = Context.Me;
 			if (self != null)
 				currentChips = self.Money;
-			if (self == null && Context.Type == TableType.Ring)
+			if (self == null && !Context.IsTournament)
 			{
 				// The Me player does not exist anymore, something is wrong (TakeSeat failed probably).
 				// Usually, we are disconnected if that's the case but this continues to happen.
@@ -158,7 +158,7 @@ namespace PokerGame.uc
 			lblTotal.Content = Formatting.FormatNumberWithUnit(currentChips + amount, Context.Currency, FormatingMode.SkipDecimalIfZero);
 			long availableMoney = CPGE.Current.GetMoneyBalance(Context.Currency, AccountType.CashAvailable);
 			lblAvailable.Foreground = availableMoney < amount ? Brushes.Red : Brushes.White;
-			if (Context.Type == TableType.Ring)
+			if (!Context.IsTournament)
 			{
 				bool totalIsOkMin = amount + currentChips >= _tableMin;
 				bool totalIsOkMax = amount + currentChips <= _tableMax;
@@ -202,7 +202,7 @@ namespace PokerGame.uc
 
 		private void	cmdOk_Click(object sender, RoutedEventArgs e)
 		{
-			if (Context.Me == null && Context.Type == TableType.Ring)
+			if (Context.Me == null && !Context.IsTournament)
 				return;	// Should not happen
 			// Hidden before the buy request is sent so the same amount can't be submitted twice.
 			Visibility = Visibility.Collapsed;
