@@ -22,9 +22,13 @@ namespace PokerServer
     {
         public int ActionTimeoutMs = 20000;
         public int HandStartDelayMs = 2000;
-        public int HandEndDelayMs = 4000;
+        /// <summary>The pause on a hand's result: the muck box (ucMuck) stays up at least 5 s after AskShowCard, and a late "Show" still counts.</summary>
+        public int HandEndDelayMs = 6000;
         public int TournamentStartDelayMs = 60000;
         public int RebuyWaitMs = 20000;
+        /// <summary>Tournaments with an add-on break between hands once this much play went by since the start or the last break.</summary>
+        public int BreakEveryMs = 10 * 60_000;
+        public int BreakMs = 60_000;
     }
 
     internal class Account
@@ -61,13 +65,23 @@ namespace PokerServer
             _ws = ws;
         }
 
+        /// <summary>Ends once the frames queued before Close are sent (or the peer went away).</summary>
+        public Task Writer { get; private set; } = Task.CompletedTask;
+
         public void SendText(string json) => _out.Writer.TryWrite(json);
+
+        /// <summary>The last frame: nothing is queued after it.</summary>
+        public void Close(string last)
+        {
+            SendText(last);
+            _out.Writer.TryComplete();
+        }
 
         public void Abort() => _ws.Abort();
 
         public async Task Run()
         {
-            var writer = Task.Run(async () =>
+            var writer = Writer = Task.Run(async () =>
             {
                 await foreach (var text in _out.Reader.ReadAllAsync())
                     await _ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
@@ -111,6 +125,8 @@ namespace PokerServer
         public int IdTable;
         public HashSet<int> Players;
         public List<ServerMsg> Events = new List<ServerMsg>();
+        /// <summary>Each player's own cards (SendAllCardsToPlayer) and where they came among the Events: his replay shows them.</summary>
+        public Dictionary<int, (int At, ServerMsg Msg)> Own = new Dictionary<int, (int, ServerMsg)>();
     }
 
     /// <summary>The stand-in game server: one lock guards all state; every answer comes from what the clients sent.</summary>
@@ -119,7 +135,7 @@ namespace PokerServer
         public const string DemoUser = "demo", DemoPassword = "demo";
         public const long PlayMoneyStart = 100_000_000, PlayMoneyGiven = 10_000_000;
         internal const Currency RealCurrency = Currency.USD;
-        private const string NoBilling = "Billing is not part of the stand-in server.";
+        private const string NoBilling = "Billing is not part of the stand-in server.", WelcomeText = "Welcome to the stand-in game server.";
         private static readonly JsonSerializer Json = JsonSerializer.CreateDefault();
 
         /// <summary>Billing requests and the answer that refuses them.</summary>
@@ -129,8 +145,6 @@ namespace PokerServer
             [ClientMsgType.DepositNetTeller] = (ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted),
             [ClientMsgType.WithdrawalRequest] = (ServerMsgType.RequestWithdrawalResponse, Error.InvalidParameters),
             [ClientMsgType.WithdrawalCancel] = (ServerMsgType.Error, Error.NotFound),
-            [ClientMsgType.TDSTransferPreview] = (ServerMsgType.TDSTransferPreviewResponse, Error.InvalidParameters),
-            [ClientMsgType.TDSTransfer] = (ServerMsgType.TDSTransferResponse, Error.InvalidParameters),
             [ClientMsgType.TransferMoney] = (ServerMsgType.TransferMoneyResponse, Error.TransferP2PDisabled),
             [ClientMsgType.TipUpgrade] = (ServerMsgType.Error, Error.TipRejected),
             [ClientMsgType.TipChange] = (ServerMsgType.Error, Error.TipRejected),
@@ -176,6 +190,8 @@ namespace PokerServer
             Options = options ?? new ServerOptions();
             var demo = NewAccount(new MemberProfile { Username = DemoUser, Password = DemoPassword, Email = "demo@example.com", Gender = 'M', AgeGroup = 2 });
             Credit(demo, RealCurrency, 500_000, TransactionLineType.GiftSignupBonus);
+            Credit(demo, Currency.IndianRupee, 50_000, TransactionLineType.GiftSignupBonus);
+            Credit(demo, Currency.TDS, 12_000, TransactionLineType.GiftSignupBonus);
 
             AddTable("Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 9, 10_000);
             AddTable("Hold'em 6-max 5/10", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 50_000);
@@ -203,7 +219,7 @@ namespace PokerServer
             {
                 Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9, TournamentNbSeatsPerTable = 9,
                 EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5, ReBuyNbLimit = 1, ReBuyPeriod = 2,
-                OptionReEntry = true, LateRegistrationDuration = 2,
+                OptionReEntry = true, LateRegistrationDuration = 2, HasAddOn = true,
             });
         }
 
@@ -237,15 +253,29 @@ namespace PokerServer
             });
         }
 
+        /// <summary>AdminShuttingDown to everyone, a second at most for it to leave, then the connections are dropped.</summary>
         public void Stop()
         {
             _listener?.Stop();
+            List<Session> sessions;
             lock (Lock)
             {
                 Tables.Values.ToList().ForEach(t => t.Stop());
                 Tournaments.Values.ToList().ForEach(t => t.Stop());
-                _sessions.ToList().ForEach(s => s.Abort());
+                sessions = _sessions.ToList();
+                var bye = Frame(CustomMessageType.ServerMsg, new[] { new ServerMsg(ServerMsgType.AdminShuttingDown) });
+                sessions.ForEach(s => s.Close(bye));
             }
+            Task.WaitAny(Task.WhenAll(sessions.Select(s => s.Writer)), Task.Delay(1000));
+            sessions.ForEach(s => s.Abort());
+        }
+
+        /// <summary>A line from the server's operator: AdminMsg (IdTable 0, Text) to every logged-in player (ucMessage shows it at his tables).</summary>
+        public void AdminMessage(string text)
+        {
+            lock (Lock)
+                foreach (var s in _sessions.Where(x => x.Account != null))
+                    Send(s, new ServerMsg(ServerMsgType.AdminMsg) { Text = text });
         }
 
         /// <summary>The HTTP upgrade of RFC 6455, then the session.</summary>
@@ -435,6 +465,10 @@ namespace PokerServer
                     Send(a, CustomMessageType.GiftUnlocked, gift);
                     SendBalance(a, gift.Currency);
                     break;
+                case ClientMsgType.TDSTransferPreview:
+                case ClientMsgType.TDSTransfer:
+                    TdsTransfer(a, type == ClientMsgType.TDSTransfer, m.Value);
+                    break;
                 case ClientMsgType.RequestTransactionHistory:
                     Send(a, CustomMessageType.TransactionsHistory, a.Ledger.Where(l => m.Currency == Currency.All || l.Currency == m.Currency).OrderByDescending(l => l.Date).ToList());
                     break;
@@ -448,12 +482,19 @@ namespace PokerServer
                     var reply = Err(right ? Error.NoError : Error.InvalidParameters, 0, ServerMsgType.SubmitPhoneCodeResponse);
                     reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
                     Send(a, reply);
+                    // WinPhoneVerification closes without listening: a wrong code also comes as an Error for CPGE's catch-all box.
+                    if (!right)
+                        Send(a, Err(Error.InvalidParameters, text: "Wrong phone verification code."));
                     break;
                 case ClientMsgType.HandReplay:
                 case ClientMsgType.HandReplay2:
                     var data = new HandReplayData { HandNumber = m.Value };
                     if (_hands.TryGetValue(m.Value, out var record) && record.Players.Contains(a.Id))
-                        data.Events = record.Events;
+                    {
+                        data.Events = record.Events.ToList();
+                        if (record.Own.TryGetValue(a.Id, out var own))
+                            data.Events.Insert(own.At, own.Msg);
+                    }
                     else
                         data.Error = HandReplayDataError.NotFound;
                     Send(a, CustomMessageType.HandReplayData, data);
@@ -541,7 +582,7 @@ namespace PokerServer
                 ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}", ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
                 ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0", ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
                 ["Banner1"] = "", ["Banner2"] = "", ["AddText"] = "", ["AddLink"] = "", ["AddTextTournaments"] = "",
-                ["Welcome"] = "Welcome to the stand-in game server.",
+                ["Welcome"] = WelcomeText,
                 // Card faces are looked up under this address; the stand-in serves no files there.
                 ["EmailTemplates"] = $"http://127.0.0.1:{_basePort}",
                 ["PopupTitle"] = "", ["PopupBannerUrl"] = "", ["PopupDescription"] = "", ["PopupIdTournament"] = "0", ["PopupExpiration"] = "0",
@@ -579,7 +620,11 @@ namespace PokerServer
             Send(s, CustomMessageType.Gifts, _gifts);
             SendBalance(a, Currency.PlayMoney);
             SendBalance(a, RealCurrency);
+            SendBalance(a, Currency.IndianRupee);
+            SendBalance(a, Currency.TDS);
             Send(s, CustomMessageType.Tickets, new List<TicketInfo>());
+            // The lobby's banner (ucBroadcastMessage): Text, Value = priority (lowest first), IdTournament = what its Register button opens (none).
+            Send(s, new ServerMsg(ServerMsgType.MessageInfo) { Text = WelcomeText });
         }
 
         private static ServerMsg Balance(Currency c, AccountType type, long amount) =>
@@ -593,6 +638,25 @@ namespace PokerServer
             {
                 Balance(c, AccountType.CashAvailable, a.CashOf(c)), Balance(c, AccountType.CashOnTable, onTables), Balance(c, AccountType.PointsToUnlock, a.PointsOf(c)),
             });
+        }
+
+        /// <summary>
+        /// TDSTransferPreview / TDSTransfer (WinExchangeCurrency), a transfer between the player's own cash accounts: Value 1 moves the
+        /// whole TDS balance to rupees, Value &lt; 0 moves -Value rupees to TDS. The response: ErrorCode, Value3 = the amount, Value2 = the
+        /// tax (none); a transfer is followed by the two balances.
+        /// </summary>
+        private void TdsTransfer(Account a, bool transfer, long value)
+        {
+            var (from, to, amount) = value == 1 ? (Currency.TDS, Currency.IndianRupee, a.CashOf(Currency.TDS)) : (Currency.IndianRupee, Currency.TDS, -value);
+            var e = value >= 0 && value != 1 ? Error.InvalidParameters : amount <= 0 || amount > a.CashOf(from) ? Error.InsuficientFunds : Error.NoError;
+            var reply = Err(e, 0, transfer ? ServerMsgType.TDSTransferResponse : ServerMsgType.TDSTransferPreviewResponse);
+            reply.Value3 = e == Error.NoError ? amount : 0;
+            Send(a, reply);
+            if (!transfer || e != Error.NoError)
+                return;
+            Credit(a, from, -amount, TransactionLineType.TDSTransfer);
+            Credit(a, to, amount, TransactionLineType.TDSTransfer);
+            Send(a, CustomMessageType.ServerMsg, new[] { Balance(from, AccountType.CashAvailable, a.CashOf(from)), Balance(to, AccountType.CashAvailable, a.CashOf(to)) });
         }
 
         /// <summary>Moves money on the account and writes it in the ledger the cashier history shows.</summary>

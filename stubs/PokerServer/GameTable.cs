@@ -153,7 +153,7 @@ namespace PokerServer
             {
                 Id = p.Id, Name = p.Name, Rank = p.Rank, Avatar = p.Avatar, Money = p.Money, MoneyBid = p.MoneyBid,
                 MoneyBidTotal = p.MoneyBidTotal, HasFold = p.HasFold, Status = p.Status, IsDealer = p.IsDealer,
-                IsBigBlind = p.IsBigBlind, RunItTwice = p.RunItTwice, NbRebuy = p.NbRebuy,
+                IsBigBlind = p.IsBigBlind, RunItTwice = p.RunItTwice, NbRebuy = p.NbRebuy, NbAddOn = p.NbAddOn,
                 Cards = s.Live && s.Cards.Count > 0 ? s.Cards.Select((c, i) => viewer == s.A || s.Revealed || s.Up[i] ? c : Hidden()).ToList() : null,
             };
         }
@@ -170,6 +170,7 @@ namespace PokerServer
                     Players = Seats.Select(s => s == null ? null : View(s, viewer)).ToList(),
                     CurrentPlayerTurn = turn?.A.Id ?? (InHand ? -1 : 0), IdPlayersWaiting = Waiting.Select(a => a.Id).ToList(),
                     MinimunBid = o.Call, MinimunRaise = o.MinRaise, MaximumBid = o.Max, PotBet = o.PotBet, HighestBet = turn != null ? _highest : 0,
+                    BreakEndIn = Tour?.BreakEndIn ?? 0,
                 },
             });
         }
@@ -388,7 +389,7 @@ namespace PokerServer
             foreach (var s in Seats.Where(s => s?.P.Status == PlayerStatus.SitoutNextHand))
                 SetStatus(s, PlayerStatus.Sitout);
             var players = ReadyToPlay.ToList();
-            if (Closed || players.Count < 2)
+            if (Closed || players.Count < 2 || (Tour != null && Tour.Break(this)))
                 return;
             Tour?.BeforeHand(this);
             InHand = true;
@@ -440,7 +441,12 @@ namespace PokerServer
             int holeCards = Variant == VariantType.SevenStud ? 3 : VariantTypeUtil.NbCards(Variant);
             for (int i = 0; i < holeCards; i++)
                 order.ForEach(s => Deal(s, Variant == VariantType.SevenStud && i == 2));
-            order.ForEach(s => SendTo(s.A, new ServerMsg(ServerMsgType.SendAllCardsToPlayer) { IdPlayer = s.A.Id, Cards = s.Cards.ToList() }));
+            foreach (var s in order)
+            {
+                var own = new ServerMsg(ServerMsgType.SendAllCardsToPlayer) { IdPlayer = s.A.Id, Cards = s.Cards.ToList() };
+                SendTo(s.A, own);
+                _record.Own[s.A.Id] = (_record.Events.Count, own);
+            }
             NextTurn(players.Count == 2 ? dealer.P.Rank : bb.P.Rank + 1);
         }
 
@@ -482,7 +488,7 @@ namespace PokerServer
 
         private bool NeedsAction(Seat s) => s.CanBet && (s.P.MoneyBid < _highest || (!s.Acted && _hand.Count(x => x.CanBet) > 1));
 
-        /// <summary>PlayerTurnChange: Value/Value2/Value3 = Options, Values = stack, bet, seconds to act, pot bet, highest bet.</summary>
+        /// <summary>PlayerTurnChange: Value/Value2/Value3 = Options, Values = stack, bet, seconds to act, pot bet, highest bet, seconds to act (ucPlayer reads [5]).</summary>
         private void NextTurn(int fromRank)
         {
             var s = From(fromRank).FirstOrDefault(NeedsAction);
@@ -493,10 +499,11 @@ namespace PokerServer
             }
             _turn = s.P.Rank;
             var o = Options(s);
+            long seconds = _srv.Options.ActionTimeoutMs / 1000;
             Broadcast(new ServerMsg(ServerMsgType.PlayerTurnChange)
             {
                 IdPlayer = s.A.Id, Value = o.Call, Value2 = o.MinRaise, Value3 = o.Max,
-                Values = new List<long> { s.P.Money, s.P.MoneyBid, _srv.Options.ActionTimeoutMs / 1000, o.PotBet, _highest },
+                Values = new List<long> { s.P.Money, s.P.MoneyBid, seconds, o.PotBet, _highest, seconds },
             });
             _timer.Run(_srv.Options.ActionTimeoutMs, () =>
             {
@@ -634,6 +641,7 @@ namespace PokerServer
             _turn = -1;
             GatherBets();
             Award(false);
+            // The muck box stays up max(5, Value) seconds; the pause on the result (HandEndDelayMs) is longer, so "Show" counts.
             SendTo(winner.A, new ServerMsg(ServerMsgType.AskShowCard) { IdPlayer = winner.A.Id, Value = 5 });
         }
 
@@ -712,7 +720,7 @@ namespace PokerServer
     /// <summary>
     /// A sit'n'go (starts when full) or a tournament (starts a while after MinPlayers registered),
     /// played on one table with tournament chips; a busted player rebuys, re-enters during the late
-    /// registration, or is out.
+    /// registration, or is out. A tournament with an add-on breaks every BreakEveryMs and offers it.
     /// </summary>
     internal class Tournament
     {
@@ -728,10 +736,11 @@ namespace PokerServer
         private readonly List<Seat> _lateBusted = new List<Seat>();
         private readonly Dictionary<int, int> _reEntries = new Dictionary<int, int>();
         private readonly HashSet<Account> _dealAgreed = new HashSet<Account>();
+        private readonly HashSet<Account> _addOns = new HashSet<Account>();
         private bool _dealAsked, _dealRefused;
         private GameTable _table;
         private long _pool;
-        private DateTime _startAt, _started, _ended, _lateUntil;
+        private DateTime _startAt, _started, _ended, _lateUntil, _nextBreak, _breakUntil;
 
         public Tournament(GameServer srv, TournamentSummary s, TournamentSummary template)
         {
@@ -742,7 +751,9 @@ namespace PokerServer
             _lateTimer = new Scheduler(srv.Lock);
         }
 
-        public bool CanDeal => _rebuyPending.Count == 0 && S.IsRunning();
+        public bool CanDeal => _rebuyPending.Count == 0 && S.IsRunning() && _breakUntil == default;
+        /// <summary>Seconds left of the break, 0 when none (TableInfo and LiveLobbyTournament BreakEndIn).</summary>
+        public int BreakEndIn => _breakUntil == default ? 0 : Math.Max(1, SecondsTo(_breakUntil));
         private bool LateOpen => S.Status2 == TournamentStatus2.RunningWithLateRegistration;
 
         public void Stop()
@@ -760,6 +771,8 @@ namespace PokerServer
             S.BlindIncreaseIn = S.IsRunning() ? SecondsTo(_started.AddMinutes(S.PeriodDuration * S.BlindLevel)) : 0;
             S.EndedSince = -SecondsTo(_ended);
             S.RegistrationEndIn = LateOpen ? SecondsTo(_lateUntil) : 0;
+            S.IsInBreak = _breakUntil != default;
+            S.BreakIn = S.HasAddOn && S.IsRunning() && !S.IsInBreak ? SecondsTo(_nextBreak) : 0;
             var t = Utility.Clone(S);
             t.ImRegistered = a != null && Players.Contains(a);
             return t;
@@ -772,12 +785,13 @@ namespace PokerServer
             {
                 IdTournament = s.Id, Status = s.Status, Status2 = s.Status2, NbPlayersRegistered = s.NbPlayerRegistered,
                 NbPlayersActive = s.NbPlayersActive, StartIn = s.StartIn, BlindIncreaseIn = s.BlindIncreaseIn, EndedSince = s.EndedSince,
+                BreakIn = s.BreakIn, BreakEndIn = BreakEndIn,
             };
         }
 
         public TournamentInformation Info() => new TournamentInformation
         {
-            IdTournament = S.Id, NbPlayerRegistered = Players.Count, NbRebuyUsed = S.NbRebuyUsed,
+            IdTournament = S.Id, NbPlayerRegistered = Players.Count, NbRebuyUsed = S.NbRebuyUsed, NbAddonUsed = S.NbAddonUsed,
             Players = _standings.Values.ToList(), Prizes = Payouts().Select(x => new PayoutStructure { Amount = x }).ToList(),
         };
 
@@ -864,7 +878,7 @@ namespace PokerServer
             _srv.TournamentChanged(this);
         }
 
-        /// <summary>A late registration or a re-entry: MTTTableAssigned, a free seat with the startup chips and the table's Info to him.</summary>
+        /// <summary>A late registration or a re-entry: a free seat with the startup chips, the lobby updates, then MTTTableAssigned and the table's Info to him.</summary>
         private void LateEntry(Account a, bool reEntry)
         {
             if (reEntry)
@@ -873,13 +887,13 @@ namespace PokerServer
                 Players.Add(a);
             _lateBusted.RemoveAll(x => x.A == a);
             int rank = Array.IndexOf(_table.Seats, null);
-            _srv.Send(a, new ServerMsg(ServerMsgType.MTTTableAssigned) { IdTournament = S.Id, IdPlayer = a.Id, Value = _table.Id });
             var s = Sit(a, rank);
             _table.Broadcast(new ServerMsg(ServerMsgType.PlayerTakeSeat) { IdPlayer = a.Id, Value = rank, PlayerData = _table.View(s, null) }, false, a);
-            _table.SendInfo(a);
             S.NbPlayersActive++;
-            _srv.SendBalance(a, S.Currency);
             _srv.TournamentChanged(this);
+            _srv.Send(a, new ServerMsg(ServerMsgType.MTTTableAssigned) { IdTournament = S.Id, IdPlayer = a.Id, Value = _table.Id });
+            _table.SendInfo(a);
+            _srv.SendBalance(a, S.Currency);
             _table.TryStart();
         }
 
@@ -891,8 +905,9 @@ namespace PokerServer
         }
 
         /// <summary>
-        /// GameStart, then MTTTableAssigned (Value = the table) for each player and the table's Info to the players;
-        /// with a late registration the tournament runs with it (RunningWithLateRegistration) for its minutes.
+        /// GameStart, the lobby updates (running, with the seats), then MTTTableAssigned (Value = the table) for each player and
+        /// the table's Info to the players: the tournament lobby opens the table only once it knows the tournament runs.
+        /// With a late registration the tournament runs with it (RunningWithLateRegistration) for its minutes.
         /// </summary>
         private void Start()
         {
@@ -902,6 +917,7 @@ namespace PokerServer
             S.Status = TournamentStatus.Running;
             S.Status2 = S.LateRegistrationDuration > 0 ? TournamentStatus2.RunningWithLateRegistration : TournamentStatus2.RunningRegistrationClosed;
             _started = S.DateStarting = DateTime.UtcNow;
+            _nextBreak = _started.AddMilliseconds(_srv.Options.BreakEveryMs);
             S.NbPlayersActive = Players.Count;
             S.BlindLevel = 1;
             S.Blind = S.BlindStart;
@@ -917,13 +933,13 @@ namespace PokerServer
             var to = Players.Union(Viewers).ToList();
             var start = new ServerMsg(ServerMsgType.GameStart) { IdTournament = S.Id, Value = Players.Count, Value2 = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
             to.ForEach(r => _srv.Send(r, start));
+            _srv.TournamentChanged(this);
             foreach (var p in Players)
             {
                 var assigned = new ServerMsg(ServerMsgType.MTTTableAssigned) { IdTournament = S.Id, IdPlayer = p.Id, Value = _table.Id };
                 to.ForEach(r => _srv.Send(r, assigned));
             }
             Players.ForEach(_table.SendInfo);
-            _srv.TournamentChanged(this);
             _table.TryStart();
         }
 
@@ -936,6 +952,30 @@ namespace PokerServer
             S.BlindLevel = (byte)level;
             t.Blind = S.Blind = S.BlindStart << Math.Min(level - 1, 20);
             t.Broadcast(new ServerMsg(ServerMsgType.BlindLevel) { Value = level, Value2 = S.Blind }, false);
+        }
+
+        /// <summary>
+        /// Before a hand, once a break is due in a tournament with an add-on: the lobby updates (BreakEndIn), GamePause (Value3 = the
+        /// seconds left) to the table, then AskPlayerAddOn to each player with chips; the hands resume after BreakMs.
+        /// </summary>
+        public bool Break(GameTable t)
+        {
+            if (!S.HasAddOn || DateTime.UtcNow < _nextBreak)
+                return false;
+            _breakUntil = DateTime.UtcNow.AddMilliseconds(_srv.Options.BreakMs);
+            _addOns.Clear();
+            _srv.TournamentChanged(this);
+            t.Broadcast(new ServerMsg(ServerMsgType.GamePause) { Value3 = BreakEndIn }, false);
+            foreach (var s in t.Seats.Where(x => x != null && x.P.Money > 0))
+                t.SendTo(s.A, new ServerMsg(ServerMsgType.AskPlayerAddOn) { IdPlayer = s.A.Id });
+            _timer.Run(_srv.Options.BreakMs, () =>
+            {
+                _breakUntil = default;
+                _nextBreak = DateTime.UtcNow.AddMilliseconds(_srv.Options.BreakEveryMs);
+                _srv.TournamentChanged(this);
+                t.TryStart();
+            });
+            return true;
         }
 
         /// <summary>Busted players may rebuy (AskPlayerRebuy, Values = their ids) while rebuys last; the others are out.</summary>
@@ -965,15 +1005,26 @@ namespace PokerServer
             Eliminate(declined);
         }
 
-        /// <summary>BuyChips at the tournament table: Value2 = packs of chips (1, or 2 with double rebuy); 0 or -1 declines.</summary>
+        /// <summary>
+        /// BuyChips at the tournament table: Value2 = packs of chips (1, or 2 with double rebuy); 0 or -1 declines. During a break
+        /// it is the add-on (ucGamePause sends 1): once a break, for a player with chips, the startup chips for the rebuy fee.
+        /// </summary>
         public void Rebuy(Account a, long packs)
         {
             var s = _table?.FindSeat(a);
-            var e = s == null || !_rebuyPending.Contains(s) ? Error.RebuyRejectedMaxLimitAllowed
-                : packs > 0 && !BuyRebuy(s, S.DoubleRebuy ? (int)Math.Min(packs, 2) : 1) ? Error.BuyChipsInsuficientFunds : Error.NoError;
+            bool addOn = _breakUntil != default;
+            var e = s == null || (addOn ? packs <= 0 || s.P.Money == 0 : !_rebuyPending.Contains(s)) ? Error.RebuyRejectedMaxLimitAllowed
+                : addOn && _addOns.Contains(a) ? Error.AddOnRejectedAlreadyTookThisBreak
+                : packs > 0 && !BuyRebuy(s, addOn || !S.DoubleRebuy ? 1 : (int)Math.Min(packs, 2), addOn) ? Error.BuyChipsInsuficientFunds : Error.NoError;
             if (e != Error.NoError)
             {
                 _srv.Send(a, GameServer.Err(e, _table?.Id ?? 0));
+                return;
+            }
+            if (addOn)
+            {
+                _addOns.Add(a);
+                _srv.TournamentChanged(this);
                 return;
             }
             _rebuyPending.Remove(s);
@@ -988,17 +1039,26 @@ namespace PokerServer
             Eliminate(declined);
         }
 
-        private bool BuyRebuy(Seat s, int packs)
+        /// <summary>A rebuy or an add-on: PlayerBuyChips, Value = the new stack, Value2 = 1 a rebuy, 2 an add-on (ucDealer).</summary>
+        private bool BuyRebuy(Seat s, int packs, bool addOn = false)
         {
             long cost = packs * S.RebuyFeeWithHouseFee;
             if (s.A.CashOf(S.Currency) < cost)
                 return false;
-            _srv.Credit(s.A, S.Currency, -cost, TransactionLineType.TournamentRebuy);
+            _srv.Credit(s.A, S.Currency, -cost, addOn ? TransactionLineType.TournamentAddon : TransactionLineType.TournamentRebuy);
             _pool += packs * S.EntryFee;
             _standings[s.A.Id].NbChips = s.P.Money += packs * S.TournamentStartupChips;
-            s.P.NbRebuy++;
-            S.NbRebuyUsed += packs;
-            _table.Broadcast(new ServerMsg(ServerMsgType.PlayerBuyChips) { IdPlayer = s.A.Id, Value = s.P.Money, Value2 = 1 }, false);
+            if (addOn)
+            {
+                s.P.NbAddOn++;
+                S.NbAddonUsed++;
+            }
+            else
+            {
+                s.P.NbRebuy++;
+                S.NbRebuyUsed += packs;
+            }
+            _table.Broadcast(new ServerMsg(ServerMsgType.PlayerBuyChips) { IdPlayer = s.A.Id, Value = s.P.Money, Value2 = addOn ? 2 : 1 }, false);
             _srv.SendBalance(s.A, S.Currency);
             return true;
         }
@@ -1088,6 +1148,7 @@ namespace PokerServer
         /// <summary>The tournament is over: lobbies told, its table closed, a fresh one opens.</summary>
         private void Complete()
         {
+            Stop();
             S.Status = TournamentStatus.Completed;
             S.Status2 = TournamentStatus2.Completed;
             _ended = DateTime.UtcNow;

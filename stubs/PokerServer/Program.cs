@@ -7,6 +7,8 @@
 //     dotnet run --project stubs/PokerServer -- 10123     (the Benchmark's "Localhost")
 // An optional second argument sets the seconds a player has to act (default 20).
 // It listens on ws://127.0.0.1:<port + 1> (the client adds 1 to the port it is given).
+// A line typed on its console is sent to every logged-in player as a server message; without a console
+// (input closed or redirected from nothing) it just runs.
 using System;
 using System.Threading;
 
@@ -25,7 +27,14 @@ namespace PokerServer
             server.Start(basePort);
             Console.WriteLine($"Stand-in game server listening on ws://127.0.0.1:{basePort + 1} (base port {basePort})");
             Console.WriteLine($"Demo account: username \"{GameServer.DemoUser}\", password \"{GameServer.DemoPassword}\"");
-            Console.WriteLine("Press Ctrl+C to stop.");
+            Console.WriteLine("Type a line to message every player; press Ctrl+C to stop.");
+            // On a background thread: a closed input ends it at once, and it never holds the stop.
+            new Thread(() =>
+            {
+                for (var line = Console.ReadLine(); line != null; line = Console.ReadLine())
+                    if (line.Trim().Length > 0)
+                        server.AdminMessage(line.Trim());
+            }) { IsBackground = true }.Start();
 
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) =>

@@ -97,13 +97,14 @@ namespace PokerGame.Tests
         private readonly List<TestClient> _clients = new List<TestClient>();
 
         /// <summary>A server of its own on a free loopback port; the websocket is on port + 1.</summary>
-        private void Start(int actionTimeoutMs = 5000)
+        private void Start(int actionTimeoutMs = 5000, int breakEveryMs = 600_000)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             _port = ((IPEndPoint)listener.LocalEndpoint).Port - 1;
             listener.Stop();
-            _server = new GameServer(new ServerOptions { HandStartDelayMs = 30, HandEndDelayMs = 30, TournamentStartDelayMs = 100, RebuyWaitMs = 300, ActionTimeoutMs = actionTimeoutMs });
+            _server = new GameServer(new ServerOptions { HandStartDelayMs = 30, HandEndDelayMs = 30, TournamentStartDelayMs = 100, RebuyWaitMs = 300, ActionTimeoutMs = actionTimeoutMs,
+                BreakEveryMs = breakEveryMs, BreakMs = 1000 });
             _server.Start(_port);
         }
 
@@ -195,13 +196,14 @@ namespace PokerGame.Tests
             Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.VariantOmaha), t => Assert.Equal(VariantType.Omaha, t.Variant));
             Assert.All(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing, NumberOfSeats.Seats2), t => Assert.Equal(2, t.MaxPlayers));
             var ring = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing);
-            Assert.Equal((6, 1, 1), (ring.Count(x => x.Type == TableType.Ring), ring.Count(x => x.Type == TableType.Training), ring.Count(x => x.Type == TableType.Tutorial)));
+            Assert.Equal((5, 1, 1), (ring.Count(x => x.Type == TableType.Ring), ring.Count(x => x.Type == TableType.Training), ring.Count(x => x.Type == TableType.Tutorial)));
             Assert.Equal(TableType.PlayNow, Tables(c, Currency.PlayMoney, RefreshTableOption.TypePlayNow).Single().Type);
             Assert.Empty(Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.HideEmpty));
             c.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeSitnGo, NumberOfSeats.SeatsAll));
             Assert.All(c.Next<List<TournamentSummary>>(CustomMessageType.SitNGoSummaries), t => Assert.Equal(TableType.SitnGo, t.Type));
 
-            var secret = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing).Single(x => x.Name.StartsWith("Private"));
+            Assert.DoesNotContain(ring, x => x.Name.StartsWith("Private"));
+            var secret = Tables(c, Currency.PlayMoney, RefreshTableOption.TypeRing | RefreshTableOption.ShowPrivate).Single(x => x.Name.StartsWith("Private"));
             c.Send(ClientMsg.JoinTable(secret.Id));
             var refused = c.Msg(ServerMsgType.Error);
             Assert.Equal((Error.PasswordMismatch, (long)Error.PasswordMismatch, 0, (long)secret.Id), (refused.ErrorCode, refused.Value, refused.IdTable, refused.Value2));
@@ -271,6 +273,8 @@ namespace PokerGame.Tests
             var (a, b, t) = HeadsUp();
             var hand = a.Msg(ServerMsgType.HandStart).Value;
             var turn = a.Msg(ServerMsgType.PlayerTurnChange);
+            // Stack, bet, seconds, pot bet, highest bet and the seconds again at [5] (ucPlayer), for the small blind who acts first.
+            Assert.Equal(new[] { t.TakeSeatMax * t.BB - t.BB / 2, t.BB / 2, 5, 3 * t.BB, t.BB, 5 }, turn.Values);
             var (folder, other) = turn.IdPlayer == a.Id ? (a, b) : (b, a);
             folder.Send(ClientMsg.Bid(t.Id, hand, -1));
             var won = a.Msg(ServerMsgType.PotResult).Pot.Winners.Single();
@@ -282,6 +286,9 @@ namespace PokerGame.Tests
             Assert.Equal(HandReplayDataError.None, replay.Error);
             Assert.Equal(new[] { ServerMsgType.InfoTable, ServerMsgType.InfoCurrency, ServerMsgType.InfoPlayer }, replay.Events.Take(3).Select(e => e.Type));
             Assert.All(replay.Events.Where(e => e.Type == ServerMsgType.SendCardHidden), e => Assert.True(e.Cards.Single().IsHidden));
+            // The requester's own cards, where they came: after the deal.
+            var own = replay.Events.SkipWhile(e => e.Type != ServerMsgType.SendCardHidden).SkipWhile(e => e.Type == ServerMsgType.SendCardHidden).First();
+            Assert.Equal((ServerMsgType.SendAllCardsToPlayer, a.Id, 2), (own.Type, own.IdPlayer, own.Cards.Count(x => !x.IsHidden)));
             a.Send(ClientMsgType.HandHistory, hand);
             Assert.Contains(hand, a.Next<HandHistory>(CustomMessageType.HandHistory).Hands.Select(h => h.HandNumber));
             var c = LoggedIn("gus");
@@ -369,6 +376,56 @@ namespace PokerGame.Tests
             Assert.Equal(mtt.TournamentStartupChips, busted.Msg(ServerMsgType.Info, x => x.Info.HandNumber > 0).Info.Players.Single(p => p?.Id == busted.Id).Money);
             Assert.Equal(2, busted.Seen(ServerMsgType.MTTTableAssigned).Count(x => x.IdPlayer == busted.Id));
             busted.Msg(ServerMsgType.PlayerBalance, x => x.Values[0] == (int)AccountType.CashAvailable && x.Value == GameServer.PlayMoneyStart - 2 * mtt.EntryFeeWithHouseFee);
+        }
+
+        [Fact]
+        public void TheAddOnDuringABreakAddsTheStartupChipsForTheRebuyFeeOnceAndTheHandsResume()
+        {
+            Start(breakEveryMs: 300);
+            var all = new[] { LoggedIn("oli"), LoggedIn("pam"), LoggedIn("quin") };
+            var a = all[0];
+            a.Send(ClientMsg.GetTables(Currency.PlayMoney, RefreshTableOption.TypeTournament, NumberOfSeats.SeatsAll));
+            var mtt = a.Next<List<TournamentSummary>>(CustomMessageType.TournamentsSummaries).Single();
+            Assert.True(mtt.HasAddOn);
+            foreach (var c in all)
+                c.Send(ClientMsg.MTTRegister(mtt.Id, true));
+            int table = (int)a.Msg(ServerMsgType.MTTTableAssigned).Value;
+            // Checks and calls until the break, which comes between hands.
+            ServerMsg m;
+            while ((m = a.Msg(ServerMsgType.PlayerTurnChange, ServerMsgType.GamePause)).Type == ServerMsgType.PlayerTurnChange)
+                all.Single(c => c.Id == m.IdPlayer).Send(ClientMsg.Bid(table, a.Seen(ServerMsgType.HandStart).Last().Value, m.Value));
+            Assert.Equal((table, 1L), (m.IdTable, m.Value3));
+            long last = a.Seen(ServerMsgType.HandStart).Max(h => h.Value);
+            a.Next(CustomMessageType.LiveLobbyTournament, d => d.ToObject<LiveLobbyTournament>().BreakEndIn > 0);
+            a.Msg(ServerMsgType.AskPlayerAddOn);
+            a.Send(ClientMsgType.GetTableDetail, idTable: table);
+            var stack = a.Msg(ServerMsgType.Info, x => x.Info.BreakEndIn > 0).Info.Players.Single(p => p?.Id == a.Id).Money;
+            a.Send(ClientMsg.BuyChips(table, 1, mtt.Id));
+            var bought = a.Msg(ServerMsgType.PlayerBuyChips, x => x.IdPlayer == a.Id);
+            Assert.Equal((stack + mtt.TournamentStartupChips, 2L), (bought.Value, bought.Value2));
+            a.Msg(ServerMsgType.PlayerBalance, x => x.Values[0] == (int)AccountType.CashAvailable && x.Value == GameServer.PlayMoneyStart - mtt.EntryFeeWithHouseFee - mtt.RebuyFeeWithHouseFee);
+            a.Send(ClientMsg.BuyChips(table, 1, mtt.Id));
+            Assert.Equal(Error.AddOnRejectedAlreadyTookThisBreak, a.Msg(ServerMsgType.Error).ErrorCode);
+            a.Msg(ServerMsgType.HandStart, x => x.Value > last);
+        }
+
+        [Fact]
+        public void ATdsTransferMovesTheBalancesBetweenRupeesAndTds()
+        {
+            var c = Client();
+            Assert.Equal(Error.NoError, Login(c, GameServer.DemoUser, GameServer.DemoPassword));
+            long rupees = Balance(c, Currency.IndianRupee), tds = Balance(c, Currency.TDS);
+            c.Send(ClientMsgType.TDSTransferPreview, 1);
+            var preview = c.Msg(ServerMsgType.TDSTransferPreviewResponse);
+            Assert.Equal((Error.NoError, tds, 0L), (preview.ErrorCode, preview.Value3, preview.Value2));
+            foreach (var (value, from, to) in new[] { (1L, rupees + tds, 0L), (-rupees, tds, rupees) })
+            {
+                c.Send(ClientMsgType.TDSTransfer, value);
+                Assert.Equal(Error.NoError, c.Msg(ServerMsgType.TDSTransferResponse).ErrorCode);
+                Assert.Equal((from, to), (Balance(c, Currency.IndianRupee), Balance(c, Currency.TDS)));
+            }
+            c.Send(ClientMsgType.TDSTransferPreview, -rupees - 1);
+            Assert.Equal(Error.InsuficientFunds, c.Msg(ServerMsgType.TDSTransferPreviewResponse).ErrorCode);
         }
 
         [Fact]
