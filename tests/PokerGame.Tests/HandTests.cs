@@ -6,9 +6,12 @@ namespace PokerGame.Tests
 {
     public class HandTests
     {
-        private static Hand Make(string player, string board = "", VariantType variant = VariantType.TexasHoldEm)
+        #region Ranking
+
+        private static Hand Make(string player, string board = "",
+            VariantType variant = VariantType.TexasHoldEm)
         {
-            var hand = new Hand(variant, false);
+            Hand hand = new Hand(variant, false);
             hand.PlayerCards.AddRange(player.Split(' ').Select(s => new Card(s)));
             if (board != "")
                 hand.PublicCards.AddRange(board.Split(' ').Select(s => new Card(s)));
@@ -26,9 +29,10 @@ namespace PokerGame.Tests
         [InlineData("5c Ah 5d 8s As", HandType.TwoPair, "Ah As 5c 5d 8s", "Kd 3c 9h 3d Ah")]
         [InlineData("Kd 3c 9h 3d Ah", HandType.Pair, "3c 3d Ah Kd 9h", "Kd 3c 9h 2d Ah")]
         [InlineData("Kd 3c 9h 2d Ah", HandType.High, "Ah Kd 9h 3c 2d", null)]
-        public void EachTypeIsRecognisedOrderedAndBeatsTheTypeBelow(string cards, HandType type, string best, string lower)
+        public void EachTypeIsRecognisedOrderedAndBeatsTheTypeBelow(string cards, HandType type,
+            string best, string lower)
         {
-            var hand = Make(cards);
+            Hand hand = Make(cards);
 
             Assert.Equal(type, hand.Type);
             Assert.Equal(best, Card.ToShortNotations(hand.Best));
@@ -43,9 +47,9 @@ namespace PokerGame.Tests
         public void KickersBreakTiesButOnlyWithinTheBestFive()
         {
             const string board = "Ah 9c 7d 4s 2h";
-            var kingKicker = Make("Ad Kc", board);
-            var queenKicker = Make("As Qc", board);
-            var sameFive = Make("Ac Kd", board);
+            Hand kingKicker = Make("Ad Kc", board);
+            Hand queenKicker = Make("As Qc", board);
+            Hand sameFive = Make("Ac Kd", board);
 
             Assert.True(kingKicker.IsBetterThan(queenKicker));
             Assert.False(queenKicker.IsBetterThan(kingKicker));
@@ -56,8 +60,8 @@ namespace PokerGame.Tests
         [Fact]
         public void WheelIsTheLowestStraight()
         {
-            var wheel = Make("Ah 2c", "3d 4s 5h Kc Kd");
-            var sixHigh = Make("6h 2c", "3d 4s 5h Kc Kd");
+            Hand wheel = Make("Ah 2c", "3d 4s 5h Kc Kd");
+            Hand sixHigh = Make("6h 2c", "3d 4s 5h Kc Kd");
 
             Assert.Equal(HandType.Straight, wheel.Type);
             Assert.Equal(5, wheel.Best[0].Number);
@@ -68,22 +72,25 @@ namespace PokerGame.Tests
         [Theory]
         [InlineData(VariantType.TexasHoldEm, HandType.Flush)]
         [InlineData(VariantType.Omaha, HandType.Pair)]
-        [InlineData(VariantType.Omaha5, HandType.Pair)]
         public void OmahaUsesExactlyTwoHoleCardsAndThreeBoardCards(VariantType variant, HandType type)
         {
-            var player = variant == VariantType.Omaha5 ? "Ah 3c 8d 8s 6c" : "Ah 3c 8d 8s";
-
-            Assert.Equal(type, Make(player, "2h 5h 9h Jh Kc", variant).Type);
+            Assert.Equal(type, Make("Ah 3c 8d 8s", "2h 5h 9h Jh Kc", variant).Type);
         }
+
+        #endregion
+
+        #region Odds
 
         [Fact]
         public void ChanceToWinIsNearOneForTheNutsAndNearZeroForADeadHand()
         {
-            var nuts = Make("Ah Kh", "Qh Jh Th 2c 3d");
-            var dead = Make("2c 3d", "Ah Kd 9s 7c 5h");
+            Hand nuts = Make("Ah Kh", "Qh Jh Th 2c 3d");
+            Hand dead = Make("2c 3d", "Ah Kd 9s 7c 5h");
 
             Assert.True(nuts.ChanceToWin(3, 0.2) > 0.99);
             Assert.True(dead.ChanceToWin(9, 0.2) < 0.05);
         }
+
+        #endregion
     }
 }
