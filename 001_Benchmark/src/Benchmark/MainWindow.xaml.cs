@@ -57,9 +57,9 @@ namespace Benchmark
 
       if (!string.IsNullOrWhiteSpace(_s.CustomServer))
       {
-        radServerCustom.IsChecked = true;
         txtServerCustom.Text = _s.CustomServer;
         txtServerCustomPort.Text = _s.CustomServerPort.ToString();
+        radServerCustom.IsChecked = true;
       }
       else if (_s.ServerLocalhost)
       {
@@ -632,17 +632,18 @@ namespace Benchmark
 
       if (radServerCustom.IsChecked == true)
       {
-        radServerCustom_Checked(sender, e);
+        SettingsProgram.ServerIP = _s.CustomServer;
+        SettingsProgram.Port = _s.CustomServerPort;
       }
     }
 
+    /// <summary>
+    /// Applies what the host and port boxes hold, as a key in them does.
+    /// </summary>
     private void radServerCustom_Checked(object sender, RoutedEventArgs e)
     {
       _s.ServerLocalhost = false;
-      _s.Save();
-
-      SettingsProgram.ServerIP = _s.CustomServer;
-      SettingsProgram.Port = _s.CustomServerPort;
+      txtServerCustom_KeyDown(sender, null);
     }
   }
 }
