@@ -97,10 +97,12 @@ namespace PokerGame
 
         private static void PlayCard(string path)
         {
-            // When muted, the dequeued path is dropped and no MediaEnded follows, so _ready stays
-            // false until another event advances the queue.
+            // When muted, the dequeued path is dropped and the queue moves on, so it ends ready.
             if (SettingsUser.Current.Mute == true)
+            {
+                PlayAnotherCardIfAny();
                 return;
+            }
 
             _playerCards.Dispatcher.Invoke(() =>
             {

@@ -995,8 +995,8 @@ namespace PokerGame
                     cbSitOutNextHand.IsChecked = false;
 
                     // Re-reading the table info redraws the seats after the viewer leaves, so the
-                    // take-seat buttons return. This is skipped when the preferred seat is 0.
-                    if (_preferedSeatAtLoading != 0)
+                    // take-seat buttons return, when the user has a preferred seat.
+                    if (_preferedSeatAtLoading != null)
                     {
                         ProcessTableInfo(Table.Info);
                     }
@@ -1039,9 +1039,7 @@ namespace PokerGame
                         PlayerHandsWon = msg.Values[1].ToString();
                         PlayerTotalBet = Formatting.FormatNumberWithUnit(msg.Values[2], _table.Currency);
                         PlayerTotalWon = Formatting.FormatNumberWithUnit(msg.Values[3], _table.Currency);
-                        // The profit shown is never negative. A loss is shown as 0.
-                        var profit = msg.Values[3] - msg.Values[2];
-                        PlayerProfit = Formatting.FormatNumberWithUnit(profit > 0 ? profit : 0, _table.Currency);
+                        PlayerProfit = Formatting.FormatNumberWithUnit(msg.Values[3] - msg.Values[2], _table.Currency);
                         break;
                 }
             }
@@ -1808,11 +1806,11 @@ namespace PokerGame
                     }
                 }
 
+                ucAmount potTotal = potNups[index++];
                 Player pPot = Table.FindPlayer(p.IdPlayer);
-                // Returning here, rather than skipping, stops any winners not yet processed from
-                // being animated.
+                // A winner who left his seat is skipped; the winners after him are still animated.
                 if (pPot == null)
-                    return;
+                    continue;
                 int position = Table.GetPositionFromRank(pPot.Rank);
                 var ucWinner = _playersUi[position];
                 var cardToFlip = new List<Card>();
@@ -1826,7 +1824,6 @@ namespace PokerGame
                 publicCards.SetWinningCards(cardToFlip, whichCardsFlip);
                 ucWinner.SetWinningCards(cardToFlip);
 
-                ucAmount potTotal = potNups[index++];
                 potTotal.WinInfo = p;
                 ucAmount bid = _bidsUi[Table.GetPositionFromRank(pPot.Rank)];
                 // The pot travels from just left of the winner's bid spot to 50 below the winner's
@@ -2147,9 +2144,8 @@ namespace PokerGame
                 divStripDealer.Visibility = Visibility.Hidden;
             }
 
-            // When hotkeys are off, they are ignored only while the bidding panel is visible.
-            // Escape still closes the popups.
-            if (ucBidding1.Visibility == Visibility.Visible && SettingsUser.Current.DisableBiddingHotkeys == true)
+            // When hotkeys are off, they are ignored. Escape still closes the popups.
+            if (SettingsUser.Current.DisableBiddingHotkeys == true)
                 return;
 
             // Each key fires its button if one is shown. Otherwise it toggles the matching
@@ -2372,8 +2368,8 @@ namespace PokerGame
         private void btnPrevReplay_Click(object sender, RoutedEventArgs e)
         {
             // The hand list runs newest first, so "previous replay" moves down the list by
-            // increasing the index. It stops two items before the end.
-            if (listBoxHandHistory.SelectedIndex < listBoxHandHistory.Items.Count - 2)
+            // increasing the index, down to the oldest hand.
+            if (listBoxHandHistory.SelectedIndex < listBoxHandHistory.Items.Count - 1)
             {
                 listBoxHandHistory.SelectedIndex++;
             }

@@ -233,10 +233,10 @@ namespace Benchmark
             if (ring)
                 ratioJoin = 0.5;
 
-            // Join a running sit and go
+            // Join a sit and go that is open for registration
             if (sitNGo && Util.Rnd.NextDouble() < ratioJoin)
             {
-                // Prefers the running sit-and-go with the most registered players. Ties get a
+                // Prefers the open sit-and-go with the most registered players. Ties get a
                 // random order, and one of the top three is picked.
                 var re = tournaments.Where(t => t.Type == TableType.SitnGo && t.Status2 == TournamentStatus2.RegistrationOpen)
                                     .OrderByDescending(t => t.NbPlayerRegistered).ThenBy(t => Util.Rnd.NextDouble()).Take(3).ToList();
@@ -279,8 +279,8 @@ namespace Benchmark
             switch (msg.Type)
             {
                 case ServerMsgType.MTTTableAssigned:
-                    // Only my own waiting-list entry hooks the table, so its seat and bid messages
-                    // reach this client.
+                    // Only my own tournament table assignment hooks the table, so its seat and bid
+                    // messages reach this client.
                     if (msg.IdPlayer == MyId)
                     {
                         var t = GetTable((int)msg.Value);
@@ -584,7 +584,7 @@ namespace Benchmark
                 _tableFilter |= RefreshTableOption.Variant7Stud;
             }
 
-            // Refresh tables with status of play
+            // Refresh the tables, full ones hidden
             RefreshTables(BotCurrency, _tableFilter, NumberOfSeats.SeatsAll);
         }
 

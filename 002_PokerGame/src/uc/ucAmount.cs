@@ -442,9 +442,8 @@ namespace PokerGame.uc
             { EasingFunction = new PowerEase() { Power = power, EasingMode = EasingMode.EaseOut } };
             sb2.Children.Add(da2);
 
-            // The second leg runs only when both target coordinates are non-zero, so a target on
-            // either axis at 0 gets no second leg.
-            if ((left2 != 0) && (top2 != 0))
+            // The second leg runs unless both target coordinates are 0 (no second target).
+            if ((left2 != 0) || (top2 != 0))
             {
                 var sb3 = new Storyboard();
                 sbMaster.Children.Add(sb3);

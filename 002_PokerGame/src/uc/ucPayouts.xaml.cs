@@ -68,15 +68,16 @@ namespace PokerGame.uc {
 
             Dispatcher.BeginInvoke(new Action(() => {
                 Util.SetVisible(lblBlindIncrease,
-                                tour.Summary.DateNextBlindChange < tour.Summary.DateNextPause);
+                                tour.Summary.DateNextPause == DateTime.MinValue
+                                || tour.Summary.DateNextBlindChange < tour.Summary.DateNextPause);
                 Util.SetVisible(lblBreak, tour.Summary.DateNextPause != DateTime.MinValue);
             }));
         }
 
         private void _timerNextBlind_Tick(object sender, EventArgs e) {
-            // The blind countdown runs only while the next blind change comes before the next
-            // break; an equal or later blind time leaves the label untouched.
-            if(_dateNextBreak > _dateNextBlind) {
+            // The blind countdown runs while no break is scheduled or the next blind change comes
+            // before the next break; an equal or later blind time leaves the label untouched.
+            if(_dateNextBreak == DateTime.MinValue || _dateNextBreak > _dateNextBlind) {
                 TimeSpan t = _dateNextBlind.Subtract(DateTime.Now);
 
                 // A target time already past shows the next-hand message instead of a negative

@@ -39,6 +39,7 @@ namespace PokerGame.uc
         private System.Timers.Timer _timerPlaySoundAtYourTurn;
         private DateTime _dateTimeBankOver;
         private System.Timers.Timer _timerSetBackCashText;
+        private int _chatNumber;
         
         #endregion
         
@@ -387,13 +388,14 @@ namespace PokerGame.uc
                         gridChat.Visibility = Visibility.Visible;
                         
                         // Hides the chat bubble after 3 seconds on a pool thread; the hide goes
-                        // through the dispatcher. A newer chat within that window is hidden by the
-                        // older timer.
+                        // through the dispatcher. Only the latest line's timer hides it.
+                        int chatNumber = ++_chatNumber;
                         Task.Factory.StartNew(() =>
                         {
                             System.Threading.Thread.Sleep(3000);
-                            
-                            Util.SetVisibleDispatch(gridChat, false);
+
+                            if (chatNumber == _chatNumber)
+                                Util.SetVisibleDispatch(gridChat, false);
                         });
 
                         break;
@@ -497,9 +499,8 @@ namespace PokerGame.uc
         }
 
         /// <summary>
-        /// With keepUntilEndOfHand false the label is hidden after a delay. The timer is created
-        /// once, so its interval stays at the first call's nbSecondKeep; later calls only restart
-        /// it.
+        /// With keepUntilEndOfHand false the label is hidden after nbSecondKeep seconds, counted
+        /// from the latest call.
         /// </summary>
         private void SetStatusLabel(string statusText, bool keepUntilEndOfHand = false, int nbSecondKeep = 3)
         {
@@ -510,11 +511,13 @@ namespace PokerGame.uc
             {
                 if (_timerSetBackCashText == null)
                 {
-                    _timerSetBackCashText = new System.Timers.Timer(nbSecondKeep * 1000);
+                    _timerSetBackCashText = new System.Timers.Timer();
                     _timerSetBackCashText.AutoReset = false;
                     _timerSetBackCashText.Elapsed += _timerSetBackCashText_Elapsed;
                 }
 
+                _timerSetBackCashText.Stop();
+                _timerSetBackCashText.Interval = nbSecondKeep * 1000;
                 _timerSetBackCashText.Start();
             }
         }
@@ -569,10 +572,9 @@ namespace PokerGame.uc
                     _timerPlaySoundAtYourTurn.Elapsed += timer_Elapsed;
                 }
 
-                // Interval is in milliseconds, so TimeToPlay * 500 fires at half the turn: with 20
-                // seconds the warning sounds after 10 000 ms. It uses the table default even when
-                // a different timeToPlay was passed in.
-                _timerPlaySoundAtYourTurn.Interval = Context.TimeToPlay * 500;
+                // Interval is in milliseconds, so timeToPlay * 500 fires at half the turn: with 20
+                // seconds the warning sounds after 10 000 ms.
+                _timerPlaySoundAtYourTurn.Interval = timeToPlay * 500;
                 _timerPlaySoundAtYourTurn.Start();
             }
         }
@@ -599,16 +601,15 @@ namespace PokerGame.uc
 
         /// <summary>
         /// Counts the target text down once per second with discrete key frames. For seconds = 5 it
-        /// shows "4" at 0 s, "3" at 1 s, "2" at 2 s, "1" at 3 s and a blank at 5 s. With seconds of
-        /// 1 or less only the blank frame is added.
+        /// shows "5" at 0 s, "4" at 1 s, "3" at 2 s, "2" at 3 s, "1" at 4 s and a blank at 5 s.
         /// </summary>
         private void StartCountdown(FrameworkElement target, int seconds)
         {
             target.Visibility = Visibility.Visible;
             StringAnimationUsingKeyFrames animation = new StringAnimationUsingKeyFrames();
-            for (int i = seconds - 1; i > 0; i--)
+            for (int i = seconds; i > 0; i--)
             {
-                TimeSpan keyTime = TimeSpan.FromSeconds(seconds - 1 - i);
+                TimeSpan keyTime = TimeSpan.FromSeconds(seconds - i);
                 DiscreteStringKeyFrame frame = new DiscreteStringKeyFrame(i.ToString(), KeyTime.FromTimeSpan(keyTime));
                 animation.KeyFrames.Add(frame);
             }

@@ -54,12 +54,8 @@ namespace PokerGame.uc
                 Visibility = Visibility.Visible;
                 (Resources["AnimationOn"] as System.Windows.Media.Animation.Storyboard).Begin(this);
 
-                // The tournament button is only ever made visible here; a later message without a
-                // tournament leaves it as it was.
-                if (msg.IdTournamentTemplate != 0 && !HideTournamentButton)
-                {
-                    btnOpenTournament.Visibility = Visibility.Visible;
-                }
+                // The tournament button follows each message.
+                Util.SetVisible(btnOpenTournament, msg.IdTournamentTemplate != 0 && !HideTournamentButton);
             }
         }
 
