@@ -188,6 +188,7 @@ namespace PokerGame
                 Value2 = (long)Platform
             });
 
+            BroadcastMessage.RemoveMessage(Dic.Get("LobbyDisconnect"));
             // The Version message is sent before the login, so on a reconnection PlayerLogin
             // always follows it.
             if (_isReconnectionAttempt)
@@ -295,7 +296,6 @@ namespace PokerGame
             // by RefreshTables, so the lobby list matches what the user last asked for.
             RefreshTables(_RefreshTablesCurrency,_RefreshTablesOptions, _RefreshTablesNumberOfSeats);
             _isReconnectionAttempt = false; 
-            BroadcastMessage.RemoveMessage(Dic.Get("LobbyDisconnect"));
         }
 
         /// <summary>

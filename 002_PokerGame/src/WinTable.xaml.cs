@@ -166,6 +166,7 @@ namespace PokerGame
             Title = string.Format(Dic.Get("TableTitle"), Table.Id, Table.Name, CPGE.Current.Profile.Username);
             SettingsUser.Current.SettingsSaving += Current_SettingChanging;
             CPGE.Current.OnServerMsg += Current_OnServerMsg;
+            CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
             CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
             Window_SourceInitialized(sender, e);
             Util.SetVisible(tabChat, SettingsProgram.ChatAlwaysVisible);
@@ -251,6 +252,7 @@ namespace PokerGame
             }
             foreach (ucPlayer player in _playersUi)
             {
+                player.Position = _playersUi.IndexOf(player);
                 player.Context = Table;
             }
 
@@ -2234,6 +2236,9 @@ namespace PokerGame
             gridHandReplayerBottom.Visibility = Visibility.Visible;
             gridHandReplayerSide.Visibility = Visibility.Visible;
             ReplayMoveToNextAction();
+            // The reply can come before Window_Loaded, so the window listens before it asks.
+            CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
+            CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
             CPGE.Current.Send(new ClientMsg() { Type = ClientMsgType.HandHistory, Value = data.HandNumber });
         }
 
@@ -2710,6 +2715,10 @@ namespace PokerGame
                     return;
                 _table = value;
                 InitContext();
+                // The join's Info may have come before this window listened: it is drawn as sent.
+                if (value.Info != null)
+                    Table_OnTableMsgDispatcher(value,
+                        new ServerMsg(ServerMsgType.Info) { Info = value.Info }, value.Me);
 
                 // Tournament tabs and payouts are only turned on here, never turned off when the
                 // table changes.

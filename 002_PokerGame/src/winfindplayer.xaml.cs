@@ -141,10 +141,16 @@ namespace PokerGame
     private void lnkTable_Click(object sender, RoutedEventArgs e)
     {
       // Tag is bound to the item's Id; the cast throws if the sender is not a Hyperlink or the Tag
-      // is not an int. Tournament links use this same handler, so their Id is matched against
-      // table windows.
+      // is not an int.
       var tableId = (int)(sender as Hyperlink).Tag;
       FocusTableWindow(tableId);
+    }
+
+    private void lnkTournament_Click(object sender, RoutedEventArgs e)
+    {
+      // The lobby brings up the tournament's window, opening it when none is open.
+      TournamentSummary tournament = (TournamentSummary)((Hyperlink)sender).DataContext;
+      (Application.Current.MainWindow as Common.IWinLobby)?.LoadTournament(tournament);
     }
 
     private void tbPlayerName_TextChanged(object sender, TextChangedEventArgs e)

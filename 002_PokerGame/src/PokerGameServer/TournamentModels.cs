@@ -64,13 +64,15 @@ namespace PokerGameServer
     }
 
     /// <summary>
-    /// One paid place, in payout order.
+    /// One paid place (Position, from 1), in payout order.
     /// </summary>
     [DataContract]
     public class PayoutStructure
     {
         [DataMember]
         public long Amount { get; set; }
+        [DataMember]
+        public int Position { get; set; }
     }
 
     /// <summary>
