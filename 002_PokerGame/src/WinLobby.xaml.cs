@@ -91,6 +91,9 @@ namespace PokerGame
         {
             if (msg.Type == ServerMsgType.PlayerBalance)
                 Dispatcher.BeginInvoke(new Action(ShowBalance));
+            else if (msg.Type == ServerMsgType.ConnectResponse && msg.ErrorCode != Error.NoError)
+                Dispatcher.BeginInvoke(new Action(() =>
+                    tbLoginError.Text = Dic.Get(msg.ErrorCode.ToString())));
             else if (msg.Type == ServerMsgType.MTTTableAssigned && msg.IdPlayer == sender.MyId && sender.GetMtt(msg.IdTournament) is Tournament tour)
                 Dispatcher.BeginInvoke(new Action(() => LoadTable(null, tour, (int)msg.Value)));
             else if (msg.Type == ServerMsgType.Error && msg.ErrorCode == Error.PasswordMismatch)

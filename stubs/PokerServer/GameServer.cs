@@ -17,20 +17,6 @@ using PokerGameServer.Models;
 
 namespace PokerServer
 {
-    /// <summary>Timings of the stand-in; the tests shorten them.</summary>
-    public class ServerOptions
-    {
-        public int ActionTimeoutMs = 20000;
-        public int HandStartDelayMs = 2000;
-        /// <summary>The pause on a hand's result: the muck box (ucMuck) stays up at least 5 s after AskShowCard, and a late "Show" still counts.</summary>
-        public int HandEndDelayMs = 6000;
-        public int TournamentStartDelayMs = 60000;
-        public int RebuyWaitMs = 20000;
-        /// <summary>Tournaments with an add-on break between hands once this much play went by since the start or the last break.</summary>
-        public int BreakEveryMs = 10 * 60_000;
-        public int BreakMs = 60_000;
-    }
-
     internal class Account
     {
         public int Id, AgeGroup;
@@ -41,70 +27,86 @@ namespace PokerServer
         public readonly Dictionary<Currency, long> Cash = new Dictionary<Currency, long>();
         public readonly Dictionary<Currency, long> Points = new Dictionary<Currency, long>();
         public readonly List<TransactionsHistory> Ledger = new List<TransactionsHistory>();
+        public readonly List<TicketInfo> Tickets = new List<TicketInfo>();
         public readonly List<(long Hand, int Table)> Hands = new List<(long, int)>();
         public readonly HashSet<int> UnlockedTables = new HashSet<int>();
-        public readonly MemberPreference Preference = new MemberPreference { PlayerNotes = new Dictionary<int, string>() };
+        public readonly MemberPreference Preference =
+            new MemberPreference { PlayerNotes = new Dictionary<int, string>() };
 
-        public long CashOf(Currency c) => Cash.GetValueOrDefault(c);
-        public long PointsOf(Currency c) => Points.GetValueOrDefault(c);
+        public long CashOf(Currency currency) => Cash.GetValueOrDefault(currency);
+        public long PointsOf(Currency currency) => Points.GetValueOrDefault(currency);
     }
 
-    /// <summary>One connection: text frames in, in order, to GameServer.Receive; frames out through a queue, so sending never blocks the lock.</summary>
+    /// <summary>
+    /// One connection: text frames in, in order, to GameServer.Receive; frames out through a
+    /// queue, so sending never blocks the lock.
+    /// </summary>
     internal class Session
     {
         private readonly GameServer _server;
-        private readonly WebSocket _ws;
-        private readonly Channel<string> _out = Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
+        private readonly WebSocket _socket;
+        private readonly Channel<string> _outgoing =
+            Channel.CreateUnbounded<string>(new UnboundedChannelOptions { SingleReader = true });
         public Account Account;
         public bool WelcomeSent;
         public HashSet<int> ListedTables = new HashSet<int>(), ListedTournaments = new HashSet<int>();
 
-        public Session(GameServer server, WebSocket ws)
+        public Session(GameServer server, WebSocket socket)
         {
             _server = server;
-            _ws = ws;
+            _socket = socket;
         }
 
-        /// <summary>Ends once the frames queued before Close are sent (or the peer went away).</summary>
+        /// <summary>
+        /// Ends once the frames queued before Close are sent (or the peer went away).
+        /// </summary>
         public Task Writer { get; private set; } = Task.CompletedTask;
 
-        public void SendText(string json) => _out.Writer.TryWrite(json);
+        public void SendText(string json) => _outgoing.Writer.TryWrite(json);
 
         /// <summary>The last frame: nothing is queued after it.</summary>
         public void Close(string last)
         {
             SendText(last);
-            _out.Writer.TryComplete();
+            _outgoing.Writer.TryComplete();
         }
 
-        public void Abort() => _ws.Abort();
+        public void Abort() => _socket.Abort();
 
         public async Task Run()
         {
-            var writer = Writer = Task.Run(async () =>
+            Task writer = Writer = Task.Run(async () =>
             {
-                await foreach (var text in _out.Reader.ReadAllAsync())
-                    await _ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+                await foreach (string text in _outgoing.Reader.ReadAllAsync())
+                    await _socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text,
+                        true, CancellationToken.None);
             });
             try
             {
-                // The client's WebSocketSharp drops the connection if a frame reaches it while it is still
-                // opening it, and CPGE sends Version while opening: the first answer waits a little.
+                // The client's WebSocketSharp drops the connection if a frame reaches it while it
+                // is still opening it, and CPGE sends Version while opening: the first answer
+                // waits a little.
                 await Task.Delay(50);
-                var buffer = new byte[8192];
-                var message = new MemoryStream();
-                for (var r = await _ws.ReceiveAsync(buffer, CancellationToken.None); r.MessageType != WebSocketMessageType.Close; r = await _ws.ReceiveAsync(buffer, CancellationToken.None))
+                byte[] buffer = new byte[8192];
+                MemoryStream message = new MemoryStream();
+                WebSocketReceiveResult received =
+                    await _socket.ReceiveAsync(buffer, CancellationToken.None);
+                while (received.MessageType != WebSocketMessageType.Close)
                 {
-                    message.Write(buffer, 0, r.Count);
-                    if (!r.EndOfMessage)
-                        continue;
-                    if (r.MessageType == WebSocketMessageType.Text)
-                        _server.Receive(this, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
-                    message.SetLength(0);
+                    message.Write(buffer, 0, received.Count);
+                    if (received.EndOfMessage)
+                    {
+                        if (received.MessageType == WebSocketMessageType.Text)
+                            _server.Receive(this,
+                                Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+                        message.SetLength(0);
+                    }
+                    received = await _socket.ReceiveAsync(buffer, CancellationToken.None);
                 }
-                _out.Writer.TryComplete();
+                _outgoing.Writer.TryComplete();
                 await writer;
-                await _ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null,
+                    CancellationToken.None);
             }
             catch (Exception)
             {
@@ -112,7 +114,7 @@ namespace PokerServer
             }
             finally
             {
-                _out.Writer.TryComplete();
+                _outgoing.Writer.TryComplete();
                 _server.Closed(this);
             }
         }
@@ -125,115 +127,166 @@ namespace PokerServer
         public int IdTable;
         public HashSet<int> Players;
         public List<ServerMsg> Events = new List<ServerMsg>();
-        /// <summary>Each player's own cards (SendAllCardsToPlayer) and where they came among the Events: his replay shows them.</summary>
+        /// <summary>
+        /// Each player's own cards (SendAllCardsToPlayer) and where they came among the Events:
+        /// his replay shows them.
+        /// </summary>
         public Dictionary<int, (int At, ServerMsg Msg)> Own = new Dictionary<int, (int, ServerMsg)>();
     }
 
-    /// <summary>The stand-in game server: one lock guards all state; every answer comes from what the clients sent.</summary>
+    /// <summary>
+    /// The stand-in game server: one lock guards all state; every answer comes from what the
+    /// clients sent.
+    /// </summary>
     public class GameServer
     {
+        #region Constants
+
         public const string DemoUser = "demo", DemoPassword = "demo";
         public const long PlayMoneyStart = 100_000_000, PlayMoneyGiven = 10_000_000;
         internal const Currency RealCurrency = Currency.USD;
-        private const string NoBilling = "Billing is not part of the stand-in server.", WelcomeText = "Welcome to the stand-in game server.";
+        private const string NoBilling = "Billing is not part of the stand-in server.";
+        private const string WelcomeText = "Welcome to the stand-in game server.";
+        /// <summary>
+        /// The pause before a hand; the pause on a hand's result: the muck box (ucMuck) stays up
+        /// at least 5 s after AskShowCard, and a late "Show" still counts.
+        /// </summary>
+        internal const int HandStartDelayMs = 2000, HandEndDelayMs = 6000;
+        /// <summary>
+        /// A tournament starts this long after MinPlayers registered; a busted player has this
+        /// long to rebuy.
+        /// </summary>
+        internal const int TournamentStartDelayMs = 60000, RebuyWaitMs = 20000;
+        /// <summary>
+        /// Tournaments with an add-on break between hands once this much play went by since the
+        /// start or the last break, for BreakMs.
+        /// </summary>
+        internal const int BreakEveryMs = 10 * 60_000, BreakMs = 60_000;
+        private const long GiftAmount = 5_000_000;
         private static readonly JsonSerializer Json = JsonSerializer.CreateDefault();
 
-        /// <summary>Billing requests and the answer that refuses them.</summary>
-        private static readonly Dictionary<ClientMsgType, (ServerMsgType Type, Error Error)> Refused = new Dictionary<ClientMsgType, (ServerMsgType, Error)>
-        {
-            [ClientMsgType.DepositInitiate] = (ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted),
-            [ClientMsgType.DepositNetTeller] = (ServerMsgType.DepositInitiateResponse, Error.DepositRequestRestricted),
-            [ClientMsgType.WithdrawalRequest] = (ServerMsgType.RequestWithdrawalResponse, Error.InvalidParameters),
-            [ClientMsgType.WithdrawalCancel] = (ServerMsgType.Error, Error.NotFound),
-            [ClientMsgType.TransferMoney] = (ServerMsgType.TransferMoneyResponse, Error.TransferP2PDisabled),
-            [ClientMsgType.TipUpgrade] = (ServerMsgType.Error, Error.TipRejected),
-            [ClientMsgType.TipChange] = (ServerMsgType.Error, Error.TipRejected),
-        };
-
         /// <summary>Requests about one table (IdTable).</summary>
-        private static readonly Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>> TableRequests = new Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>>
-        {
-            [ClientMsgType.JoinTable] = (t, a, m) => t.Join(a, m.Str1),
-            [ClientMsgType.GetTableDetail] = (t, a, m) => t.Join(a, m.Str1),
-            [ClientMsgType.LeaveTable] = (t, a, m) => t.Leave(a),
-            [ClientMsgType.TakeSeat] = (t, a, m) => t.TakeSeat(a, (int)m.Value2),
-            [ClientMsgType.ChangeStatus] = (t, a, m) => t.ChangeStatus(a, (PlayerStatus)m.Value2),
-            [ClientMsgType.BuyChips] = (t, a, m) => t.BuyChips(a, m.Value2),
-            [ClientMsgType.Bid] = (t, a, m) => t.Bid(a, m.HandNumber, m.Value2),
-            [ClientMsgType.Muck] = (t, a, m) => t.ShowCards(a, m.HandNumber, m.Value2 == 1),
-            [ClientMsgType.SetRunItTwice] = (t, a, m) => t.SetRunItTwice(a, m.Value == 1),
-            [ClientMsgType.Chat] = (t, a, m) => t.Chat(a, m.Str1),
-            [ClientMsgType.TableSetWaiting] = (t, a, m) => t.SetWaiting(a, m.Value2 == 1),
-        };
+        private static readonly Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>>
+            TableRequests = new Dictionary<ClientMsgType, Action<GameTable, Account, ClientMsg>>
+            {
+                [ClientMsgType.JoinTable] = (table, account, msg) => table.Join(account, msg.Str1),
+                [ClientMsgType.GetTableDetail] = (table, account, msg) => table.Join(account, msg.Str1),
+                [ClientMsgType.LeaveTable] = (table, account, msg) => table.Leave(account),
+                [ClientMsgType.TakeSeat] =
+                    (table, account, msg) => table.TakeSeat(account, (int)msg.Value2),
+                [ClientMsgType.ChangeStatus] =
+                    (table, account, msg) => table.ChangeStatus(account, (PlayerStatus)msg.Value2),
+                [ClientMsgType.BuyChips] = (table, account, msg) => table.BuyChips(account, msg.Value2),
+                [ClientMsgType.Bid] =
+                    (table, account, msg) => table.Bid(account, msg.HandNumber, msg.Value2),
+                [ClientMsgType.Muck] =
+                    (table, account, msg) => table.ShowCards(account, msg.HandNumber, msg.Value2 == 1),
+                [ClientMsgType.SetRunItTwice] =
+                    (table, account, msg) => table.SetRunItTwice(account, msg.Value == 1),
+                [ClientMsgType.SitoutOnNextBb] =
+                    (table, account, msg) => table.SitOutNextBigBlind(account, msg.Value == 1),
+                [ClientMsgType.TipUpgrade] = (table, account, msg) => table.Tip(account, true),
+                [ClientMsgType.TipChange] = (table, account, msg) => table.Tip(account, false),
+                [ClientMsgType.Chat] = (table, account, msg) => table.Chat(account, msg.Str1),
+                [ClientMsgType.TableSetWaiting] =
+                    (table, account, msg) => table.SetWaiting(account, msg.Value2 == 1),
+            };
+
+        #endregion
+
+        #region Members
 
         internal readonly object Lock = new object();
-        internal readonly ServerOptions Options;
+        /// <summary>The time a player has to act.</summary>
+        internal readonly int ActionTimeoutMs;
         internal readonly Random Rnd = new Random();
         internal readonly Dictionary<int, GameTable> Tables = new Dictionary<int, GameTable>();
         internal readonly Dictionary<int, Tournament> Tournaments = new Dictionary<int, Tournament>();
         private readonly List<Account> _accounts = new List<Account>();
         private readonly HashSet<Session> _sessions = new HashSet<Session>();
         private readonly Dictionary<long, HandRecord> _hands = new Dictionary<long, HandRecord>();
-        private readonly Queue<long> _handOrder = new Queue<long>();
-        private readonly List<Gift> _gifts = new List<Gift>
-        {
-            new Gift { Id = 1, Currency = Currency.PlayMoney, PointsRequired = 20 },
-            new Gift { Id = 2, Currency = RealCurrency, PointsRequired = 50 },
-        };
-        private readonly Dictionary<int, long> _giftAmounts = new Dictionary<int, long> { [1] = 5_000_000, [2] = 50_000 };
+        /// <summary>GiftAmount of play money for PointsRequired points.</summary>
+        private readonly List<Gift> _gifts =
+            new List<Gift> { new Gift { Id = 1, Currency = Currency.PlayMoney, PointsRequired = 20 } };
         private TcpListener _listener;
         private int _basePort, _nextTableId = 1, _nextTournamentId = 100;
         private long _handNumber = 1000;
 
-        public GameServer(ServerOptions options = null)
+        #endregion
+
+        public GameServer(int actionTimeoutMs)
         {
-            Options = options ?? new ServerOptions();
-            var demo = NewAccount(new MemberProfile { Username = DemoUser, Password = DemoPassword, Email = "demo@example.com", Gender = 'M', AgeGroup = 2 });
+            ActionTimeoutMs = actionTimeoutMs;
+            Account demo = NewAccount(new MemberProfile
+            {
+                Username = DemoUser, Password = DemoPassword, Email = "demo@example.com", Gender = 'M',
+                AgeGroup = 2,
+            });
             Credit(demo, RealCurrency, 500_000, TransactionLineType.GiftSignupBonus);
             Credit(demo, Currency.IndianRupee, 50_000, TransactionLineType.GiftSignupBonus);
             Credit(demo, Currency.TDS, 12_000, TransactionLineType.GiftSignupBonus);
+            demo.Tickets.Add(new TicketInfo
+            {
+                Currency = Currency.PlayMoney, Name = "Heads-up Sit'n'Go", Value = 110_000,
+                Quantity = 2,
+            });
+            demo.Tickets.Add(new TicketInfo
+            {
+                Currency = Currency.PlayMoney, Name = "6-max Sit'n'Go", Value = 110_000, Quantity = 1,
+            });
 
-            AddTable("Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 9, 10_000);
-            AddTable("Hold'em 6-max 5/10", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 50_000);
-            AddTable("Heads-up 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 2, 10_000);
-            AddTable("Omaha PL 1/2", Currency.PlayMoney, VariantType.Omaha, LimitType.PotLimit, 6, 10_000);
-            AddTable("7 Stud 2/4", Currency.PlayMoney, VariantType.SevenStud, LimitType.FixedLimit, 7, 10_000);
-            AddTable("Hold'em FL 0.10/0.20", RealCurrency, VariantType.TexasHoldEm, LimitType.FixedLimit, 9, 500);
-            AddTable("Hold'em 0.01/0.02 fast", RealCurrency, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 100, true);
-            AddTable("Private Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 10_000, false, "secret");
-            AddTable("Training Hold'em 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 9, 10_000, type: TableType.Training);
-            AddTable("Tutorial Heads-up 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 2, 10_000, type: TableType.Tutorial);
-            AddTable("Play Now Hold'em 6-max 1/2", Currency.PlayMoney, VariantType.TexasHoldEm, LimitType.NoLimit, 6, 10_000, type: TableType.PlayNow);
+            const VariantType Holdem = VariantType.TexasHoldEm;
+            AddTable("Hold'em 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 9, 10_000);
+            AddTable("Hold'em 6-max 5/10", Currency.PlayMoney, Holdem, LimitType.NoLimit, 6, 50_000);
+            AddTable("Heads-up 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 2, 10_000);
+            AddTable("Omaha PL 1/2", Currency.PlayMoney, VariantType.Omaha, LimitType.PotLimit, 6,
+                10_000);
+            AddTable("7 Stud 2/4", Currency.PlayMoney, VariantType.SevenStud, LimitType.FixedLimit, 7,
+                10_000);
+            AddTable("Hold'em FL 0.10/0.20", RealCurrency, Holdem, LimitType.FixedLimit, 9, 500);
+            AddTable("Hold'em 0.01/0.02 fast", RealCurrency, Holdem, LimitType.NoLimit, 6, 100, true);
+            AddTable("Private Hold'em 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 6, 10_000,
+                false, "secret");
+            AddTable("Training Hold'em 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 9, 10_000,
+                type: TableType.Training);
+            AddTable("Tutorial Heads-up 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 2, 10_000,
+                type: TableType.Tutorial);
+            AddTable("Play Now Hold'em 6-max 1/2", Currency.PlayMoney, Holdem, LimitType.NoLimit, 6,
+                10_000, type: TableType.PlayNow);
 
             AddTournament(new TournamentSummary
             {
-                Name = "Heads-up Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 2, MaxPlayers = 2, TournamentNbSeatsPerTable = 2, IsFast = true,
-                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 3,
+                Name = "Heads-up Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 2, MaxPlayers = 2,
+                TournamentNbSeatsPerTable = 2, IsFast = true, EntryFee = 100_000, HouseFee = 10_000,
+                TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 3,
             });
             AddTournament(new TournamentSummary
             {
-                Name = "6-max Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 6, MaxPlayers = 6, TournamentNbSeatsPerTable = 6,
-                EntryFee = 100_000, HouseFee = 10_000, TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 5,
+                Name = "6-max Sit'n'Go", Type = TableType.SitnGo, MinPlayers = 6, MaxPlayers = 6,
+                TournamentNbSeatsPerTable = 6, EntryFee = 100_000, HouseFee = 10_000,
+                TournamentStartupChips = 1500, BlindStart = 10, PeriodDuration = 5,
             });
             AddTournament(new TournamentSummary
             {
-                Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9, TournamentNbSeatsPerTable = 9,
-                EntryFee = 50_000, HouseFee = 5_000, TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5, ReBuyNbLimit = 1, ReBuyPeriod = 2,
-                OptionReEntry = true, LateRegistrationDuration = 2, HasAddOn = true,
+                Name = "Rebuy Tournament", Type = TableType.Tournament, MinPlayers = 3, MaxPlayers = 9,
+                TournamentNbSeatsPerTable = 9, EntryFee = 50_000, HouseFee = 5_000,
+                TournamentStartupChips = 2000, BlindStart = 10, PeriodDuration = 5, ReBuyNbLimit = 1,
+                ReBuyPeriod = 2, OptionReEntry = true, LateRegistrationDuration = 2, HasAddOn = true,
             });
         }
 
-        // Connections
+        #region Connections
 
         /// <summary>
-        /// Listens on 127.0.0.1, port basePort + 1, as WebsocketConnection.ConnectSocket connects. The
-        /// runtime's websocket serves the connections: WebSocketSharp's server drops a connection whose
-        /// first frame arrives while it is opening it (it calls Delegate.BeginInvoke, not supported on .NET).
+        /// Listens on 127.0.0.1, port basePort + 1, as WebsocketConnection.ConnectSocket connects.
+        /// The runtime's websocket serves the connections: WebSocketSharp's server drops a
+        /// connection whose first frame arrives while it is opening it (it calls
+        /// Delegate.BeginInvoke, not supported on .NET).
         /// </summary>
         public void Start(int basePort)
         {
             _basePort = basePort;
-            var listener = _listener = new TcpListener(IPAddress.Loopback, basePort + 1);
+            TcpListener listener = _listener = new TcpListener(IPAddress.Loopback, basePort + 1);
             listener.Start();
             Task.Run(async () =>
             {
@@ -253,29 +306,36 @@ namespace PokerServer
             });
         }
 
-        /// <summary>AdminShuttingDown to everyone, a second at most for it to leave, then the connections are dropped.</summary>
+        /// <summary>
+        /// AdminShuttingDown to everyone, a second at most for it to leave, then the connections
+        /// are dropped.
+        /// </summary>
         public void Stop()
         {
             _listener?.Stop();
             List<Session> sessions;
             lock (Lock)
             {
-                Tables.Values.ToList().ForEach(t => t.Stop());
-                Tournaments.Values.ToList().ForEach(t => t.Stop());
+                Tables.Values.ToList().ForEach(table => table.Stop());
+                Tournaments.Values.ToList().ForEach(tournament => tournament.Stop());
                 sessions = _sessions.ToList();
-                var bye = Frame(CustomMessageType.ServerMsg, new[] { new ServerMsg(ServerMsgType.AdminShuttingDown) });
-                sessions.ForEach(s => s.Close(bye));
+                string bye = Frame(CustomMessageType.ServerMsg,
+                    new[] { new ServerMsg(ServerMsgType.AdminShuttingDown) });
+                sessions.ForEach(session => session.Close(bye));
             }
-            Task.WaitAny(Task.WhenAll(sessions.Select(s => s.Writer)), Task.Delay(1000));
-            sessions.ForEach(s => s.Abort());
+            Task.WaitAny(Task.WhenAll(sessions.Select(session => session.Writer)), Task.Delay(1000));
+            sessions.ForEach(session => session.Abort());
         }
 
-        /// <summary>A line from the server's operator: AdminMsg (IdTable 0, Text) to every logged-in player (ucMessage shows it at his tables).</summary>
+        /// <summary>
+        /// A line from the server's operator: AdminMsg (IdTable 0, Text) to every logged-in player
+        /// (ucMessage shows it at his tables).
+        /// </summary>
         public void AdminMessage(string text)
         {
             lock (Lock)
-                foreach (var s in _sessions.Where(x => x.Account != null))
-                    Send(s, new ServerMsg(ServerMsgType.AdminMsg) { Text = text });
+                foreach (Session session in _sessions.Where(session => session.Account != null))
+                    Send(session, new ServerMsg(ServerMsgType.AdminMsg) { Text = text });
         }
 
         /// <summary>The HTTP upgrade of RFC 6455, then the session.</summary>
@@ -286,18 +346,27 @@ namespace PokerServer
                 try
                 {
                     tcp.NoDelay = true;
-                    var stream = tcp.GetStream();
-                    var head = new StringBuilder();
-                    var one = new byte[1];
-                    while (!head.ToString().EndsWith("\r\n\r\n") && head.Length < 8192 && await stream.ReadAsync(one, 0, 1) == 1)
+                    NetworkStream stream = tcp.GetStream();
+                    StringBuilder head = new StringBuilder();
+                    byte[] one = new byte[1];
+                    while (!head.ToString().EndsWith("\r\n\r\n")
+                        && await stream.ReadAsync(one, 0, 1) == 1)
                         head.Append((char)one[0]);
-                    var key = head.ToString().Split("\r\n").Select(l => l.Split(':', 2))
-                        .FirstOrDefault(h => h.Length == 2 && h[0].Trim().Equals("Sec-WebSocket-Key", StringComparison.OrdinalIgnoreCase))?[1].Trim();
+                    string key = head.ToString().Split("\r\n").Select(line => line.Split(':', 2))
+                        .FirstOrDefault(header => header.Length == 2 && header[0].Trim().Equals(
+                            "Sec-WebSocket-Key", StringComparison.OrdinalIgnoreCase))?[1].Trim();
                     if (key == null)
                         return;
-                    var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n"));
-                    var session = new Session(this, WebSocket.CreateFromStream(stream, new WebSocketCreationOptions { IsServer = true, KeepAliveInterval = TimeSpan.FromSeconds(30) }));
+                    string accept = Convert.ToBase64String(SHA1.HashData(
+                        Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols"
+                        + "\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n"
+                        + $"Sec-WebSocket-Accept: {accept}\r\n\r\n"));
+                    WebSocket socket = WebSocket.CreateFromStream(stream, new WebSocketCreationOptions
+                    {
+                        IsServer = true, KeepAliveInterval = TimeSpan.FromSeconds(30),
+                    });
+                    Session session = new Session(this, socket);
                     lock (Lock)
                         _sessions.Add(session);
                     await session.Run();
@@ -309,13 +378,17 @@ namespace PokerServer
             }
         }
 
-        internal void Closed(Session s)
+        /// <summary>A closed connection: its player leaves his ring seats after the hand.</summary>
+        internal void Closed(Session session)
         {
             lock (Lock)
             {
-                _sessions.Remove(s);
-                if (s.Account?.Session == s)
-                    s.Account.Session = null;
+                _sessions.Remove(session);
+                if (session.Account?.Session == session)
+                {
+                    session.Account.Session = null;
+                    Safely(() => LeaveRingSeats(session.Account));
+                }
             }
         }
 
@@ -332,478 +405,668 @@ namespace PokerServer
         }
 
         /// <summary>{"Response": name, name: payload}, as WebsocketConnection reads it.</summary>
-        internal static string Frame(CustomMessageType type, object payload) =>
-            new JObject { ["Response"] = type.ToString(), [type.ToString()] = payload == null ? JValue.CreateNull() : JToken.FromObject(payload, Json) }
-                .ToString(Newtonsoft.Json.Formatting.None);
-
-        internal void Send(Session s, CustomMessageType type, object payload) => s?.SendText(Frame(type, payload));
-        internal void Send(Account a, CustomMessageType type, object payload) => Send(a?.Session, type, payload);
-        internal void Send(Session s, ServerMsg m) => Send(s, CustomMessageType.ServerMsg, new[] { m });
-        internal void Send(Account a, ServerMsg m) => Send(a?.Session, m);
-
-        /// <summary>An error as the client reads it: Value = the error number (CPGE.RaiseEvent), ErrorCode = the error.</summary>
-        internal static ServerMsg Err(Error e, int idTable = 0, ServerMsgType type = ServerMsgType.Error, string text = null) =>
-            new ServerMsg(type) { ErrorCode = e, Value = (int)e, IdTable = idTable, Text = text };
-
-        // Requests: JSON with a numeric Type (WebsocketConnection.Send), a ClientMsg or, to create an account, a MemberProfile.
-
-        internal void Receive(Session s, string data)
+        internal static string Frame(CustomMessageType type, object payload)
         {
-            JObject o;
+            JToken body = payload == null ? JValue.CreateNull() : JToken.FromObject(payload, Json);
+            return new JObject { ["Response"] = type.ToString(), [type.ToString()] = body }
+                .ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        internal void Send(Session session, CustomMessageType type, object payload) =>
+            session?.SendText(Frame(type, payload));
+        internal void Send(Account account, CustomMessageType type, object payload) =>
+            Send(account?.Session, type, payload);
+        internal void Send(Session session, ServerMsg msg) =>
+            Send(session, CustomMessageType.ServerMsg, new[] { msg });
+        internal void Send(Account account, ServerMsg msg) => Send(account?.Session, msg);
+
+        /// <summary>
+        /// An error as the client reads it: Value = the error number (CPGE.RaiseEvent), ErrorCode =
+        /// the error.
+        /// </summary>
+        internal static ServerMsg Err(Error error, int idTable = 0,
+            ServerMsgType type = ServerMsgType.Error, string text = null) => new ServerMsg(type)
+        {
+            ErrorCode = error, Value = (int)error, IdTable = idTable, Text = text,
+        };
+
+        #endregion
+
+        #region Requests
+
+        // JSON with a numeric Type (WebsocketConnection.Send), a ClientMsg or, to create an
+        // account, a MemberProfile.
+
+        internal void Receive(Session session, string data)
+        {
+            JObject json;
             try
             {
-                o = JObject.Parse(data);
+                json = JObject.Parse(data);
             }
             catch (JsonException)
             {
                 return;
             }
-            var type = (ClientMsgType)(o.Value<int?>("Type") ?? 0);
+            ClientMsgType type = (ClientMsgType)(json.Value<int?>("Type") ?? 0);
             lock (Lock)
-                Safely(() => Handle(s, type, o));
+                Safely(() => Handle(session, type, json));
         }
 
-        private void Handle(Session s, ClientMsgType type, JObject o)
+        private void Handle(Session session, ClientMsgType type, JObject json)
         {
             if (type == ClientMsgType.MemberProfile)
             {
-                CreateAccount(s, o.ToObject<MemberProfile>());
+                CreateAccount(session, json.ToObject<MemberProfile>());
                 return;
             }
-            o.Remove("MsgTypeLog");
-            var m = o.ToObject<ClientMsg>();
-            var a = s.Account;
-            Tables.TryGetValue(m.IdTable, out var t);
-            Tournaments.TryGetValue(m.IdTournament, out var mtt);
+            json.Remove("MsgTypeLog");
+            ClientMsg msg = json.ToObject<ClientMsg>();
+            Account account = session.Account;
+            Tables.TryGetValue(msg.IdTable, out GameTable table);
+            Tournaments.TryGetValue(msg.IdTournament, out Tournament tournament);
             switch (type)
             {
                 case ClientMsgType.Version:
-                    Console.WriteLine($"client {m.Str3} on {(Platform)m.Value2}");
-                    SendWelcome(s);
-                    return;
-                case ClientMsgType.Ping:
-                    Send(s, new ServerMsg(ServerMsgType.Pong));
+                    Console.WriteLine($"client {msg.Str3} on {(Platform)msg.Value2}");
+                    SendWelcome(session);
                     return;
                 case ClientMsgType.Connect:
-                    Login(s, m);
+                    Login(session, msg);
                     return;
                 case ClientMsgType.GetTables:
-                    SendLists(s, m);
-                    return;
-                case ClientMsgType.GetTableSummary:
-                    if (t != null && t.Tour == null)
-                        Send(s, CustomMessageType.TableSummary, t.Summary());
-                    else
-                        Send(s, Err(Error.TableDoesntExist));
+                    SendLists(session, msg);
                     return;
                 case ClientMsgType.GetTournamentSummary:
-                    if (mtt != null)
-                        Send(s, CustomMessageType.TournamentSummary, mtt.Summary(a));
+                    if (tournament != null)
+                        Send(session, CustomMessageType.TournamentSummary,
+                            tournament.GetSummary(account));
                     else
-                        Send(s, Err(Error.TournamentDoNotExist));
+                        Send(session, Err(Error.TournamentDoNotExist));
                     return;
             }
-            if (a == null)
+            if (account == null)
             {
-                Send(s, Err(Error.NotConnected));
+                Send(session, Err(Error.NotConnected));
                 return;
             }
-            if (Refused.TryGetValue(type, out var refusal))
+            if (TableRequests.TryGetValue(type, out Action<GameTable, Account, ClientMsg> request))
             {
-                Send(a, Err(refusal.Error, m.IdTable, refusal.Type, NoBilling));
-                return;
-            }
-            if (TableRequests.TryGetValue(type, out var request))
-            {
-                if (t == null)
-                    Send(a, Err(Error.TableDoesntExist));
+                if (table == null)
+                    Send(account, Err(Error.TableDoesntExist));
                 else
-                    request(t, a, m);
+                    request(table, account, msg);
                 return;
             }
             switch (type)
             {
                 case ClientMsgType.Disconnect:
-                    a.Session = null;
-                    s.Account = null;
+                    account.Session = null;
+                    session.Account = null;
+                    LeaveRingSeats(account);
+                    break;
+                case ClientMsgType.WithdrawalCancel:
+                    Send(account, Err(Error.NotFound, 0, ServerMsgType.Error, NoBilling));
                     break;
                 case ClientMsgType.PrivateTablePassword:
-                    bool ok = t?.Password != null && m.Str1 == t.Password;
-                    Send(a, new ServerMsg(ServerMsgType.PrivateTablePasswordResponse) { Value = ok ? 1 : 0, Value2 = m.IdTable, ErrorCode = ok ? Error.NoError : Error.PasswordMismatch });
-                    if (ok)
-                        t.Join(a, m.Str1);
+                    bool unlocked = table?.Password != null && msg.Str1 == table.Password;
+                    Send(account, new ServerMsg(ServerMsgType.PrivateTablePasswordResponse)
+                    {
+                        Value = unlocked ? 1 : 0, Value2 = msg.IdTable,
+                        ErrorCode = unlocked ? Error.NoError : Error.PasswordMismatch,
+                    });
+                    if (unlocked)
+                        table.Join(account, msg.Str1);
                     break;
                 case ClientMsgType.MTTView:
                 case ClientMsgType.MTTRegister:
-                    if (mtt == null)
-                        Send(a, Err(Error.TournamentDoNotExist));
+                    if (tournament == null)
+                        Send(account, Err(Error.TournamentDoNotExist));
                     else if (type == ClientMsgType.MTTView)
-                        mtt.View(a, m.Value2 == 1);
+                        tournament.View(account, msg.Value2 == 1);
                     else
-                        mtt.Register(a, m.Value2 == 1);
+                        tournament.Register(account, msg.Value2 == 1);
                     break;
                 case ClientMsgType.SetMakeDeal:
-                    mtt?.MakeDeal(a, m.Value == 1);
+                    tournament?.MakeDeal(account, msg.Value == 1);
                     break;
                 case ClientMsgType.SetMTTAutoRebuy:
-                    a.AutoRebuy = m.Value > 0;
-                    Send(a, new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = m.Value });
+                    account.AutoRebuy = msg.Value > 0;
+                    Send(account,
+                        new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = msg.Value });
                     break;
                 case ClientMsgType.RequestPlayMoney:
-                    Credit(a, Currency.PlayMoney, PlayMoneyGiven, TransactionLineType.Deposit);
-                    SendBalance(a, Currency.PlayMoney);
+                    Credit(account, Currency.PlayMoney, PlayMoneyGiven, TransactionLineType.Deposit);
+                    SendBalance(account, Currency.PlayMoney);
                     break;
                 case ClientMsgType.GiftUnlock:
-                    var gift = _gifts.FirstOrDefault(g => g.Id == m.Value);
-                    if (gift == null || a.PointsOf(gift.Currency) < gift.PointsRequired)
-                    {
-                        Send(a, Err(Error.GiftError));
-                        break;
-                    }
-                    a.Points[gift.Currency] -= gift.PointsRequired;
-                    Credit(a, gift.Currency, _giftAmounts[gift.Id], TransactionLineType.GiftOther);
-                    Send(a, CustomMessageType.GiftUnlocked, gift);
-                    SendBalance(a, gift.Currency);
+                    UnlockGift(account, (int)msg.Value);
                     break;
                 case ClientMsgType.TDSTransferPreview:
                 case ClientMsgType.TDSTransfer:
-                    TdsTransfer(a, type == ClientMsgType.TDSTransfer, m.Value);
+                    TdsTransfer(account, type == ClientMsgType.TDSTransfer, msg.Value);
                     break;
                 case ClientMsgType.RequestTransactionHistory:
-                    Send(a, CustomMessageType.TransactionsHistory, a.Ledger.Where(l => m.Currency == Currency.All || l.Currency == m.Currency).OrderByDescending(l => l.Date).ToList());
+                    Send(account, CustomMessageType.TransactionsHistory, account.Ledger
+                        .Where(line => msg.Currency == Currency.All || line.Currency == msg.Currency)
+                        .OrderByDescending(line => line.Date).ToList());
                     break;
                 case ClientMsgType.RequestPhoneCode:
-                    a.PhoneCode = Rnd.Next(100000, 1000000).ToString();
-                    Console.WriteLine($"Phone verification code for {a.Username}: {a.PhoneCode}");
-                    Send(a, Err(Error.NoError, 0, ServerMsgType.RequestPhoneCodeResponse));
+                    account.PhoneCode = Rnd.Next(100000, 1000000).ToString();
+                    Console.WriteLine(
+                        $"Phone verification code for {account.Username}: {account.PhoneCode}");
+                    Send(account, Err(Error.NoError, 0, ServerMsgType.RequestPhoneCodeResponse));
                     break;
                 case ClientMsgType.SubmitPhoneCode:
-                    bool right = a.PhoneCode != null && m.Str1?.Trim() == a.PhoneCode;
-                    var reply = Err(right ? Error.NoError : Error.InvalidParameters, 0, ServerMsgType.SubmitPhoneCodeResponse);
-                    reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
-                    Send(a, reply);
-                    // WinPhoneVerification closes without listening: a wrong code also comes as an Error for CPGE's catch-all box.
-                    if (!right)
-                        Send(a, Err(Error.InvalidParameters, text: "Wrong phone verification code."));
+                    SubmitPhoneCode(account, msg.Str1);
                     break;
-                case ClientMsgType.HandReplay:
                 case ClientMsgType.HandReplay2:
-                    var data = new HandReplayData { HandNumber = m.Value };
-                    if (_hands.TryGetValue(m.Value, out var record) && record.Players.Contains(a.Id))
-                    {
-                        data.Events = record.Events.ToList();
-                        if (record.Own.TryGetValue(a.Id, out var own))
-                            data.Events.Insert(own.At, own.Msg);
-                    }
-                    else
-                        data.Error = HandReplayDataError.NotFound;
-                    Send(a, CustomMessageType.HandReplayData, data);
+                    SendReplay(account, msg.Value);
                     break;
                 case ClientMsgType.HandHistory:
-                    // The player's hands at the table of that hand, the 20 nearest, newest first.
-                    int table = _hands.TryGetValue(m.Value, out var near) ? near.IdTable : a.Hands.LastOrDefault().Table;
-                    Send(a, CustomMessageType.HandHistory, new HandHistory
-                    {
-                        NearHandNumber = m.Value,
-                        Hands = a.Hands.Where(h => h.Table == table).OrderBy(h => Math.Abs(h.Hand - m.Value)).Take(20)
-                            .OrderByDescending(h => h.Hand).Select(h => new HandPlayed { HandNumber = h.Hand }).ToList(),
-                    });
+                    SendHandHistory(account, msg.Value);
                     break;
                 case ClientMsgType.FindPlayer:
-                    var p = FindAccount(m.Str1?.Trim(), false);
-                    var found = new FindPlayerResult { Exist = p != null, Online = p?.Session != null };
-                    if (found.Online)
-                    {
-                        found.Tables = Tables.Values.Where(x => x.Tour == null && x.FindSeat(p) != null).Select(x => x.Summary()).ToList();
-                        found.Tournaments = Tournaments.Values.Where(x => x.Players.Contains(p) && x.S.Status2 != TournamentStatus2.Completed).Select(x => x.Summary(a)).ToList();
-                    }
-                    Send(a, CustomMessageType.FindPlayerResult, found);
+                    FindPlayer(account, msg.Str1);
                     break;
                 case ClientMsgType.SetPlayerNotes:
-                    if (string.IsNullOrWhiteSpace(m.Str1))
-                        a.Preference.PlayerNotes.Remove((int)m.Value);
+                    if (string.IsNullOrWhiteSpace(msg.Str1))
+                        account.Preference.PlayerNotes.Remove((int)msg.Value);
                     else
-                        a.Preference.PlayerNotes[(int)m.Value] = m.Str1;
-                    Send(a, CustomMessageType.MemberPreference, a.Preference);
+                        account.Preference.PlayerNotes[(int)msg.Value] = msg.Str1;
+                    Send(account, CustomMessageType.MemberPreference, account.Preference);
                     break;
                 case ClientMsgType.LogError:
-                    Console.WriteLine($"client log from {a.Username}: {m.Str1}");
+                    Console.WriteLine($"client log from {account.Username}: {msg.Str1}");
                     break;
                 case ClientMsgType.SetAutoReload:
                 case ClientMsgType.PayBBOnNextHand:
-                case ClientMsgType.SitoutOnNextBb:
                 case ClientMsgType.TrainingGamePlay:
                 case ClientMsgType.SetMTTAutoAddOn:
                 case ClientMsgType.PlayStatisticsReset:
                     break; // accepted, no effect in the stand-in
                 default:
-                    Console.WriteLine($"not answered: {type} from {a.Username}");
+                    Console.WriteLine($"not answered: {type} from {account.Username}");
                     break;
             }
         }
 
-        // Accounts
-
-        private Account FindAccount(string nameOrEmail, bool email = true) =>
-            _accounts.FirstOrDefault(x => string.Equals(x.Username, nameOrEmail, StringComparison.OrdinalIgnoreCase)
-                || (email && x.Email != null && string.Equals(x.Email, nameOrEmail, StringComparison.OrdinalIgnoreCase)));
-
-        private Account NewAccount(MemberProfile p)
+        /// <summary>
+        /// GiftUnlock (Value = the gift): its points spent, its amount credited, GiftUnlocked.
+        /// </summary>
+        private void UnlockGift(Account account, int idGift)
         {
-            var a = new Account
+            Gift gift = _gifts.FirstOrDefault(candidate => candidate.Id == idGift);
+            if (gift == null || account.PointsOf(gift.Currency) < gift.PointsRequired)
             {
-                Id = _accounts.Count + 1, Username = p.Username.Trim(), Password = p.Password ?? "", Email = p.Email,
-                Gender = p.Gender, AgeGroup = p.AgeGroup, Avatar = p.Avatar,
-            };
-            _accounts.Add(a);
-            Credit(a, Currency.PlayMoney, PlayMoneyStart, TransactionLineType.GiftSignupBonus);
-            return a;
-        }
-
-        /// <summary>A MemberProfile sent with Type = MemberProfile (the bots): AccountCreateResponse.</summary>
-        private void CreateAccount(Session s, MemberProfile p)
-        {
-            var e = string.IsNullOrWhiteSpace(p?.Username) ? Error.UsernameTooShort
-                : FindAccount(p.Username.Trim(), false) != null ? Error.CreateAccountUsernameTaken
-                : p.Email != null && FindAccount(p.Email) != null ? Error.CreateAccountEmailTaken : Error.NoError;
-            if (e == Error.NoError)
-                Console.WriteLine($"account created: {NewAccount(p).Username}");
-            Send(s, Err(e, 0, ServerMsgType.AccountCreateResponse));
-        }
-
-        /// <summary>What the client waits for once connected (ucConnecting): the currencies and the settings SettingsLocal.Hydrate reads.</summary>
-        private void SendWelcome(Session s)
-        {
-            s.WelcomeSent = true;
-            Send(s, CustomMessageType.CurrenciesInfo, new[] { CurrencyInfo.GetCurrencyInfo(Currency.PlayMoney), CurrencyInfo.GetCurrencyInfo(RealCurrency) });
-            var seconds = (Options.ActionTimeoutMs / 1000).ToString();
-            Send(s, CustomMessageType.Settings, new Dictionary<string, string>
-            {
-                ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}", ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
-                ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0", ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
-                ["Banner1"] = "", ["Banner2"] = "", ["AddText"] = "", ["AddLink"] = "", ["AddTextTournaments"] = "",
-                ["Welcome"] = WelcomeText,
-                // Card faces are looked up under this address; the stand-in serves no files there.
-                ["EmailTemplates"] = $"http://127.0.0.1:{_basePort}",
-                ["PopupTitle"] = "", ["PopupBannerUrl"] = "", ["PopupDescription"] = "", ["PopupIdTournament"] = "0", ["PopupExpiration"] = "0",
-                ["TimeToPlayNormal"] = seconds, ["TimeToPlayFast"] = seconds, ["TimeWaitWinnerOfPot"] = "4", ["TimeWaitMoveChipsToPot"] = "1",
-                ["SpectroCoin"] = "0", ["EmailMustBeVerified"] = "0", ["Club"] = "", ["ClubDescription"] = "", ["LobbyClubLogo"] = "", ["TableClubLogo"] = "",
-            });
-        }
-
-        /// <summary>Connect (Str1 = username or email, Str2 = password): ConnectResponse, then the profile, preferences, balances, gifts and tickets.</summary>
-        private void Login(Session s, ClientMsg m)
-        {
-            var a = FindAccount(m.Str1?.Trim());
-            var e = a == null ? Error.LoginUserNotFound : a.Password != m.Str2 ? Error.LoginWrongPassword : Error.NoError;
-            var response = Err(e, 0, ServerMsgType.ConnectResponse);
-            response.IdPlayer = a != null && e == Error.NoError ? a.Id : 0;
-            Send(s, response);
-            if (e != Error.NoError)
-            {
-                // The bots read the ConnectResponse, the client's catch-all error box (CPGE.RaiseEvent) the Error.
-                Send(s, Err(e));
+                Send(account, Err(Error.GiftError));
                 return;
             }
-            if (a.Session != null && a.Session != s)
-            {
-                Send(a.Session, Err(Error.LoginConnectionFromAnotherDevice));
-                a.Session.Account = null;
-            }
-            a.Session = s;
-            s.Account = a;
-            if (!s.WelcomeSent)
-                SendWelcome(s);
-            Send(s, CustomMessageType.MemberProfile, new MemberProfile { Id = a.Id, Username = a.Username, Email = a.Email, Gender = a.Gender, AgeGroup = a.AgeGroup, Avatar = a.Avatar });
-            Send(s, CustomMessageType.MemberPreference, a.Preference);
-            // The gifts come before the balances: the bots check for a gift on their first balance.
-            Send(s, CustomMessageType.Gifts, _gifts);
-            SendBalance(a, Currency.PlayMoney);
-            SendBalance(a, RealCurrency);
-            SendBalance(a, Currency.IndianRupee);
-            SendBalance(a, Currency.TDS);
-            Send(s, CustomMessageType.Tickets, new List<TicketInfo>());
-            // The lobby's banner (ucBroadcastMessage): Text, Value = priority (lowest first), IdTournament = what its Register button opens (none).
-            Send(s, new ServerMsg(ServerMsgType.MessageInfo) { Text = WelcomeText });
+            account.Points[gift.Currency] -= gift.PointsRequired;
+            Credit(account, gift.Currency, GiftAmount, TransactionLineType.GiftOther);
+            Send(account, CustomMessageType.GiftUnlocked, gift);
+            SendBalance(account, gift.Currency);
         }
 
-        private static ServerMsg Balance(Currency c, AccountType type, long amount) =>
-            new ServerMsg(ServerMsgType.PlayerBalance) { Value = amount, Value2 = (int)c, Values = new List<long> { (int)type } };
-
-        /// <summary>PlayerBalance: Value = amount, Value2 = currency, Values[0] = account type; no IdTable, so CPGE keeps it.</summary>
-        internal void SendBalance(Account a, Currency c)
+        /// <summary>SubmitPhoneCode (Str1): Value2 = the PhoneStatus the code gives.</summary>
+        private void SubmitPhoneCode(Account account, string code)
         {
-            long onTables = Tables.Values.Where(t => t.Tour == null && t.Currency == c).Select(t => t.FindSeat(a)).Where(s => s != null).Sum(s => s.P.Money + s.P.MoneyBid);
-            Send(a, CustomMessageType.ServerMsg, new[]
+            bool right = account.PhoneCode != null && code?.Trim() == account.PhoneCode;
+            ServerMsg reply = Err(right ? Error.NoError : Error.InvalidParameters, 0,
+                ServerMsgType.SubmitPhoneCodeResponse);
+            reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
+            Send(account, reply);
+            // WinPhoneVerification closes without listening: a wrong code also comes as an Error
+            // for CPGE's catch-all box.
+            if (!right)
+                Send(account, Err(Error.InvalidParameters, text: "Wrong phone verification code."));
+        }
+
+        /// <summary>
+        /// HandReplay2 (Value = the hand): the hand's events, if the player played it.
+        /// </summary>
+        private void SendReplay(Account account, long handNumber)
+        {
+            HandReplayData data = new HandReplayData { HandNumber = handNumber };
+            if (_hands.TryGetValue(handNumber, out HandRecord record)
+                && record.Players.Contains(account.Id))
             {
-                Balance(c, AccountType.CashAvailable, a.CashOf(c)), Balance(c, AccountType.CashOnTable, onTables), Balance(c, AccountType.PointsToUnlock, a.PointsOf(c)),
+                data.Events = record.Events.ToList();
+                if (record.Own.TryGetValue(account.Id, out (int At, ServerMsg Msg) own))
+                    data.Events.Insert(own.At, own.Msg);
+            }
+            else
+                data.Error = HandReplayDataError.NotFound;
+            Send(account, CustomMessageType.HandReplayData, data);
+        }
+
+        /// <summary>
+        /// HandHistory: the player's hands at the table of that hand, the 20 nearest, newest first.
+        /// </summary>
+        private void SendHandHistory(Account account, long handNumber)
+        {
+            int idTable = _hands.TryGetValue(handNumber, out HandRecord near)
+                ? near.IdTable
+                : account.Hands.LastOrDefault().Table;
+            Send(account, CustomMessageType.HandHistory, new HandHistory
+            {
+                NearHandNumber = handNumber,
+                Hands = account.Hands.Where(hand => hand.Table == idTable)
+                    .OrderBy(hand => Math.Abs(hand.Hand - handNumber)).Take(20)
+                    .OrderByDescending(hand => hand.Hand)
+                    .Select(hand => new HandPlayed { HandNumber = hand.Hand }).ToList(),
             });
         }
 
         /// <summary>
-        /// TDSTransferPreview / TDSTransfer (WinExchangeCurrency), a transfer between the player's own cash accounts: Value 1 moves the
-        /// whole TDS balance to rupees, Value &lt; 0 moves -Value rupees to TDS. The response: ErrorCode, Value3 = the amount, Value2 = the
-        /// tax (none); a transfer is followed by the two balances.
+        /// FindPlayer (Str1 = the name): whether he exists, is online, and where he plays.
         /// </summary>
-        private void TdsTransfer(Account a, bool transfer, long value)
+        private void FindPlayer(Account account, string name)
         {
-            var (from, to, amount) = value == 1 ? (Currency.TDS, Currency.IndianRupee, a.CashOf(Currency.TDS)) : (Currency.IndianRupee, Currency.TDS, -value);
-            var e = value >= 0 && value != 1 ? Error.InvalidParameters : amount <= 0 || amount > a.CashOf(from) ? Error.InsuficientFunds : Error.NoError;
-            var reply = Err(e, 0, transfer ? ServerMsgType.TDSTransferResponse : ServerMsgType.TDSTransferPreviewResponse);
-            reply.Value3 = e == Error.NoError ? amount : 0;
-            Send(a, reply);
-            if (!transfer || e != Error.NoError)
-                return;
-            Credit(a, from, -amount, TransactionLineType.TDSTransfer);
-            Credit(a, to, amount, TransactionLineType.TDSTransfer);
-            Send(a, CustomMessageType.ServerMsg, new[] { Balance(from, AccountType.CashAvailable, a.CashOf(from)), Balance(to, AccountType.CashAvailable, a.CashOf(to)) });
+            Account player = FindAccount(name?.Trim(), false);
+            FindPlayerResult found = new FindPlayerResult
+            {
+                Exist = player != null, Online = player?.Session != null,
+            };
+            if (found.Online)
+            {
+                found.Tables = Tables.Values
+                    .Where(table => table.Tour == null && table.FindSeat(player) != null)
+                    .Select(table => table.Summary()).ToList();
+                found.Tournaments = Tournaments.Values
+                    .Where(tournament => tournament.Players.Contains(player)
+                        && tournament.Summary.Status2 != TournamentStatus2.Completed)
+                    .Select(tournament => tournament.GetSummary(account)).ToList();
+            }
+            Send(account, CustomMessageType.FindPlayerResult, found);
         }
 
-        /// <summary>Moves money on the account and writes it in the ledger the cashier history shows.</summary>
-        internal void Credit(Account a, Currency c, long amount, TransactionLineType type)
+        #endregion
+
+        #region Accounts
+
+        private Account FindAccount(string nameOrEmail, bool email = true) =>
+            _accounts.FirstOrDefault(account =>
+                string.Equals(account.Username, nameOrEmail, StringComparison.OrdinalIgnoreCase)
+                || (email && account.Email != null
+                    && string.Equals(account.Email, nameOrEmail, StringComparison.OrdinalIgnoreCase)));
+
+        private Account NewAccount(MemberProfile profile)
+        {
+            Account account = new Account
+            {
+                Id = _accounts.Count + 1, Username = profile.Username.Trim(),
+                Password = profile.Password ?? "", Email = profile.Email, Gender = profile.Gender,
+                AgeGroup = profile.AgeGroup, Avatar = profile.Avatar,
+            };
+            _accounts.Add(account);
+            Credit(account, Currency.PlayMoney, PlayMoneyStart, TransactionLineType.GiftSignupBonus);
+            return account;
+        }
+
+        /// <summary>
+        /// A MemberProfile sent with Type = MemberProfile (the bots): AccountCreateResponse.
+        /// </summary>
+        private void CreateAccount(Session session, MemberProfile profile)
+        {
+            Error error = Error.NoError;
+            if (string.IsNullOrWhiteSpace(profile?.Username))
+                error = Error.UsernameTooShort;
+            else if (FindAccount(profile.Username.Trim(), false) != null)
+                error = Error.CreateAccountUsernameTaken;
+            else if (profile.Email != null && FindAccount(profile.Email) != null)
+                error = Error.CreateAccountEmailTaken;
+            if (error == Error.NoError)
+                Console.WriteLine($"account created: {NewAccount(profile).Username}");
+            Send(session, Err(error, 0, ServerMsgType.AccountCreateResponse));
+        }
+
+        /// <summary>
+        /// What the client waits for once connected (ucConnecting): the currencies and the
+        /// settings SettingsLocal.Hydrate reads.
+        /// </summary>
+        private void SendWelcome(Session session)
+        {
+            session.WelcomeSent = true;
+            Send(session, CustomMessageType.CurrenciesInfo, new[]
+            {
+                CurrencyInfo.GetCurrencyInfo(Currency.PlayMoney),
+                CurrencyInfo.GetCurrencyInfo(RealCurrency),
+            });
+            string seconds = (ActionTimeoutMs / 1000).ToString();
+            Send(session, CustomMessageType.Settings, new Dictionary<string, string>
+            {
+                ["Currencies"] = $"{Currency.PlayMoney},{RealCurrency}",
+                ["PlayMoneyGiven"] = PlayMoneyGiven.ToString(),
+                ["ChipExchangeRateUsd"] = "0", ["ChipExchangeRateEur"] = "0",
+                ["PointExchangeRatePoints"] = "0", ["PointExchangeRateValue"] = "0",
+                ["Banner1"] = "", ["Banner2"] = "", ["AddText"] = "", ["AddLink"] = "",
+                ["AddTextTournaments"] = "",
+                ["Welcome"] = WelcomeText,
+                // Card faces are looked up under this address; the stand-in serves no files there.
+                ["EmailTemplates"] = $"http://127.0.0.1:{_basePort}",
+                ["PopupTitle"] = "", ["PopupBannerUrl"] = "", ["PopupDescription"] = "",
+                ["PopupIdTournament"] = "0", ["PopupExpiration"] = "0",
+                ["TimeToPlayNormal"] = seconds, ["TimeToPlayFast"] = seconds,
+                ["TimeWaitWinnerOfPot"] = "4", ["TimeWaitMoveChipsToPot"] = "1",
+                ["SpectroCoin"] = "0", ["EmailMustBeVerified"] = "0", ["Club"] = "",
+                ["ClubDescription"] = "", ["LobbyClubLogo"] = "", ["TableClubLogo"] = "",
+            });
+        }
+
+        /// <summary>
+        /// Connect (Str1 = username or email, Str2 = password): the ConnectResponse (a refusal
+        /// only that, its ErrorCode read by the bots and the lobby's login form), then the
+        /// profile, preferences, gifts, balances, tickets and the welcome banner.
+        /// </summary>
+        private void Login(Session session, ClientMsg msg)
+        {
+            Account account = FindAccount(msg.Str1?.Trim());
+            Error error = Error.NoError;
+            if (account == null)
+                error = Error.LoginUserNotFound;
+            else if (account.Password != msg.Str2)
+                error = Error.LoginWrongPassword;
+            ServerMsg response = Err(error, 0, ServerMsgType.ConnectResponse);
+            response.IdPlayer = error == Error.NoError ? account.Id : 0;
+            Send(session, response);
+            if (error != Error.NoError)
+                return;
+            if (account.Session != null && account.Session != session)
+            {
+                Send(account.Session, Err(Error.LoginConnectionFromAnotherDevice));
+                account.Session.Account = null;
+            }
+            account.Session = session;
+            session.Account = account;
+            if (!session.WelcomeSent)
+                SendWelcome(session);
+            Send(session, CustomMessageType.MemberProfile, new MemberProfile
+            {
+                Id = account.Id, Username = account.Username, Email = account.Email,
+                Gender = account.Gender, AgeGroup = account.AgeGroup, Avatar = account.Avatar,
+            });
+            Send(session, CustomMessageType.MemberPreference, account.Preference);
+            // The gifts come before the balances: the bots check for a gift on their first balance.
+            Send(session, CustomMessageType.Gifts, _gifts);
+            SendBalance(account, Currency.PlayMoney, RealCurrency, Currency.IndianRupee, Currency.TDS);
+            Send(session, CustomMessageType.Tickets, account.Tickets);
+            // The lobby's banner (ucBroadcastMessage): Text, Value = priority (lowest first),
+            // IdTournament = what its Register button opens (none).
+            Send(session, new ServerMsg(ServerMsgType.MessageInfo) { Text = WelcomeText });
+        }
+
+        private static ServerMsg Balance(Currency currency, AccountType type, long amount) =>
+            new ServerMsg(ServerMsgType.PlayerBalance)
+            {
+                Value = amount, Value2 = (int)currency, Values = new List<long> { (int)type },
+            };
+
+        /// <summary>
+        /// PlayerBalance: Value = amount, Value2 = currency, Values[0] = account type; no IdTable,
+        /// so CPGE keeps it. The points come before the cash: a bot looks for a gift once, on its
+        /// first balance.
+        /// </summary>
+        internal void SendBalance(Account account, params Currency[] currencies)
+        {
+            List<ServerMsg> balances = currencies
+                .Select(currency =>
+                    Balance(currency, AccountType.PointsToUnlock, account.PointsOf(currency)))
+                .ToList();
+            foreach (Currency currency in currencies)
+            {
+                long onTables = Tables.Values
+                    .Where(table => table.Tour == null && table.Currency == currency)
+                    .Select(table => table.FindSeat(account)).Where(seat => seat != null)
+                    .Sum(seat => seat.Player.Money + seat.Player.MoneyBid);
+                balances.Add(Balance(currency, AccountType.CashAvailable, account.CashOf(currency)));
+                balances.Add(Balance(currency, AccountType.CashOnTable, onTables));
+            }
+            Send(account, CustomMessageType.ServerMsg, balances);
+        }
+
+        /// <summary>
+        /// A player gone (connection closed, or Disconnect) leaves his ring seats, after the hand
+        /// he plays.
+        /// </summary>
+        private void LeaveRingSeats(Account account)
+        {
+            foreach (GameTable table in Tables.Values.Where(table => table.Tour == null).ToList())
+                table.ChangeStatus(account, PlayerStatus.LeftNextHand);
+        }
+
+        /// <summary>
+        /// TDSTransferPreview / TDSTransfer (WinExchangeCurrency), a transfer between the player's
+        /// own cash accounts: Value 1 moves the whole TDS balance to rupees, Value &lt; 0 moves
+        /// -Value rupees to TDS. The response: ErrorCode, Value3 = the amount, Value2 = the tax
+        /// (none); a transfer is followed by the two balances.
+        /// </summary>
+        private void TdsTransfer(Account account, bool transfer, long value)
+        {
+            (Currency from, Currency to, long amount) = value == 1
+                ? (Currency.TDS, Currency.IndianRupee, account.CashOf(Currency.TDS))
+                : (Currency.IndianRupee, Currency.TDS, -value);
+            Error error = Error.NoError;
+            if (value >= 0 && value != 1)
+                error = Error.InvalidParameters;
+            else if (amount <= 0 || amount > account.CashOf(from))
+                error = Error.InsuficientFunds;
+            ServerMsg reply = Err(error, 0, transfer
+                ? ServerMsgType.TDSTransferResponse
+                : ServerMsgType.TDSTransferPreviewResponse);
+            reply.Value3 = error == Error.NoError ? amount : 0;
+            Send(account, reply);
+            if (!transfer || error != Error.NoError)
+                return;
+            Credit(account, from, -amount, TransactionLineType.TDSTransfer);
+            Credit(account, to, amount, TransactionLineType.TDSTransfer);
+            Send(account, CustomMessageType.ServerMsg, new[]
+            {
+                Balance(from, AccountType.CashAvailable, account.CashOf(from)),
+                Balance(to, AccountType.CashAvailable, account.CashOf(to)),
+            });
+        }
+
+        /// <summary>
+        /// Moves money on the account and writes it in the ledger the cashier history shows.
+        /// </summary>
+        internal void Credit(Account account, Currency currency, long amount, TransactionLineType type)
         {
             if (amount == 0)
                 return;
-            a.Cash[c] = a.CashOf(c) + amount;
-            a.Ledger.Add(new TransactionsHistory { Date = DateTime.UtcNow, Type = type, Currency = c, Amount = amount, Status = TransactionsHistoryStatus.Confirmed });
-        }
-
-        /// <summary>A point per hand dealt at a ring table, in its currency, towards the gifts.</summary>
-        internal void AddPoints(Account a, Currency c, long points)
-        {
-            a.Points[c] = a.PointsOf(c) + points;
-            Send(a, Balance(c, AccountType.PointsToUnlock, a.Points[c]));
-        }
-
-        // Lobby and hands
-
-        private void AddTable(string name, Currency c, VariantType v, LimitType l, int seats, long blind, bool fast = false, string password = null, TableType type = TableType.Ring)
-        {
-            var t = new GameTable(this, _nextTableId++, seats) { Name = name, Currency = c, Variant = v, Limit = l, Blind = blind, IsFast = fast, Password = password, Type = type };
-            Tables.Add(t.Id, t);
-        }
-
-        internal GameTable AddTournamentTable(Tournament mtt)
-        {
-            var s = mtt.S;
-            var t = new GameTable(this, _nextTableId++, s.TournamentNbSeatsPerTable)
+            account.Cash[currency] = account.CashOf(currency) + amount;
+            account.Ledger.Add(new TransactionsHistory
             {
-                Name = s.Name, Currency = Currency.Tournament, Variant = s.Variant, Limit = s.Limit, Blind = s.BlindStart, IsFast = s.IsFast, Tour = mtt,
-            };
-            Tables.Add(t.Id, t);
-            return t;
+                Date = DateTime.UtcNow, Type = type, Currency = currency, Amount = amount,
+                Status = TransactionsHistoryStatus.Confirmed,
+            });
         }
 
-        /// <summary>A fresh copy of a tournament's settings, open for registration; the lobbies hear of it.</summary>
+        /// <summary>
+        /// A point per hand dealt at a ring table, in its currency, towards the gifts.
+        /// </summary>
+        internal void AddPoints(Account account, Currency currency, long points)
+        {
+            account.Points[currency] = account.PointsOf(currency) + points;
+            Send(account, Balance(currency, AccountType.PointsToUnlock, account.Points[currency]));
+        }
+
+        #endregion
+
+        #region Lobby and hands
+
+        private void AddTable(string name, Currency currency, VariantType variant, LimitType limit,
+            int seats, long blind, bool fast = false, string password = null,
+            TableType type = TableType.Ring)
+        {
+            GameTable table = new GameTable(this, _nextTableId++, seats)
+            {
+                Name = name, Currency = currency, Variant = variant, Limit = limit, Blind = blind,
+                IsFast = fast, Password = password, Type = type,
+            };
+            Tables.Add(table.Id, table);
+        }
+
+        internal GameTable AddTournamentTable(Tournament tournament)
+        {
+            TournamentSummary summary = tournament.Summary;
+            GameTable table = new GameTable(this, _nextTableId++, summary.TournamentNbSeatsPerTable)
+            {
+                Name = summary.Name, Currency = Currency.Tournament, Variant = summary.Variant,
+                Limit = summary.Limit, Blind = summary.BlindStart, IsFast = summary.IsFast,
+                Tour = tournament,
+            };
+            Tables.Add(table.Id, table);
+            return table;
+        }
+
+        /// <summary>
+        /// A fresh copy of a tournament's settings, open for registration; the lobbies and the
+        /// players hear of it.
+        /// </summary>
         internal void AddTournament(TournamentSummary template)
         {
-            var s = Utility.Clone(template);
-            s.Id = _nextTournamentId++;
-            s.Currency = Currency.PlayMoney;
-            s.Limit = LimitType.NoLimit;
-            s.Status = TournamentStatus.RegistrationOpen;
-            s.Status2 = TournamentStatus2.RegistrationOpen;
-            s.Blind = s.BlindStart;
-            var x = Tournaments[s.Id] = new Tournament(this, s, template);
-            foreach (var session in _sessions.Where(y => y.ListedTournaments.Count > 0))
-                Send(session, CustomMessageType.LiveLobbyTournament, x.Live());
+            TournamentSummary summary = Utility.Clone(template);
+            summary.Id = _nextTournamentId++;
+            summary.Currency = Currency.PlayMoney;
+            summary.Limit = LimitType.NoLimit;
+            summary.Status = TournamentStatus.RegistrationOpen;
+            summary.Status2 = TournamentStatus2.RegistrationOpen;
+            summary.Blind = summary.BlindStart;
+            Tournament tournament = Tournaments[summary.Id] = new Tournament(this, summary, template);
+            foreach (Session session in _sessions.Where(session => session.ListedTournaments.Count > 0))
+                Send(session, CustomMessageType.LiveLobbyTournament, tournament.Live());
+            Announce(tournament, "Registration is open: ");
         }
 
-        internal void RemoveTable(GameTable t)
+        /// <summary>
+        /// The lobby's banner (ucBroadcastMessage) to every player: its Register opens the
+        /// tournament (IdTournament).
+        /// </summary>
+        internal void Announce(Tournament tournament, string text)
         {
-            t.Closed = true;
-            t.Stop();
-            Tables.Remove(t.Id);
+            ServerMsg msg = new ServerMsg(ServerMsgType.MessageInfo)
+            {
+                Text = text + tournament.Summary.Name, IdTournament = tournament.Summary.Id,
+            };
+            foreach (Session session in _sessions.Where(session => session.Account != null))
+                Send(session, msg);
+        }
+
+        internal void RemoveTable(GameTable table)
+        {
+            table.Closed = true;
+            table.Stop();
+            Tables.Remove(table.Id);
         }
 
         internal long NextHandNumber() => ++_handNumber;
 
-        internal void StoreHand(HandRecord r)
+        internal void StoreHand(HandRecord record)
         {
-            _hands[r.HandNumber] = r;
-            _handOrder.Enqueue(r.HandNumber);
-            while (_handOrder.Count > 5000)
-                _hands.Remove(_handOrder.Dequeue());
-            foreach (var a in _accounts.Where(x => r.Players.Contains(x.Id)))
-            {
-                a.Hands.Add((r.HandNumber, r.IdTable));
-                if (a.Hands.Count > 500)
-                    a.Hands.RemoveAt(0);
-            }
-        }
-
-        private static RefreshTableOption VariantFlag(VariantType v) =>
-            v == VariantType.Omaha ? RefreshTableOption.VariantOmaha : v == VariantType.Omaha5 ? RefreshTableOption.VariantOmaha5
-            : v == VariantType.SevenStud ? RefreshTableOption.Variant7Stud : v == VariantType.TriOmaha ? RefreshTableOption.VariantTriOmaha
-            : v == VariantType.MixTable ? RefreshTableOption.VariantMixTable : RefreshTableOption.VariantHoldem;
-
-        private static RefreshTableOption LimitFlag(LimitType l) =>
-            l == LimitType.PotLimit ? RefreshTableOption.LimitPot : l == LimitType.FixedLimit ? RefreshTableOption.LimitFixed : RefreshTableOption.LimitNo;
-
-        /// <summary>Big blind in units of the currency: up to 0.10 micro, 1 low, 10 medium, above high.</summary>
-        private static RefreshTableOption StakeFlag(long bb, Currency c)
-        {
-            var units = bb.RawNumberToDecimalForCurrency(c);
-            return units <= 0.1m ? RefreshTableOption.StakeMicro : units <= 1 ? RefreshTableOption.StakeLow : units <= 10 ? RefreshTableOption.StakeMed : RefreshTableOption.StakeHigh;
-        }
-
-        /// <summary>A group of flags filters only when one of its flags is set.</summary>
-        private static bool Match(RefreshTableOption f, RefreshTableOption group, RefreshTableOption value) => (f & group) == 0 || (f & value) != 0;
-
-        private static bool Match(ClientMsg m, Currency c, VariantType v, LimitType l, bool fast, int seats, bool full)
-        {
-            var f = (RefreshTableOption)m.Value2;
-            return ((Currency)m.Value == Currency.All || (Currency)m.Value == c) && Match(f, RefreshTableOption.VariantAny, VariantFlag(v))
-                && Match(f, RefreshTableOption.LimitAny, LimitFlag(l)) && Match(f, RefreshTableOption.SpeedAny, fast ? RefreshTableOption.SpeedFast : RefreshTableOption.SpeedNormal)
-                && (m.Value3 == 0 || (m.Value3 & (1L << (seats - 2))) != 0) && !(full && f.HasFlag(RefreshTableOption.HideFull));
+            _hands[record.HandNumber] = record;
+            foreach (Account account in _accounts.Where(account => record.Players.Contains(account.Id)))
+                account.Hands.Add((record.HandNumber, record.IdTable));
         }
 
         /// <summary>
-        /// GetTables (Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats): TableSummaries (TypeRing lists
-        /// the ring, training and tutorial tables, TypePlayNow the play now ones), and SitNGoSummaries or TournamentsSummaries.
+        /// The variants of the stand-in's tables: Omaha, seven stud, else hold'em.
         /// </summary>
-        private void SendLists(Session s, ClientMsg m)
+        private static RefreshTableOption VariantFlag(VariantType variant) =>
+            variant == VariantType.Omaha ? RefreshTableOption.VariantOmaha
+            : variant == VariantType.SevenStud ? RefreshTableOption.Variant7Stud
+            : RefreshTableOption.VariantHoldem;
+
+        /// <summary>
+        /// The filters the lobby and the bots set: currency, variants (none set: any), seats
+        /// (Value3), HideFull.
+        /// </summary>
+        private static bool Match(ClientMsg msg, Currency currency, VariantType variant, int seats,
+            bool full)
         {
-            var f = (RefreshTableOption)m.Value2;
-            bool all = (f & (RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo | RefreshTableOption.TypeTournament | RefreshTableOption.TypePlayNow | RefreshTableOption.TypeSpinNGo)) == 0;
-            bool ring = all || f.HasFlag(RefreshTableOption.TypeRing), playNow = all || f.HasFlag(RefreshTableOption.TypePlayNow);
-            bool sng = all || f.HasFlag(RefreshTableOption.TypeSitnGo), mtt = all || f.HasFlag(RefreshTableOption.TypeTournament);
-            if (ring || playNow || (!sng && !mtt))
+            RefreshTableOption filter = (RefreshTableOption)msg.Value2;
+            bool currencyMatch = (Currency)msg.Value == Currency.All || (Currency)msg.Value == currency;
+            bool variantMatch = (filter & RefreshTableOption.VariantAny) == 0
+                || (filter & VariantFlag(variant)) != 0;
+            bool seatsMatch = msg.Value3 == 0 || (msg.Value3 & (1L << (seats - 2))) != 0;
+            return currencyMatch && variantMatch && seatsMatch
+                && !(full && filter.HasFlag(RefreshTableOption.HideFull));
+        }
+
+        /// <summary>
+        /// GetTables (Value = currency, Value2 = RefreshTableOption, Value3 = NumberOfSeats):
+        /// TableSummaries (TypeRing lists the ring, training and tutorial tables, TypePlayNow the
+        /// play now ones), and SitNGoSummaries or TournamentsSummaries.
+        /// </summary>
+        private void SendLists(Session session, ClientMsg msg)
+        {
+            RefreshTableOption filter = (RefreshTableOption)msg.Value2;
+            bool all = (filter & (RefreshTableOption.TypeRing | RefreshTableOption.TypeSitnGo
+                | RefreshTableOption.TypeTournament | RefreshTableOption.TypePlayNow)) == 0;
+            bool ring = all || filter.HasFlag(RefreshTableOption.TypeRing);
+            bool playNow = all || filter.HasFlag(RefreshTableOption.TypePlayNow);
+            bool sitNGo = all || filter.HasFlag(RefreshTableOption.TypeSitnGo);
+            bool multiTable = all || filter.HasFlag(RefreshTableOption.TypeTournament);
+            if (ring || playNow || (!sitNGo && !multiTable))
             {
-                var list = Tables.Values.Where(t => t.Tour == null && (t.Type == TableType.PlayNow ? playNow : ring) && Match(m, t.Currency, t.Variant, t.Limit, t.IsFast, t.Seats.Length, t.SeatedCount == t.Seats.Length)
-                    && Match(f, RefreshTableOption.StakeAny, StakeFlag(t.Blind * 2, t.Currency)) && !(f.HasFlag(RefreshTableOption.HideEmpty) && t.SeatedCount == 0)
-                    && !f.HasFlag(RefreshTableOption.ShowOnlyWithTip) && (t.Password == null || f.HasFlag(RefreshTableOption.ShowPrivate))).ToList();
-                s.ListedTables = new HashSet<int>(list.Select(t => t.Id));
-                Send(s, CustomMessageType.TableSummaries, list.Select(t => t.Summary()).ToList());
+                List<GameTable> tables = Tables.Values.Where(table => table.Tour == null
+                    && (table.Type == TableType.PlayNow ? playNow : ring)
+                    && Match(msg, table.Currency, table.Variant, table.Seats.Length,
+                        table.SeatedCount == table.Seats.Length)
+                    && (table.Password == null || filter.HasFlag(RefreshTableOption.ShowPrivate)))
+                    .ToList();
+                session.ListedTables = new HashSet<int>(tables.Select(table => table.Id));
+                Send(session, CustomMessageType.TableSummaries,
+                    tables.Select(table => table.Summary()).ToList());
             }
-            if (sng || mtt)
+            if (sitNGo || multiTable)
             {
-                // The client keeps one list of both kinds: both asked for together come as TournamentsSummaries.
-                var list = Tournaments.Values.Where(x => x.S.Status2 != TournamentStatus2.Completed && ((sng && x.S.Type == TableType.SitnGo) || (mtt && x.S.Type == TableType.Tournament))
-                    && Match(m, x.S.Currency, x.S.Variant, x.S.Limit, x.S.IsFast, x.S.TournamentNbSeatsPerTable, x.Players.Count >= x.S.MaxPlayers)
-                    && !(f.HasFlag(RefreshTableOption.FreerollOnly) && !x.S.Freeroll)).ToList();
-                s.ListedTournaments = new HashSet<int>(list.Select(x => x.S.Id));
-                Send(s, sng && !mtt ? CustomMessageType.SitNGoSummaries : CustomMessageType.TournamentsSummaries, list.Select(x => x.Summary(s.Account)).ToList());
+                // The client keeps one list of both kinds: both asked for together come as
+                // TournamentsSummaries.
+                List<Tournament> tournaments = Tournaments.Values.Where(tournament =>
+                    tournament.Summary.Status2 != TournamentStatus2.Completed
+                    && ((sitNGo && tournament.Summary.Type == TableType.SitnGo)
+                        || (multiTable && tournament.Summary.Type == TableType.Tournament))
+                    && Match(msg, tournament.Summary.Currency, tournament.Summary.Variant,
+                        tournament.Summary.TournamentNbSeatsPerTable,
+                        tournament.Players.Count >= tournament.Summary.MaxPlayers)).ToList();
+                session.ListedTournaments =
+                    new HashSet<int>(tournaments.Select(tournament => tournament.Summary.Id));
+                Send(session, sitNGo && !multiTable ? CustomMessageType.SitNGoSummaries
+                    : CustomMessageType.TournamentsSummaries,
+                    tournaments.Select(tournament => tournament.GetSummary(session.Account)).ToList());
             }
         }
 
         /// <summary>LiveLobbyRing to the sessions whose last list held the table.</summary>
-        internal void TableChanged(GameTable t)
+        internal void TableChanged(GameTable table)
         {
-            var live = new LiveLobbyRing { IdTable = t.Id, NbPlayers = t.SeatedCount, WaitingList = t.Waiting.Count };
-            foreach (var s in _sessions.Where(x => x.ListedTables.Contains(t.Id)))
-                Send(s, CustomMessageType.LiveLobbyRing, live);
+            LiveLobbyRing live = new LiveLobbyRing
+            {
+                IdTable = table.Id, NbPlayers = table.SeatedCount, WaitingList = table.Waiting.Count,
+            };
+            foreach (Session session in
+                _sessions.Where(session => session.ListedTables.Contains(table.Id)))
+                Send(session, CustomMessageType.LiveLobbyRing, live);
         }
 
-        /// <summary>TournamentInformation to the players and viewers, LiveLobbyTournament to them and to the lobbies listing it.</summary>
-        internal void TournamentChanged(Tournament x)
+        /// <summary>
+        /// TournamentInformation to the players and viewers, LiveLobbyTournament to them and to
+        /// the lobbies listing it.
+        /// </summary>
+        internal void TournamentChanged(Tournament tournament)
         {
-            var info = x.Info();
-            var live = x.Live();
-            foreach (var a in x.Players.Union(x.Viewers))
-                Send(a, CustomMessageType.TournamentInformation, info);
-            foreach (var s in _sessions.Where(s => s.ListedTournaments.Contains(x.S.Id) || (s.Account != null && (x.Players.Contains(s.Account) || x.Viewers.Contains(s.Account)))))
-                Send(s, CustomMessageType.LiveLobbyTournament, live);
+            TournamentInformation info = tournament.Info();
+            LiveLobbyTournament live = tournament.Live();
+            foreach (Account account in tournament.Players.Union(tournament.Viewers))
+                Send(account, CustomMessageType.TournamentInformation, info);
+            foreach (Session session in _sessions.Where(session =>
+                session.ListedTournaments.Contains(tournament.Summary.Id)
+                || (session.Account != null && (tournament.Players.Contains(session.Account)
+                    || tournament.Viewers.Contains(session.Account)))))
+                Send(session, CustomMessageType.LiveLobbyTournament, live);
         }
+
+        #endregion
     }
 }
