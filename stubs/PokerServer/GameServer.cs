@@ -457,7 +457,7 @@ namespace PokerServer
         {
             if (type == ClientMsgType.MemberProfile)
             {
-                CreateAccount(session, json.ToObject<MemberProfile>());
+                CreateAccount(json.ToObject<MemberProfile>());
                 return;
             }
             json.Remove("MsgTypeLog");
@@ -532,8 +532,6 @@ namespace PokerServer
                     break;
                 case ClientMsgType.SetMTTAutoRebuy:
                     account.AutoRebuy = msg.Value > 0;
-                    Send(account,
-                        new ServerMsg(ServerMsgType.SetMTTAutoRebuyReponse) { Value = msg.Value });
                     break;
                 case ClientMsgType.RequestPlayMoney:
                     Credit(account, Currency.PlayMoney, PlayMoneyGiven, TransactionLineType.Deposit);
@@ -555,7 +553,6 @@ namespace PokerServer
                     account.PhoneCode = Rnd.Next(100000, 1000000).ToString();
                     Console.WriteLine(
                         $"Phone verification code for {account.Username}: {account.PhoneCode}");
-                    Send(account, Err(Error.NoError, 0, ServerMsgType.RequestPhoneCodeResponse));
                     break;
                 case ClientMsgType.SubmitPhoneCode:
                     SubmitPhoneCode(account, msg.Str1);
@@ -608,17 +605,15 @@ namespace PokerServer
             SendBalance(account, gift.Currency);
         }
 
-        /// <summary>SubmitPhoneCode (Str1): Value2 = the PhoneStatus the code gives.</summary>
+        /// <summary>
+        /// SubmitPhoneCode (Str1): WinPhoneVerification closes without listening, so a wrong code
+        /// comes as an Error for CPGE's catch-all box.
+        /// </summary>
         private void SubmitPhoneCode(Account account, string code)
         {
-            bool right = account.PhoneCode != null && code?.Trim() == account.PhoneCode;
-            ServerMsg reply = Err(right ? Error.NoError : Error.InvalidParameters, 0,
-                ServerMsgType.SubmitPhoneCodeResponse);
-            reply.Value2 = (long)(right ? PhoneStatus.Verified : PhoneStatus.Rejected);
-            Send(account, reply);
-            // WinPhoneVerification closes without listening: a wrong code also comes as an Error
-            // for CPGE's catch-all box.
-            if (!right)
+            if (account.PhoneCode != null && code?.Trim() == account.PhoneCode)
+                Console.WriteLine($"phone verified: {account.Username}");
+            else
                 Send(account, Err(Error.InvalidParameters, text: "Wrong phone verification code."));
         }
 
@@ -705,9 +700,10 @@ namespace PokerServer
         }
 
         /// <summary>
-        /// A MemberProfile sent with Type = MemberProfile (the bots): AccountCreateResponse.
+        /// A MemberProfile sent with Type = MemberProfile (the bots): the account, or the refusal
+        /// on the console.
         /// </summary>
-        private void CreateAccount(Session session, MemberProfile profile)
+        private void CreateAccount(MemberProfile profile)
         {
             Error error = Error.NoError;
             if (string.IsNullOrWhiteSpace(profile?.Username))
@@ -718,7 +714,8 @@ namespace PokerServer
                 error = Error.CreateAccountEmailTaken;
             if (error == Error.NoError)
                 Console.WriteLine($"account created: {NewAccount(profile).Username}");
-            Send(session, Err(error, 0, ServerMsgType.AccountCreateResponse));
+            else
+                Console.WriteLine($"account not created: {error}");
         }
 
         /// <summary>
@@ -1007,7 +1004,7 @@ namespace PokerServer
             bool playNow = all || filter.HasFlag(RefreshTableOption.TypePlayNow);
             bool sitNGo = all || filter.HasFlag(RefreshTableOption.TypeSitnGo);
             bool multiTable = all || filter.HasFlag(RefreshTableOption.TypeTournament);
-            if (ring || playNow || (!sitNGo && !multiTable))
+            if (ring || playNow)
             {
                 List<GameTable> tables = Tables.Values.Where(table => table.Tour == null
                     && (table.Type == TableType.PlayNow ? playNow : ring)

@@ -328,7 +328,7 @@ namespace PokerServer
         private void AskBuyIn(Seat seat) =>
             SendTo(seat.Account, new ServerMsg(ServerMsgType.AskPlayerRebuy)
             {
-                Values = new List<long> { seat.Account.Id }, Value2 = 60,
+                Values = new List<long> { seat.Account.Id },
             });
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace PokerServer
                 return;
             }
             seat.LeaveAfterHand = status == PlayerStatus.LeftNextHand;
-            SetStatus(seat, status == PlayerStatus.Cashier ? PlayerStatus.Sitout : status);
+            SetStatus(seat, status);
             TryStart();
         }
 
@@ -1223,7 +1223,7 @@ namespace PokerServer
         /// </summary>
         private List<long> Payouts()
         {
-            long pool = Math.Max(_pool, Summary.PrizeGuaranteed);
+            long pool = _pool;
             int[] shares = Players.Count <= 3 ? new[] { 100 }
                 : Players.Count <= 6 ? new[] { 65, 35 } : new[] { 50, 30, 20 };
             List<long> payouts = shares.Select(share => pool * share / 100).ToList();
@@ -1494,7 +1494,7 @@ namespace PokerServer
                 if (Summary.ReBuyNbLimit <= seat.Player.NbRebuy
                     || Summary.BlindLevel > Summary.ReBuyPeriod)
                     declined.Add(seat);
-                else if (!seat.Account.AutoRebuy || !BuyRebuy(seat, 1))
+                else if (!seat.Account.AutoRebuy || !BuyRebuy(seat))
                     _rebuyPending.Add(seat);
             }
             if (_rebuyPending.Count > 0)
@@ -1515,22 +1515,21 @@ namespace PokerServer
         }
 
         /// <summary>
-        /// BuyChips at the tournament table: Value2 = packs of chips (1, or 2 with double rebuy);
-        /// 0 or -1 declines. During a break it is the add-on (ucGamePause sends 1): once a break,
-        /// for a player with chips, the startup chips for the rebuy fee.
+        /// BuyChips at the tournament table: Value2 > 0 buys one pack of chips; 0 or -1 declines.
+        /// During a break it is the add-on (ucGamePause sends 1): once a break, for a player with
+        /// chips, the startup chips for the rebuy fee.
         /// </summary>
         public void Rebuy(Account account, long packs)
         {
             Seat seat = _table?.FindSeat(account);
             bool addOn = _breakUntil != default;
             Error error = Error.NoError;
-            int bought = addOn || !Summary.DoubleRebuy ? 1 : (int)Math.Min(packs, 2);
             if (seat == null
                 || (addOn ? packs <= 0 || seat.Player.Money == 0 : !_rebuyPending.Contains(seat)))
                 error = Error.RebuyRejectedMaxLimitAllowed;
             else if (addOn && _addOns.Contains(account))
                 error = Error.AddOnRejectedAlreadyTookThisBreak;
-            else if (packs > 0 && !BuyRebuy(seat, bought, addOn))
+            else if (packs > 0 && !BuyRebuy(seat, addOn))
                 error = Error.BuyChipsInsuficientFunds;
             if (error != Error.NoError)
             {
@@ -1563,16 +1562,16 @@ namespace PokerServer
         /// A rebuy or an add-on: PlayerBuyChips, Value = the new stack, Value2 = 1 a rebuy, 2 an
         /// add-on (ucDealer).
         /// </summary>
-        private bool BuyRebuy(Seat seat, int packs, bool addOn = false)
+        private bool BuyRebuy(Seat seat, bool addOn = false)
         {
-            long cost = packs * Summary.RebuyFeeWithHouseFee;
+            long cost = Summary.RebuyFeeWithHouseFee;
             if (seat.Account.CashOf(Summary.Currency) < cost)
                 return false;
             _server.Credit(seat.Account, Summary.Currency, -cost,
                 addOn ? TransactionLineType.TournamentAddon : TransactionLineType.TournamentRebuy);
-            _pool += packs * Summary.EntryFee;
+            _pool += Summary.EntryFee;
             _standings[seat.Account.Id].NbChips =
-                seat.Player.Money += packs * Summary.TournamentStartupChips;
+                seat.Player.Money += Summary.TournamentStartupChips;
             if (addOn)
             {
                 seat.Player.NbAddOn++;
@@ -1581,7 +1580,7 @@ namespace PokerServer
             else
             {
                 seat.Player.NbRebuy++;
-                Summary.NbRebuyUsed += packs;
+                Summary.NbRebuyUsed++;
             }
             _table.Broadcast(new ServerMsg(ServerMsgType.PlayerBuyChips)
             {
