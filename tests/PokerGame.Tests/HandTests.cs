@@ -86,9 +86,12 @@ namespace PokerGame.Tests
         {
             Hand nuts = Make("Ah Kh", "Qh Jh Th 2c 3d");
             Hand dead = Make("2c 3d", "Ah Kd 9s 7c 5h");
+            // The flop only: the turn and the river are drawn.
+            Hand flopQuads = Make("Ah Ad", "As Ac 2d");
 
             Assert.True(nuts.ChanceToWin(3, 0.2) > 0.99);
             Assert.True(dead.ChanceToWin(9, 0.2) < 0.05);
+            Assert.True(flopQuads.ChanceToWin(2, 0.2) > 0.95);
         }
 
         #endregion

@@ -27,15 +27,16 @@ namespace PokerGame.Tests
         }
 
         [Theory]
-        [InlineData(TournamentStatus2.RegistrationOpen, false, true)]
-        [InlineData(TournamentStatus2.RegistrationOpen, true, false)]
-        [InlineData(TournamentStatus2.RunningWithLateRegistration, false, false)]
+        [InlineData(TournamentStatus2.RegistrationOpen, true, false, true)]
+        [InlineData(TournamentStatus2.RegistrationOpen, false, false, false)]
+        [InlineData(TournamentStatus2.RegistrationOpen, true, true, false)]
+        [InlineData(TournamentStatus2.RunningWithLateRegistration, true, false, false)]
         public void CanUnRegisterOnlyBeforeTheStartAndWhenAllowed(
-            TournamentStatus2 status, bool cannotUnregister, bool expected)
+            TournamentStatus2 status, bool registered, bool cannotUnregister, bool expected)
         {
             TournamentSummary summary = new TournamentSummary
             {
-                Status2 = status, ImRegistered = true, OptionCannotUnregister = cannotUnregister
+                Status2 = status, ImRegistered = registered, OptionCannotUnregister = cannotUnregister
             };
             Assert.Equal(expected, summary.CanUnRegister());
         }
