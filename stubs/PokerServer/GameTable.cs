@@ -1223,11 +1223,10 @@ namespace PokerServer
         /// </summary>
         private List<long> Payouts()
         {
-            long pool = _pool;
             int[] shares = Players.Count <= 3 ? new[] { 100 }
                 : Players.Count <= 6 ? new[] { 65, 35 } : new[] { 50, 30, 20 };
-            List<long> payouts = shares.Select(share => pool * share / 100).ToList();
-            payouts[0] += pool - payouts.Sum();
+            List<long> payouts = shares.Select(share => _pool * share / 100).ToList();
+            payouts[0] += _pool - payouts.Sum();
             return payouts;
         }
 
