@@ -18,6 +18,11 @@ namespace PokerGame
         /// </summary>
         private Task _taskSending = Task.Factory.StartNew(() => { });
 
+        /// <summary>
+        /// Held while a send is chained, so two threads never chain onto the same task.
+        /// </summary>
+        private readonly object _sendingLock = new object();
+
         public delegate void OnDataTransferHandler(CustomMessageType type, JToken data);
 
         public event OnDataTransferHandler OnDataReceive;
@@ -145,16 +150,19 @@ namespace PokerGame
 				// Each send is chained onto the previous one, so messages leave in call order and
 				// never overlap on the socket; a failure inside one link is swallowed so the chain
 				// keeps running.
-				_taskSending = _taskSending.ContinueWith((Task t) =>
+				lock (_sendingLock)
 				{
-				    try {
-				        _socket?.Send(strJson);
-				        // The reported size is the length of the JSON string in characters, not
-				        // bytes.
-				        OnDataSent?.Invoke(this, msgType, strJson.Length);
-				    }
-				    catch { }
-				});
+					_taskSending = _taskSending.ContinueWith((Task t) =>
+					{
+					    try {
+					        _socket?.Send(strJson);
+					        // The reported size is the length of the JSON string in characters, not
+					        // bytes.
+					        OnDataSent?.Invoke(this, msgType, strJson.Length);
+					    }
+					    catch { }
+					});
+				}
 			}
 			catch (Exception e)
 			{

@@ -472,8 +472,10 @@ namespace Benchmark
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionLog.Log($"Error while handling {msg.Type} on table #{table.Id}", ex,
+                    false);
             }
         }
 

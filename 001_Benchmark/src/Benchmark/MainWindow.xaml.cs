@@ -464,7 +464,10 @@ namespace Benchmark
         lblShowdown.Text = $"Showdown: {showdown}";
 
       }
-      catch { }
+      catch (Exception ex)
+      {
+        ExceptionLog.Log("Error while counting the bots", ex, false);
+      }
 
       string str = "Bots running for ";
       var uptime = DateTime.Now.Subtract(_dateStart);

@@ -16,14 +16,17 @@ namespace Benchmark
 
         /// <summary>
         /// Case-insensitive in the current culture. Names already handed out were removed and no
-        /// longer match.
+        /// longer match. Reads under the lock that guards the draws and returns.
         /// </summary>
         public static bool Contains(string name)
         {
-            Init();
+            lock (LockNameGenerator)
+            {
+                Init();
 
-            return Males.Contains(name, System.StringComparer.CurrentCultureIgnoreCase) ||
-                   Females.Contains(name, System.StringComparer.CurrentCultureIgnoreCase);
+                return Males.Contains(name, System.StringComparer.CurrentCultureIgnoreCase) ||
+                       Females.Contains(name, System.StringComparer.CurrentCultureIgnoreCase);
+            }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Windows.Threading;
 
 namespace PokerGame
@@ -59,6 +60,9 @@ namespace PokerGame
             foreach (T i in collection)
                 Items.Add(i);
 
+            // Bindings to Count and the indexer hear of the new contents as well.
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 

@@ -143,18 +143,21 @@ namespace PokerGame
 
                 // Chaining every send onto the previous task keeps sends ordered and one at a
                 // time. Send errors are swallowed so the chain keeps running.
-                _taskSending = _taskSending.ContinueWith(t =>
+                lock (_sendingLock)
                 {
-                    try
+                    _taskSending = _taskSending.ContinueWith(t =>
                     {
-                        _socket?.Send(strJson);
-                        // The size reported is the string length in characters.
-                        OnDataSent?.Invoke(this, msgType, strJson.Length);
-                    }
-                    catch
-                    {
-                    }
-                });
+                        try
+                        {
+                            _socket?.Send(strJson);
+                            // The size reported is the string length in characters.
+                            OnDataSent?.Invoke(this, msgType, strJson.Length);
+                        }
+                        catch
+                        {
+                        }
+                    });
+                }
             }
             catch (Exception e)
             {
@@ -166,6 +169,11 @@ namespace PokerGame
         /// Seed task for the send chain.
         /// </summary>
         private Task _taskSending = Task.Factory.StartNew(() => { });
+
+        /// <summary>
+        /// Held while a send is chained, so two threads never chain onto the same task.
+        /// </summary>
+        private readonly object _sendingLock = new object();
 
         public void Disconnect(string reason = null, bool allowReconnect = false)
         {
