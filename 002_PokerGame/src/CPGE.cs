@@ -534,14 +534,14 @@ namespace PokerGame
                                 tableInfo.HandPerHour = ll.HandPerHour;
                                 tableInfo.PlayerFlop = ll.PlayerFlop;
                                 tableInfo.WaitingList = ll.WaitingList;
-                                // The notification is raised before PlayerCount is assigned, so it
-                                // fires only when the count really changes; the list is sorted by
-                                // player count.
-                                if (tableInfo.PlayerCount != ll.NbPlayers)
+                                // The notification fires only when the count really changes, after
+                                // the new count is set; the list is sorted by player count.
+                                bool countChanged = tableInfo.PlayerCount != ll.NbPlayers;
+                                tableInfo.PlayerCount = ll.NbPlayers;
+                                if (countChanged)
                                 {
                                     RingTablesSummaries.NotifyItemUpdate(); //player Count is updated and impacts the sort Order
                                 }
-                                tableInfo.PlayerCount = ll.NbPlayers;                                
                             }
                         }
 
@@ -792,8 +792,8 @@ namespace PokerGame
 
             // At most 3 catch-all error boxes are shown during the lifetime of this object. Each
             // box shown in the default case uses up one of them, and those errors are not marked
-            // as handled.
-            if (msg.Type == ServerMsgType.Error && !ServerMsgExt.IsHandled(msg) && _iNbErrorThatCanBeShowned > 0)
+            // as handled. The named errors are handled whatever is left.
+            if (msg.Type == ServerMsgType.Error && !ServerMsgExt.IsHandled(msg))
             {
                 var error = (Error)msg.Value;
                 switch (error)
@@ -824,6 +824,8 @@ namespace PokerGame
                         WPFMessageBox.Show(Dic.Get("ErrorCollusionGroup"), Dic.Get("GlobalError"), MessageBoxButton.OK, MessageBoxImage.Error);
                         break;
                     default:
+                        if (_iNbErrorThatCanBeShowned <= 0)
+                            return;
                         var e = msg.ErrorCode;
                         // If ErrorCode is Unknown, the error number carried in Value is shown
                         // instead.
@@ -1030,7 +1032,10 @@ namespace PokerGame
             var msg = new ClientMsg();
             msg.Type = ClientMsgType.ImageUpload;
             msg.Value = imageType;
-            msg.Str1 = Convert.ToBase64String(Util.CompressToJpg(Image.FromFile(filePath)));
+            using (Image image = Image.FromFile(filePath))
+            {
+                msg.Str1 = Convert.ToBase64String(Util.CompressToJpg(image));
+            }
             Send(msg);
         }
 

@@ -215,20 +215,30 @@ namespace PokerGame
                                 // skipped, so a later run fetches only what is still missing.
                                 if (File.Exists(localStoragePath) == false)
                                 {
-                                    Stream stream = HttpWebRequest.Create(SettingsLocal.Current.UrlResources + $"/Images/Cards/" + folderAssets + $"/{shortCard}.png").GetResponse().GetResponseStream();
-                                    // The response is copied to disk in 4096-byte chunks.
-                                    byte[] buffer = new byte[4096];
-
-                                    Utility.CreateFolderIfNeeded(localStoragePath);
-                                    FileStream fileStream = new FileStream(localStoragePath, FileMode.Create);
-                                    int bytesRead;
-
-                                    while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
+                                    using (WebResponse response = HttpWebRequest.Create(
+                                        SettingsLocal.Current.UrlResources + $"/Images/Cards/"
+                                        + folderAssets + $"/{shortCard}.png").GetResponse())
+                                    using (Stream stream = response.GetResponseStream())
                                     {
-                                        fileStream.Write(buffer, 0, bytesRead);
-                                    }
+                                        // The response is copied to disk in 4096-byte chunks,
+                                        // under a part name until it is whole.
+                                        byte[] buffer = new byte[4096];
+                                        string partPath = localStoragePath + ".part";
 
-                                    fileStream.Close();
+                                        Utility.CreateFolderIfNeeded(localStoragePath);
+                                        using (FileStream fileStream =
+                                            new FileStream(partPath, FileMode.Create))
+                                        {
+                                            int bytesRead;
+
+                                            while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
+                                            {
+                                                fileStream.Write(buffer, 0, bytesRead);
+                                            }
+                                        }
+
+                                        File.Move(partPath, localStoragePath);
+                                    }
                                 }
                             }
                         }

@@ -4,6 +4,7 @@ namespace PokerGame
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
+    using System.ComponentModel;
     using System.Windows.Threading;
 
     /// <summary>
@@ -70,6 +71,9 @@ namespace PokerGame
                 Items.Add(item);
             }
 
+            // Bindings to Count and the indexer hear of the new contents as well.
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 

@@ -177,12 +177,15 @@ namespace PokerGame
                     // window.
                     System.Threading.ThreadPool.QueueUserWorkItem(o =>
                     {
-                        // Any download or decode failure is ignored, and Source keeps its previous
-                        // image.
+                        // A download or decode failure clears the image, so the previous address's
+                        // picture is not shown for this one.
                         try
                         {
-                            var webClient = new System.Net.WebClient();
-                            var rawImageData = webClient.DownloadData(value);
+                            byte[] rawImageData;
+                            using (var webClient = new System.Net.WebClient())
+                            {
+                                rawImageData = webClient.DownloadData(value);
+                            }
 
                             var bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
                             using (var stream = new System.IO.MemoryStream(rawImageData))
@@ -199,14 +202,21 @@ namespace PokerGame
                             }
 
                             // Source is a dependency property and may only be set on the control's
-                            // dispatcher thread.
+                            // dispatcher thread. A download that ends after ImageUrl has moved on
+                            // is dropped.
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                this.Source = bitmapImage;
+                                if (_imageUrl == value)
+                                    this.Source = bitmapImage;
                             }));
                         }
                         catch (Exception)
                         {
+                            this.Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                if (_imageUrl == value)
+                                    this.Source = null;
+                            }));
                         }
                     });
                 }

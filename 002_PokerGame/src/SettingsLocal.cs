@@ -6,6 +6,8 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
 using System.Configuration;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace PokerGame
 {
@@ -45,8 +47,17 @@ namespace PokerGame
         [DataMember]
         public string Username { get; set; }
 
-        [DataMember]
+        /// <summary>
+        /// Kept in memory as typed; the file holds it only as PasswordProtected.
+        /// </summary>
         public string Password { get; set; }
+
+        [DataMember]
+        private string PasswordProtected
+        {
+            get { return Protect(Password); }
+            set { Password = Unprotect(value); }
+        }
 
         [DataMember]
         public bool DontRememberMe { get; set; }
@@ -265,6 +276,42 @@ namespace PokerGame
         {
             return Util.FolderData + "settings.txt";
         }
+
+        /// <summary>
+        /// A secret as the settings files hold it: protected for the current Windows user
+        /// (DPAPI), in base 64. Null stays null.
+        /// </summary>
+        internal static string Protect(string secret)
+        {
+            if (secret == null)
+                return null;
+
+            byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(secret), null,
+                DataProtectionScope.CurrentUser);
+            return Convert.ToBase64String(data);
+        }
+
+        /// <summary>
+        /// A secret that this user can't read back (a file copied from another account) is
+        /// dropped, and the rest of the settings still load.
+        /// </summary>
+        internal static string Unprotect(string stored)
+        {
+            if (stored == null)
+                return null;
+
+            try
+            {
+                byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(stored), null,
+                    DataProtectionScope.CurrentUser);
+                return Encoding.UTF8.GetString(data);
+            }
+            catch (Exception ex)
+            {
+                ExceptionLog.Log("Cannot read a protected setting", ex, false);
+                return null;
+            }
+        }
     }
 
     /// <summary>
@@ -379,11 +426,23 @@ namespace PokerGame
         [DataMember(Order = 54)]
         public string BankName { get; set; }
 
-        [DataMember(Order = 55)]
         public string BankAccountNumber { get; set; }
 
-        [DataMember(Order = 56)]
+        [DataMember(Order = 55)]
+        private string BankAccountNumberProtected
+        {
+            get { return SettingsLocal.Protect(BankAccountNumber); }
+            set { BankAccountNumber = SettingsLocal.Unprotect(value); }
+        }
+
         public string BankCardNumber { get; set; }
+
+        [DataMember(Order = 56)]
+        private string BankCardNumberProtected
+        {
+            get { return SettingsLocal.Protect(BankCardNumber); }
+            set { BankCardNumber = SettingsLocal.Unprotect(value); }
+        }
 
         [DataMember(Order = 57)]
         public string BankAddress { get; set; }
@@ -394,8 +453,14 @@ namespace PokerGame
         [DataMember(Order = 59)]
         public string IFSCCode { get; set; }
 
-        [DataMember(Order = 60)]
         public string ShebaNumber { get; set; }
+
+        [DataMember(Order = 60)]
+        private string ShebaNumberProtected
+        {
+            get { return SettingsLocal.Protect(ShebaNumber); }
+            set { ShebaNumber = SettingsLocal.Unprotect(value); }
+        }
 
         [DataMember(Order = 61)]
         public string BitCoinAddress { get; set; }
@@ -403,8 +468,14 @@ namespace PokerGame
         [DataMember(Order = 62)]
         public string WMZ { get; set; }
 
-        [DataMember(Order = 63)]
         public string ShetabNumber { get; set; }
+
+        [DataMember(Order = 63)]
+        private string ShetabNumberProtected
+        {
+            get { return SettingsLocal.Protect(ShetabNumber); }
+            set { ShetabNumber = SettingsLocal.Unprotect(value); }
+        }
 
         [DataMember(Order = 64)]
         public string CPF { get; set; }

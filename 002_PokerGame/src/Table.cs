@@ -565,9 +565,13 @@ namespace PokerGame
 
                         case ServerMsgType.ReturnBackMoney:
                             // Uncalled chips come back: Value is subtracted from the bet and
-                            // Value2 is the new stack.
-                            player.Money = msg.Value2;
-                            player.MoneyBid -= msg.Value;
+                            // Value2 is the new stack. A player not found here changes nothing,
+                            // and the message still reaches the listeners.
+                            if (player != null)
+                            {
+                                player.Money = msg.Value2;
+                                player.MoneyBid -= msg.Value;
+                            }
                             break;
 
                         case ServerMsgType.MoveToPot:

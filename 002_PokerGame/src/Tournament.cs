@@ -116,7 +116,6 @@ namespace PokerGame
 						Summary.DateStarting = Utility.UnixTimeToDateTime(msg.Value2);
 						RecalculatePosition();
 						OnPropertyChanged("Started");
-						sender.RaiseEvent(msg);
 						break;
 					case ServerMsgType.BlindLevel:
 						Summary.BlindLevel = (byte)msg.Value;
@@ -288,7 +287,8 @@ namespace PokerGame
 
 				// The previous values are overwritten here, so each arrow compares with the last
 				// recalculation only.
-				ppc.PositionDown = (ppc.Position > ppc.PositionPrevious);
+				ppc.PositionDown = (ppc.PositionPrevious != 0
+					&& ppc.Position > ppc.PositionPrevious);
 				ppc.PositionUp = (ppc.Position < ppc.PositionPrevious);
 				ppc.PositionPrevious = ppc.Position;
 

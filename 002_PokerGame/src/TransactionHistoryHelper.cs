@@ -8,11 +8,11 @@ namespace PokerGame
 	public static class TransactionHistoryHelper
 	{
 		/// <summary>
-		/// Registers the reply handler, then asks for the rupee transaction history. Each call adds
-		/// the handler again.
+		/// Registers the reply handler once, then asks for the rupee transaction history.
 		/// </summary>
 		public static void TestCode()
 		{
+			CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
 			CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
 			CPGE.Current.Send(new ClientMsg
 			{

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
@@ -41,8 +42,7 @@ namespace PokerGame
                 colAction.Visibility = Visibility.Collapsed;
 
 
-            // This handler is never detached, so the CPGE instance keeps the window alive and
-            // every open window reacts to later history messages.
+            // Detached when the window closes.
             CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
 
             // The grid stays empty until the server answers with a TransactionsHistory message.
@@ -110,6 +110,11 @@ namespace PokerGame
                 Type = ClientMsgType.WithdrawalCancel,
                 Currency = _currency                
             });
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
         }
 
         private void Current_OnCustomMessage(CPGE sender, CustomMessageType type, object msg)

@@ -215,6 +215,8 @@ namespace PokerGame
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            // A replay still playing stops with its window.
+            _timerReplayer?.Dispose();
             // Replays and tables already detached by CloseWithoutLeavingSeat send no leave
             // message.
             if (Table == null || Table.IsReplay)
@@ -1320,11 +1322,12 @@ namespace PokerGame
                     EvaluateHand(me);
                     break;
                 case ServerMsgType.Dealer:
+                    // An unknown dealer id shows and moves no button.
                     if (Table.FindPlayer(msg.IdPlayer) != null)
+                    {
                         Util.SetVisible(imgDealer, true);
-                    // FindPlayer is called again outside the null check, so an unknown dealer id
-                    // throws here.
-                    AnimationDealerButton(Table.FindPlayer(msg.IdPlayer).Rank);
+                        AnimationDealerButton(Table.FindPlayer(msg.IdPlayer).Rank);
+                    }
                     break;
 
                 case ServerMsgType.SendCardHidden:

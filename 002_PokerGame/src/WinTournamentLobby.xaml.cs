@@ -60,7 +60,7 @@ namespace PokerGame
             Title = Dic.Get("GlobalTournament") + " - " + tour.Summary.Name + " #" + tour.Id;
             DateTime dateStart = tour.Summary.DateStarting.ToLocalTime();
             // An unset start date (MinValue) is shown as an empty label.
-            lblDateStart.Content = (dateStart == DateTime.MinValue ? "" : Utility.DateTimeToString(dateStart));
+            lblDateStart.Content = (tour.Summary.DateStarting == DateTime.MinValue ? "" : Utility.DateTimeToString(dateStart));
             txtAdd.Text = Dic.Get("GlobalWelcomeTo") + "...";
 
             // MTT Details

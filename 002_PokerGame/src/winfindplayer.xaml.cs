@@ -27,8 +27,13 @@ namespace PokerGame
       spCurrentlyOn.Visibility = Visibility.Collapsed;
 
       // Find results arrive through this event; the handler ignores every other message type and
-      // any payload that is not a FindPlayerResult.
+      // any payload that is not a FindPlayerResult. It is detached when the window closes.
       CPGE.Current.OnCustomMessage += Client_OnCustomMessage;
+    }
+
+    private void Window_Closed(object sender, EventArgs e)
+    {
+      CPGE.Current.OnCustomMessage -= Client_OnCustomMessage;
     }
 
     private IList<PokerGameServer.TableSummary> onTablesCollection;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Benchmark;
 using PokerGameServer;
 using PokerGameServer.Models;
@@ -58,6 +59,20 @@ namespace PokerGame.Tests
                 && client.GetMoneyBalance(Currency.PlayMoney, AccountType.CashAvailable) > 0));
             Assert.Equal(GameServer.DemoUser, connected.Username);
             Assert.Equal(connected.Id, client.MyId);
+
+            // Three catch-all errors use up their boxes; a login elsewhere still ends this
+            // connection's reconnecting.
+            int errors = 0;
+            client.OnServerMsg += (sender, msg) =>
+            {
+                if (msg.Type == ServerMsgType.Error && msg.ErrorCode == Error.InvalidParameters)
+                    Interlocked.Increment(ref errors);
+            };
+            for (int attempt = 0; attempt < 3; attempt++)
+                client.Send(new ClientMsg { Type = ClientMsgType.SubmitPhoneCode, Str1 = "0" });
+            Assert.True(StandInServer.WaitUntil(() => errors == 3));
+            _server.Connect(GameServer.DemoUser);
+            Assert.True(StandInServer.WaitUntil(() => client.ForceDisconnect, 10));
         }
 
         [Fact]
@@ -157,6 +172,19 @@ namespace PokerGame.Tests
             Assert.Equal(2 * buyIn, stacks.Values.Sum());
             Assert.Equal(stacks.Values.Max(), stacks[winner]);
 
+            // Returned chips of a player this table can't place still reach its listeners.
+            ServerMsg returned = null;
+            table.OnTableMsg += (sender, msg, me) =>
+            {
+                if (msg.Type == ServerMsgType.ReturnBackMoney && msg.IdTable != sender.Id)
+                    returned = msg;
+            };
+            table.ProcessMessage(new ServerMsg(ServerMsgType.ReturnBackMoney)
+            {
+                IdTable = table.Id + 1, IdPlayer = first.MyId, Value = buyIn, Value2 = buyIn,
+            }, first);
+            Assert.NotNull(returned);
+
             ConcurrentDictionary<CustomMessageType, object> replies =
                 new ConcurrentDictionary<CustomMessageType, object>();
             CustomMessageType[] asked =
@@ -204,6 +232,12 @@ namespace PokerGame.Tests
             Table[] tables = new Table[2];
             long[] places = new long[2];
             Tournament tournament = null;
+            int starts = 0;
+            players[0].OnServerMsg += (sender, msg) =>
+            {
+                if (msg.Type == ServerMsgType.GameStart && msg.IdTournament == summary.Id)
+                    Interlocked.Increment(ref starts);
+            };
             while (BroadcastMessage.GetTopMessage() != null)
                 BroadcastMessage.RemoveTopMessage();
 
@@ -235,6 +269,7 @@ namespace PokerGame.Tests
             Assert.True(StandInServer.WaitUntil(() => tables.All(table => table != null)));
             Assert.True(StandInServer.WaitUntil(() => places.All(place => place > 0), 90));
             Assert.Equal(new long[] { 1, 2 }, places.OrderBy(place => place));
+            Assert.Equal(1, starts);
             Assert.True(StandInServer.WaitUntil(() =>
             {
                 long prize = tournament.Prizes?.FirstOrDefault()?.Amount ?? 0;

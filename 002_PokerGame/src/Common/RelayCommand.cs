@@ -47,10 +47,10 @@ namespace PokerGame.Common
 
         public event EventHandler CanExecuteChanged
         {
-            // Handlers are hooked to RequerySuggested only while a predicate exists. A handler
-            // added before SetCanExecute supplies one is never re-queried.
-            add { if (this.canExecute != null) CommandManager.RequerySuggested += value; }
-            remove { if (this.canExecute != null) CommandManager.RequerySuggested -= value; }
+            // Handlers are always hooked to RequerySuggested, so a predicate that SetCanExecute
+            // supplies later is re-queried too.
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
         }
 
         public void SetCanExecute(Predicate<T> method)

@@ -18,8 +18,11 @@ namespace PokerGameServer
 
                 try
                 {
-                    var wb = new WebClient();
-                    var r = (decimal)Utility.StrToDouble(wb.DownloadString(@"https://blockchain.info/q/24hrprice"));
+                    decimal r;
+                    using (var wb = new WebClient())
+                    {
+                        r = (decimal)Utility.StrToDouble(wb.DownloadString(@"https://blockchain.info/q/24hrprice"));
+                    }
 
                     // Zero counts as a failed fetch and goes to the fallback below.
                     if (r != 0)

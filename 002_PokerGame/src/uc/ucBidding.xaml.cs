@@ -338,9 +338,9 @@ namespace PokerGame.uc
             // Reaching here mean there are not a pre playng mecanism triggered
             // => Your Turn
             var wnd = Window.GetWindow(this);
-            // The turn alert sounds only when the window lacks focus and the user has not muted
-            // it.
-            if (!wnd.IsFocused && !SettingsUser.Current.MuteYourTurnAlert)
+            // The turn alert sounds only when the window is not the active one and the user has
+            // not muted it.
+            if (!wnd.IsActive && !SettingsUser.Current.MuteYourTurnAlert)
                 SoundPlay.Play(SoundName.YourTurn, true, this);
 
             // The window is brought forward only for a player whose status is Ready.
@@ -373,6 +373,7 @@ namespace PokerGame.uc
             // Init options
             chkFoldContainer.Visibility = System.Windows.Visibility.Visible;
             chkCallAnyContainer.Visibility = System.Windows.Visibility.Visible;
+            chkAllInContainer.Visibility = System.Windows.Visibility.Visible;
 
             // Check situation
             if (MinimumBid == me.MoneyBid)
@@ -463,7 +464,7 @@ namespace PokerGame.uc
             if (this.MinimumBid == -1)
                 return;
 
-            Bid((int)this.MinimumBid);
+            Bid(this.MinimumBid);
         }
         private void cmdCall_Click(object sender, RoutedEventArgs e)
         {
@@ -471,7 +472,7 @@ namespace PokerGame.uc
             if (this.MinimumBid == -1)
                 return;
 
-            Bid((int)this.MinimumBid);
+            Bid(this.MinimumBid);
         }
 
         private void cmdRaise_Click(object sender, RoutedEventArgs e)
@@ -694,7 +695,7 @@ namespace PokerGame.uc
             if ((e.Key == Key.Return || e.Key == Key.Enter) && decimal.TryParse(this.txtBidValue.Text, out d))
             {
                 sliderBid.Value = Formatting.ParseNumber(this.txtBidValue.Text, Context.CurrencyPlay);
-                Bid((int)sliderBid.Value);
+                Bid((long)sliderBid.Value);
             }
         }
 
@@ -750,18 +751,19 @@ namespace PokerGame.uc
             sliderBid.Value = AmountIfRaiseTo(5);
         }
 
+        // The fractions round up, as the buttons' tooltips and visibility do.
         private void cmdBidQuarterPot_Click(object sender, RoutedEventArgs e)
         {
-            sliderBid.Value = Math.Round((double)(_context.PotBet / 4), 2, MidpointRounding.AwayFromZero);
+            sliderBid.Value = Math.Ceiling(_context.PotBet / 4d);
         }
 
         private void cmdBidHalfPot_Click(object sender, RoutedEventArgs e)
         {
-            sliderBid.Value = Math.Round((double)(_context.PotBet / 2), 2, MidpointRounding.AwayFromZero);
+            sliderBid.Value = Math.Ceiling(_context.PotBet / 2d);
         }
         private void cmdBidTreeQuarterPot_Click(object sender, RoutedEventArgs e)
         {
-            sliderBid.Value = Math.Round((double)((_context.PotBet * 3) / 4), 2, MidpointRounding.AwayFromZero);
+            sliderBid.Value = Math.Ceiling((_context.PotBet * 3) / 4d);
         }
 
 

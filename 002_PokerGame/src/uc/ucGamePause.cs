@@ -105,6 +105,7 @@ namespace PokerGame.uc
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _timer.Stop();
             _timer.Tick -= _timerWaitingMTT_Tick;
         }
 

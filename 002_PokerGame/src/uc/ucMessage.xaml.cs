@@ -17,6 +17,11 @@ namespace PokerGame.uc
         public Table Context { get; set; }
 
         MessageType MsgType { get; set; }
+
+        /// <summary>
+        /// Counts the messages set, so a timer hides only the message it was started for.
+        /// </summary>
+        private int _messageNumber;
         
         public ucMessage()
         {
@@ -97,8 +102,9 @@ namespace PokerGame.uc
         public void SetMessage(string messageText, string buttonText, MessageType tag, TimeSpan? timeVisible = null)
         {
             // Set before the UI update is queued, so a timer started by an earlier call sees the
-            // new tag and leaves this message alone.
+            // new tag and number and leaves this message alone.
             MsgType = tag;
+            int messageNumber = ++_messageNumber;
             this.Dispatcher.BeginInvoke((Action)delegate
             {
                 if (messageText == null)
@@ -122,8 +128,8 @@ namespace PokerGame.uc
                 {
                     Thread.Sleep(timeVisible.Value);
                     // The timer hides the overlay only if no other message has replaced this one
-                    // meanwhile. The same tag set again still counts as a match.
-                    if (MsgType == tag)
+                    // meanwhile, of the same tag or another.
+                    if (MsgType == tag && messageNumber == _messageNumber)
                         HideDispatch();
                 });
             }

@@ -57,8 +57,8 @@ namespace PokerGame.uc
 
             timer.AutoReset = false;
             timer.Interval = timeMs;
-            // The handler is added on every Display call, so after n displays one elapse runs the
-            // hide n times.
+            // Removed first, so the handler is hooked once however many times Display runs.
+            timer.Elapsed -= timer_Elapsed;
             timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
             timer.Start();
         }

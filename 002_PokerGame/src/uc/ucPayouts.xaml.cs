@@ -47,8 +47,10 @@ namespace PokerGame.uc {
             // Queued on the dispatcher because property-change handlers may fire off the UI
             // thread; _mtt must already be set.
             Dispatcher.BeginInvoke(new Action(() => {
-                if(_mtt.Summary.ImRegistered)
+                if(_mtt.Summary.ImRegistered) {
                     lblYourPosition.Text = Dic.Get("TournamentYourPosition") + string.Format(": {0}", _mtt.MyPosition);
+                    lblYourPosition.Visibility = Visibility.Visible;
+                }
 
                 lblOtherPlayers.Text = Dic.Get("TournamentStillIn") +
                                        string.Format(": {0}/{1}", _mtt.Summary.NbPlayersActive,
@@ -86,7 +88,7 @@ namespace PokerGame.uc {
                     lblBlindIncrease.Text = Dic.Get("TournamentBlindIncreaseNextHand");
                 else
                     lblBlindIncrease.Text = Dic.Get("TournamentBlindIncreaseIn") +
-                                            string.Format(" {0}:{1}", t.Minutes,
+                                            string.Format(" {0}:{1}", (int)t.TotalMinutes,
                                                           t.Seconds.ToString().PadLeft(2, '0'));
             }
 
@@ -96,7 +98,7 @@ namespace PokerGame.uc {
                 if(t.TotalSeconds < 0)
                     lblBreak.Text = Dic.Get("TournamentGameBreakNextHand");
                 else
-                    lblBreak.Text = Dic.Get("TournamentGameBreakIn") + string.Format(" {0}:{1}", t.Minutes,
+                    lblBreak.Text = Dic.Get("TournamentGameBreakIn") + string.Format(" {0}:{1}", (int)t.TotalMinutes,
                                                                                      t.Seconds.ToString().PadLeft(2,
                                                                                          '0'));
             }
@@ -114,8 +116,8 @@ namespace PokerGame.uc {
 
                 SetPosition();
 
-                // The position label is hidden here only; a later registration does not bring it
-                // back.
+                // The position label is hidden while unregistered; SetPosition shows it again once
+                // registered.
                 if(!mtt.Summary.ImRegistered) lblYourPosition.Visibility = Visibility.Hidden;
             }));
         }

@@ -477,7 +477,7 @@ namespace PokerGame.uc
         {
             // Restarts the alarm at its end only while the time bank is still running; the
             // deadline check stops the loop once time is up even if no bet message arrives.
-            if (SettingsUser.Current.Mute == false && _currentPlayer.Id == CPGE.Current.MyId && _dateTimeBankOver > DateTime.Now)
+            if (SettingsUser.Current.Mute == false && _currentPlayer?.Id == CPGE.Current.MyId && _dateTimeBankOver > DateTime.Now)
             {
                 _mpTimeBank.Position = TimeSpan.Zero;
                 _mpTimeBank.Play();
@@ -1139,8 +1139,8 @@ namespace PokerGame.uc
         }
 
         /// <summary>
-        /// Unsubscribes and disposes the timers and the table subscription so pending callbacks and
-        /// table messages no longer reach this control after it leaves the tree.
+        /// Unsubscribes and disposes the timers and the table and connection subscriptions so
+        /// pending callbacks and messages no longer reach this control after it leaves the tree.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -1160,6 +1160,8 @@ namespace PokerGame.uc
             {
                 _context.OnTableMsg -= _Context_OnTableMsgDispatcher;
             }
+
+            CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
 
             if (_timerSetBackCashText != null)
             {

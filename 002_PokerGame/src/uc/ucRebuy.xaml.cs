@@ -140,16 +140,17 @@ namespace PokerGame.uc
             lblThreshold.Visibility = Visibility.Collapsed;
 
             // Auto-rebuy runs only when the player is out of chips. 2X takes precedence over
-            // single, and the buttons' enabled state is not checked here.
+            // single, and the buttons' enabled state is not checked here. The click is queued
+            // after Display's, so the dialog it closes stays closed.
             if (_isPlayerOutOfMoney)
             {
                 if (SettingsUser.Current.AutoRebuy2XTournament)
                 {
-                    cmdRebuy2X_Click(null, null);
+                    Dispatcher.BeginInvoke(new Action(() => cmdRebuy2X_Click(null, null)));
                 }
                 else if (SettingsUser.Current.AutoRebuyTournament)
                 {
-                    cmdRebuy_Click(null, null);
+                    Dispatcher.BeginInvoke(new Action(() => cmdRebuy_Click(null, null)));
                 }
             }            
             // At most one explanation is shown. An expired rebuy period takes priority over the
@@ -178,6 +179,8 @@ namespace PokerGame.uc
         /// </summary>
         public void DisplayReEntry(Table table, int nbReEntryAlreadyUsed)
         {
+            // Cancelling a re-entry declines no rebuy.
+            _isPlayerOutOfMoney = false;
             _table = table;
             cmdRebuy.Visibility = Visibility.Collapsed;
             cmdRebuy2X.Visibility = Visibility.Collapsed;

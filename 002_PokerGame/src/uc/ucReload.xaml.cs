@@ -64,12 +64,6 @@ namespace PokerGame.uc
 					_buyInMin = _tableMin = Context.SummaryRing.BB * Context.SummaryRing.TakeSeatMin;
 					_buyInMax = _tableMax = Context.SummaryRing.BB * Context.SummaryRing.TakeSeatMax;
 					_buyInDefault = Context.SummaryRing.BB * Context.SummaryRing.TakeSeatDefault;
-					// If the wallet can't cover the table minimum, the Min button is disabled
-					// rather than offering an amount that can't be paid.
-					if (_buyInMin > availableMoney)
-						_buyInMin = 0;
-					if (_buyInMax > availableMoney)
-						_buyInMax = availableMoney;
 					// Min and Max are turned into top-ups by subtracting the chips already seated;
 					// a stack already at or above a limit gives 0 and disables that button.
 					if (_buyInMin > currentChips)
@@ -80,6 +74,12 @@ namespace PokerGame.uc
 						_buyInMax -= currentChips;
 					else
 						_buyInMax = 0;
+					// If the wallet can't cover the minimum top-up, the Min button is disabled
+					// rather than offering an amount that can't be paid.
+					if (_buyInMin > availableMoney)
+						_buyInMin = 0;
+					if (_buyInMax > availableMoney)
+						_buyInMax = availableMoney;
 					btnMin.IsEnabled = _buyInMin != 0;
 					btnMax.IsEnabled = _buyInMax != 0;
 					btnMin.Content = $"{Dic.Get("GlobalMin")}: {Formatting.FormatNumberWithUnit(_buyInMin, Context.Currency, FormatingMode.SkipDecimalIfZero)}";

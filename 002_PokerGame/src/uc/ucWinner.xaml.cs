@@ -61,6 +61,7 @@ namespace PokerGame.uc
                     if (winner.MoneyWin > 0)
                     {
                         lblAmount.Content = Formatting.FormatNumberWithUnit(winner.MoneyWin, context.CurrencyPlay);
+                        lblAmount.Visibility = Visibility.Visible;
                         imgWin.Visibility = Visibility.Visible;
                     }
                     else

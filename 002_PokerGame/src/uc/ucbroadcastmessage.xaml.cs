@@ -11,14 +11,19 @@ namespace PokerGame.uc
     public partial class ucBroadcastMessage : UserControl
     {
         /// <summary>
-        /// Subscribes to a static event at construction but unsubscribes on Unloaded, so a control
-        /// that is unloaded and loaded again no longer receives updates.
+        /// Listens to the static event while loaded, so a control that is unloaded and loaded
+        /// again still receives updates; loading shows the message on top at that time.
         /// </summary>
         public ucBroadcastMessage()
         {
             InitializeComponent();
             tbRegister.Text = Dic.Get("LobbyRegister");
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
             PokerGame.BroadcastMessage.MessageChanged += BroadcastMessage_MessageChanged;
+            BroadcastMessage_MessageChanged();
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
