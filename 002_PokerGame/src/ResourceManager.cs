@@ -179,6 +179,7 @@ namespace PokerGame
                     {
                         // A download or decode failure clears the image, so the previous address's
                         // picture is not shown for this one.
+                        System.Windows.Media.Imaging.BitmapImage downloaded = null;
                         try
                         {
                             byte[] rawImageData;
@@ -200,24 +201,20 @@ namespace PokerGame
                                 // the UI thread.
                                 bitmapImage.Freeze();
                             }
-
-                            // Source is a dependency property and may only be set on the control's
-                            // dispatcher thread. A download that ends after ImageUrl has moved on
-                            // is dropped.
-                            this.Dispatcher.BeginInvoke(new Action(() =>
-                            {
-                                if (_imageUrl == value)
-                                    this.Source = bitmapImage;
-                            }));
+                            downloaded = bitmapImage;
                         }
                         catch (Exception)
                         {
-                            this.Dispatcher.BeginInvoke(new Action(() =>
-                            {
-                                if (_imageUrl == value)
-                                    this.Source = null;
-                            }));
                         }
+
+                        // Source is a dependency property and may only be set on the control's
+                        // dispatcher thread. A download that ends after ImageUrl has moved on is
+                        // dropped.
+                        this.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            if (_imageUrl == value)
+                                this.Source = downloaded;
+                        }));
                     });
                 }
             }

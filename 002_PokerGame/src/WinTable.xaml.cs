@@ -1323,10 +1323,11 @@ namespace PokerGame
                     break;
                 case ServerMsgType.Dealer:
                     // An unknown dealer id shows and moves no button.
-                    if (Table.FindPlayer(msg.IdPlayer) != null)
+                    Player dealer = Table.FindPlayer(msg.IdPlayer);
+                    if (dealer != null)
                     {
                         Util.SetVisible(imgDealer, true);
-                        AnimationDealerButton(Table.FindPlayer(msg.IdPlayer).Rank);
+                        AnimationDealerButton(dealer.Rank);
                     }
                     break;
 

@@ -102,7 +102,7 @@ namespace PokerGame.uc
         public void SetMessage(string messageText, string buttonText, MessageType tag, TimeSpan? timeVisible = null)
         {
             // Set before the UI update is queued, so a timer started by an earlier call sees the
-            // new tag and number and leaves this message alone.
+            // new number and leaves this message alone.
             MsgType = tag;
             int messageNumber = ++_messageNumber;
             this.Dispatcher.BeginInvoke((Action)delegate
@@ -129,7 +129,7 @@ namespace PokerGame.uc
                     Thread.Sleep(timeVisible.Value);
                     // The timer hides the overlay only if no other message has replaced this one
                     // meanwhile, of the same tag or another.
-                    if (MsgType == tag && messageNumber == _messageNumber)
+                    if (messageNumber == _messageNumber)
                         HideDispatch();
                 });
             }
