@@ -24,7 +24,7 @@ namespace Benchmark
         public delegate void LogDelegate(Client client, string msg);
 
         private const double ChancePlayInstant = 0.2;
-        private const int AvegateTimeToWaitMs = 2000;
+        private const int AverageTimeToWaitMs = 2000;
         private const double ExtraWaitTimeChance = 0.05;
 
         // Events
@@ -36,7 +36,8 @@ namespace Benchmark
         /// <summary>
         /// Filter used to refresh the tables
         /// </summary>
-        static RefreshTableOption BaseTableFilter = (RefreshTableOption)196855;
+        static RefreshTableOption BaseTableFilter =
+            RefreshTableOption.LimitAny | RefreshTableOption.StakeAny | RefreshTableOption.SpeedAny;
         private RefreshTableOption _tableFilter;
 
         private bool _checkBonus = false;
@@ -170,7 +171,7 @@ namespace Benchmark
             // than all at once.
             if (LastMsgSent.AddMinutes(10) < DateTime.Now)
             {
-                if (Util.Rnd.NextDouble() < ExtraWaitTimeChance)
+                if (Util.Rnd.NextDouble() < 0.05)
                 {
                     Disconnect("Inactive for 10 minutes");
 
@@ -349,7 +350,7 @@ namespace Benchmark
                     Connect(Username, BotPassword, null);
                     break;
                 case ServerMsgType.Error:
-                    var error = (Error)(int)msg.Value;
+                    var error = (Error)msg.Value;
                     msg.Handled();
 
                     // Dangling-connection errors never count, because of short-circuit evaluation.
@@ -602,7 +603,7 @@ namespace Benchmark
             {
                 // Usually 1 to 1999 ms. One time in five it is 100 ms. About 4% of the time it
                 // becomes 5001 to 6999 ms.
-                wait = Util.Rnd.Next(1, AvegateTimeToWaitMs);
+                wait = Util.Rnd.Next(1, AverageTimeToWaitMs);
 
                 if (Util.Rnd.NextDouble() < ChancePlayInstant)
                     wait = 100;
@@ -650,7 +651,7 @@ namespace Benchmark
                 }
 
                 // Sometimes raise
-                if (Util.Rnd.NextDouble() < ExtraWaitTimeChance)
+                if (Util.Rnd.NextDouble() < 0.05)
                 {
                     // Bid
                     var moneyToBid = Util.RoundBid(Util.RndBetween(minimumRaise, minimumRaise * 4), minimumRaise, maximumBid, blind);
@@ -664,32 +665,32 @@ namespace Benchmark
 
                 Hand hand;
 
-                var chance = t.ChanceToWin(out hand, ChancePlayInstant);
+                var chance = t.ChanceToWin(out hand, maxTime: 0.2);
 
                 // If does not really understand his cards
-                if (chance < ChancePlayInstant && minimumBid > me.MoneyBid)
+                if (chance < 0.2 && minimumBid > me.MoneyBid)
                 {
                     Bid(t.Id, t.Info.HandNumber, -1);
                     return;
                 }
 
                 // A better hand
-                var minBidDepacrated = ChanceToWinToMinBet(chance) * blind * 2;
-                var maxBidDepacrated = ChanceToWinToMaxBet(chance) * blind * 2;
+                var minBidWanted = ChanceToWinToMinBet(chance) * blind * 2;
+                var maxBidWanted = ChanceToWinToMaxBet(chance) * blind * 2;
 
                 // Remove money already bid
-                minBidDepacrated -= me.MoneyBidTotal;
-                maxBidDepacrated -= me.MoneyBidTotal;
+                minBidWanted -= me.MoneyBidTotal;
+                maxBidWanted -= me.MoneyBidTotal;
 
                 // Bid is too high 
-                if (me.MoneyBid < minimumBid && minimumBid > maxBidDepacrated)
+                if (me.MoneyBid < minimumBid && minimumBid > maxBidWanted)
                 {
                     Bid(t.Id, t.Info.HandNumber, -1);
                 }
-                else if (minBidDepacrated > minimumRaise)
+                else if (minBidWanted > minimumRaise)
                 {
                     // Bid
-                    var moneyToBid = Util.RoundBid(Util.RndBetween(minBidDepacrated, minBidDepacrated * 2), minimumRaise, maximumBid, blind * 2);
+                    var moneyToBid = Util.RoundBid(Util.RndBetween(minBidWanted, minBidWanted * 2), minimumRaise, maximumBid, blind * 2);
                     Bid(t.Id, t.Info.HandNumber, moneyToBid);
                 }
                 // Else sickout
@@ -724,7 +725,7 @@ namespace Benchmark
         /// </summary>
         private static int ChanceToWinToMaxBet(double chance)
         {
-            if (chance < ChancePlayInstant)
+            if (chance < 0.2)
                 return 0;
 
             if (chance > 0.8)
