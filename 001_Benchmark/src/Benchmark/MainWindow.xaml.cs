@@ -92,7 +92,7 @@ namespace Benchmark
       chk7Stud.IsChecked = _s.Variant7Stud;
 
       _timerUpdate.Interval = TimeSpan.FromSeconds(1);
-      _timerUpdate.Tick += timerMessageReceive_Elapsed;
+      _timerUpdate.Tick += _timerUpdate_Tick;
       _timerUpdate.Start();
 
       ExceptionLog.OnException += ExceptionLog_OnException;
@@ -212,7 +212,7 @@ namespace Benchmark
       
       Dispatcher.BeginInvoke(new Action(() =>
       {
-        lblErrorsTitle.ToolTip = $"{(Error) (int) msg.Value}{msg.Text}";
+        lblErrorsTitle.ToolTip = $"{(Error)msg.Value}{msg.Text}";
       }), DispatcherPriority.Normal);
     }
 
@@ -317,21 +317,21 @@ namespace Benchmark
       _s.Aggresive = chkAggresive.IsChecked.Value;
     }
 
-    private void cmdTexas_Checked(object sender, RoutedEventArgs e)
+    private void chkTexas_Checked(object sender, RoutedEventArgs e)
     {
       _s.VariantTexasHoldEm = chkTexas.IsChecked.Value;
 
       _s.Save();
     }
 
-    private void cmdOmaha_Checked(object sender, RoutedEventArgs e)
+    private void chkOmaha_Checked(object sender, RoutedEventArgs e)
     {
       _s.VariantOmaha = chkOmaha.IsChecked.Value;
 
       _s.Save();
     }
 
-    private void cmd7Stud_Checked(object sender, RoutedEventArgs e)
+    private void chk7Stud_Checked(object sender, RoutedEventArgs e)
     {
       _s.Variant7Stud = chk7Stud.IsChecked.Value;
 
@@ -352,7 +352,7 @@ namespace Benchmark
       _s.Save();
     }
 
-    private void timerMessageReceive_Elapsed(object sender, EventArgs e)
+    private void _timerUpdate_Tick(object sender, EventArgs e)
     {
       lblMessageReceivePerSec.Content = _nbCountMessageReceive.ToString("n0");
       _nbCountMessageReceive = 0;
@@ -382,9 +382,8 @@ namespace Benchmark
       try
       {
         int readyPlayer = 0;
-        var readClient = new List<Client>();
 
-        var camera = 0; var fold = 0; var disconnected = 0;
+        var playing = 0; var fold = 0; var disconnected = 0;
         var search = 0; var wait = 0; var pre = 0; var flop = 0; var turn = 0; var river = 0;
         var showdown = 0;
 
@@ -410,10 +409,9 @@ namespace Benchmark
 
             // Me is null when the client is at a table without a seat, and that client counts as
             // not ready.
-            var tp = t.Me;
-            if (tp == null)
+            var me = t.Me;
+            if (me == null)
             {
-              readClient.Add(client);
               continue;
             }
 
@@ -429,22 +427,18 @@ namespace Benchmark
             }
 
             // player
-            if (tp.Status != PlayerStatus.Ready)
-            {
-              readClient.Add(client);
-            }
-            else
+            if (me.Status == PlayerStatus.Ready)
             {
               readyPlayer += 1;
             }
 
             // Playing means holding at least one card, whatever the player status.
-            if (tp.Cards != null && tp.Cards.Count > 0)
+            if (me.Cards != null && me.Cards.Count > 0)
             {
-              camera += 1;
+              playing += 1;
             }
 
-            if (tp.HasFold)
+            if (me.HasFold)
             {
               fold++;
             }
@@ -452,7 +446,7 @@ namespace Benchmark
         }
 
         lblReady.Text = $"Ready: {readyPlayer}/{_clients.Count}";
-        lblPlaying.Text = $"Playing: {camera}";
+        lblPlaying.Text = $"Playing: {playing}";
         lblFold.Text = $"Fold: {fold}";
         lblDisconnected.Text = $"Disconnected: {disconnected}";
         lblWaitingPlayers.Text = $"Waiting for players: {wait}";
@@ -546,13 +540,13 @@ namespace Benchmark
         return;
       }
 
-      var mgs = data.ToObject<List<ServerMsg>>();
-      if (mgs == null)
+      var msgs = data.ToObject<List<ServerMsg>>();
+      if (msgs == null)
       {
         return;
       }
 
-      foreach (var msg in mgs)
+      foreach (var msg in msgs)
       {
         switch (msg.Type)
         {
@@ -572,7 +566,7 @@ namespace Benchmark
 
           case ServerMsgType.Error:
 
-            LogDispatch($"Error {(Error)(int)msg.Value} {msg.Text} ");
+            LogDispatch($"Error {(Error)msg.Value} {msg.Text} ");
             break;
         }
       }
@@ -627,7 +621,7 @@ namespace Benchmark
     /// This is wired to KeyUp on both the host and port boxes, so settings are saved after every
     /// key.
     /// </summary>
-    private void txtServerCustom_KeyDown(object sender, KeyEventArgs e)
+    private void txtServerCustom_KeyUp(object sender, KeyEventArgs e)
     {
       _s.CustomServer = txtServerCustom.Text;
       _s.CustomServerPort = PokerGameServer.Utility.StrToInt(txtServerCustomPort.Text, 0);
@@ -646,7 +640,7 @@ namespace Benchmark
     private void radServerCustom_Checked(object sender, RoutedEventArgs e)
     {
       _s.ServerLocalhost = false;
-      txtServerCustom_KeyDown(sender, null);
+      txtServerCustom_KeyUp(sender, null);
     }
   }
 }
