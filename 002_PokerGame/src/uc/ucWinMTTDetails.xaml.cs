@@ -8,7 +8,7 @@ using System.Windows.Controls;
 namespace PokerGame.uc
 {
     /// <summary>
-    /// Logica di interazione per ucMTTDetails.xaml
+    /// Logica di interazione per ucWinMTTDetails.xaml
     /// </summary>
     public partial class ucWinMTTDetails : UserControl
     {
