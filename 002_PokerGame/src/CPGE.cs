@@ -90,8 +90,8 @@ namespace PokerGame
             // Certificates are accepted only when the SSL policy reports no errors.
             ServicePointManager.ServerCertificateValidationCallback += (o, c, ch, er) => er == SslPolicyErrors.None;
             // The handler is removed before it is added, so it stays attached only once.
-            OnDataReceive -= protocol_OnDataReceive;
-            OnDataReceive += protocol_OnDataReceive;
+            OnDataReceive -= CPGE_OnDataReceive;
+            OnDataReceive += CPGE_OnDataReceive;
             OnDisconnect += CPGE_OnDisconnect;
             OnConnectionEstablished += CPGE_OnConnectionEstablished;
             if (disconnectOnExit)
@@ -311,7 +311,7 @@ namespace PokerGame
 
         #endregion
 
-        private void protocol_OnDataReceive(CustomMessageType type, JToken obj)
+        private void CPGE_OnDataReceive(CustomMessageType type, JToken obj)
         {
             try
             {
@@ -439,8 +439,8 @@ namespace PokerGame
                             TournamentsSummaries.ReplaceRange(list);
 
                             //rafrachir les timers
-                            foreach (var summaries in TournamentsSummaries)
-                                summaries.CalculateTimers();
+                            foreach (var summary in TournamentsSummaries)
+                                summary.CalculateTimers();
 
                             OnCustomMessage?.Invoke(this, type, list);
                             break;
@@ -731,8 +731,8 @@ namespace PokerGame
                         // amount from Value. The balance key is the currency and account type
                         // joined by an underscore, and it must match the key built in
                         // GetMoneyBalance.
-                        Currency currency = (Currency)(int)msg.Value2;
-                        AccountType type = (AccountType)(int)msg.Values[0];
+                        Currency currency = (Currency)msg.Value2;
+                        AccountType type = (AccountType)msg.Values[0];
                         var key = currency + "_" + type;
                         if (_balances.ContainsKey(key))
                             _balances[key] = msg.Value;
@@ -878,7 +878,7 @@ namespace PokerGame
 
         public static void TournamentRegister(int idTournament, bool register)
         {
-            PokerGame.CPGE.Current.Send(ClientMsg.MTTRegister(idTournament, register));
+            Current.Send(ClientMsg.MTTRegister(idTournament, register));
         }
 
         public Table JoinTable(TableSummary tableSummary)
@@ -1055,12 +1055,12 @@ namespace PokerGame
         {
             // The value sent is 2 for the double auto-rebuy, 1 for the plain auto-rebuy, and 0
             // when neither is set. The double auto-rebuy setting takes priority.
-            byte _atuoRebuy = 0;
+            byte autoRebuy = 0;
             if (SettingsUser.Current.AutoRebuy2XTournament)
-                _atuoRebuy = 2;
+                autoRebuy = 2;
             else if (SettingsUser.Current.AutoRebuyTournament)
-                _atuoRebuy = 1;
-            Send(new ClientMsg { Type = ClientMsgType.SetMTTAutoRebuy, Value = _atuoRebuy});
+                autoRebuy = 1;
+            Send(new ClientMsg { Type = ClientMsgType.SetMTTAutoRebuy, Value = autoRebuy});
         }
 
         /// <summary>
@@ -1071,9 +1071,9 @@ namespace PokerGame
         {
             switch (SettingsProgram.FiatCurrency)
             {
-                // A fiat currency of 0 always converts to 0. Any fiat currency other than USD
-                // throws.
-                case 0:
+                // No fiat currency (PlayMoney, 0) always converts to 0. Any fiat currency other
+                // than USD throws.
+                case Currency.PlayMoney:
                     return 0; //no currency, in-house.
                 case Currency.USD:
                     return ConvertToUsd(mainCurrency, amount);
@@ -1087,7 +1087,7 @@ namespace PokerGame
         public decimal ConvertToUsd(Currency cryptoCurrency, long amount)
         {
             long currencyExchangeRate;
-            if ((_exchangeRates.TryGetValue(cryptoCurrency, out currencyExchangeRate)))
+            if (_exchangeRates.TryGetValue(cryptoCurrency, out currencyExchangeRate))
             {
                 // The stored rate is an integer, so the amount is divided by it. For example, an
                 // amount of 500000 with a rate of 1000 gives 500 as a decimal. A currency with no

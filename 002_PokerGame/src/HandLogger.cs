@@ -121,8 +121,7 @@ namespace PokerGame
             List<string> list = new List<string>();
             foreach (var card in cards)
             {
-                string card_string = GetCardName(card.Number, card.Suit);
-                list.Add(card_string);
+                list.Add(GetCardName(card.Number, card.Suit));
 
             }
             return list;
@@ -140,8 +139,8 @@ namespace PokerGame
             else
                 mapping = new List<int>(MAX_SEATS) { 0, 1, 3, 5, 7, 8 };
 
-            int rez = mapping.FindIndex((i) => i == index);
-            return rez == -1 ? index : rez;
+            int mappedIndex = mapping.FindIndex((i) => i == index);
+            return mappedIndex == -1 ? index : mappedIndex;
         }
 
         private void Serialize()

@@ -78,9 +78,7 @@ namespace PokerGame
                 else if (stack.Count > 0)
                 {
                     stack.Add(0);
-                    continue;
                 }
-                else continue;
             }
 
             return stack;

@@ -348,10 +348,8 @@ namespace PokerGame
                             break;
 
                         case ServerMsgType.MTTTableAssigned:
-                            // Both branches break, so this message changes nothing here. It is
-                            // only forwarded to listeners.
-                            if (player != null && FindPlayer(player.Id) != null)
-                                break;
+                            // This message changes nothing here. It is only forwarded to
+                            // listeners.
                             break;
 
                         case ServerMsgType.GameStart:
@@ -506,7 +504,7 @@ namespace PokerGame
 
                         case ServerMsgType.PlayerTurnChange:
                             {
-                                Info.CurrentPlayerTurn = (int)msg.IdPlayer;
+                                Info.CurrentPlayerTurn = msg.IdPlayer;
                                 
                                 Info.MinimunBid = msg.Value;
                                 Info.MinimunRaise = msg.Value2;
@@ -1014,8 +1012,7 @@ namespace PokerGame
         /// </summary>
         private long GetRandomNumberOfChips()
         {
-            decimal amount;
-            amount=default;
+            decimal amount = 0;
             var rnd = Util.Rnd;
             for (int i = 0; i < 2; i++)
             {

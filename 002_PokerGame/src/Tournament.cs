@@ -249,8 +249,8 @@ namespace PokerGame
 		private void RecalculatePosition()
 		{
 			int pos = 1;
-			int hp = 0;
-			long c = 0;
+			int tiePosition = 0;
+			long tieChips = 0;
 			foreach (PositionPlayerChips ppc in _Data.Values.OrderByDescending(ppc => ppc.Chips).ThenBy(ppc => ppc.EndingPosition))
 			{
 				ppc.Position = pos++;
@@ -259,14 +259,14 @@ namespace PokerGame
 				{
 					ppc.Position = ppc.EndingPosition;
 				}
-				else if (ppc.Chips == c && c != 0)
+				else if (ppc.Chips == tieChips && tieChips != 0)
 				{
-					ppc.Position = hp;
+					ppc.Position = tiePosition;
 				}
 				else
 				{
-					hp = ppc.Position;
-					c = ppc.Chips;
+					tiePosition = ppc.Position;
+					tieChips = ppc.Chips;
 				}
 				if (ppc.IdPlayer == MyId)
 				{
@@ -327,10 +327,10 @@ namespace PokerGame
 				// Handlers owned by a DispatcherObject need their own thread. The event is
 				// re-raised synchronously on the first such dispatcher at DataBind priority.
 				var dispatcherHandlers = from NotifyCollectionChangedEventHandler nh in CollectionChanged.GetInvocationList() let dpo = nh.Target as DispatcherObject where dpo != null select new { nh, dpo, dispatcher = dpo.Dispatcher };
-				var firstOrDefault = dispatcherHandlers.Select(a => a.dispatcher).FirstOrDefault();
-				if (firstOrDefault != null && !(firstOrDefault.CheckAccess()))
+				var dispatcher = dispatcherHandlers.Select(a => a.dispatcher).FirstOrDefault();
+				if (dispatcher != null && !dispatcher.CheckAccess())
 				{
-					firstOrDefault.Invoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(delegate { OnCollectionChanged(action); }));
+					dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(delegate { OnCollectionChanged(action); }));
 					return;
 				}
 				foreach (NotifyCollectionChangedEventHandler nh in CollectionChanged.GetInvocationList())
