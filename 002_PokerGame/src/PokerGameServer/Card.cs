@@ -53,10 +53,10 @@ namespace PokerGameServer
         {
         }
 
-        public Card(int nb, CardSuit t)
+        public Card(int nb, CardSuit suit)
         {
             Number = nb;
-            Suit = t;
+            Suit = suit;
         }
 
         public Card(string shortNotation)
@@ -243,7 +243,7 @@ namespace PokerGameServer
                 case 'K':
                     return 13;
                 case 'A':
-                    return 14;
+                    return Ace;
             }
             return -1;
         }

@@ -58,14 +58,14 @@ namespace PokerGameServer
                 return (Currency)Id;
             }
         }
-        public CurrencyInfo(Currency code, string name, string symbol, bool symbolAfter, int multipler, int nbDecimal, string isoCode = null)
+        public CurrencyInfo(Currency code, string name, string symbol, bool symbolAfter, int multiplier, int nbDecimal, string isoCode = null)
         {
             Id = (int)code;
             Code = code.ToString();
             this.Name = name;
             this.Symbol = symbol;
             this.SymbolAfter = symbolAfter;
-            this.Multiplier = multipler;
+            this.Multiplier = multiplier;
             this.NbDecimalVisible = nbDecimal;
             // The ISO code defaults to the enum name, e.g. "USD". Euro passes "EUR".
             Iso = isoCode ?? Code;
