@@ -164,7 +164,7 @@ namespace PokerGame
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             Title = string.Format(Dic.Get("TableTitle"), Table.Id, Table.Name, CPGE.Current.Profile.Username);
-            SettingsUser.Current.SettingsSaving += Current_SettingChanging;
+            SettingsUser.Current.SettingsSaving += Current_SettingsSaving;
             CPGE.Current.OnServerMsg += Current_OnServerMsg;
             CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
             CPGE.Current.OnCustomMessage += Current_OnCustomMessage;
@@ -205,7 +205,7 @@ namespace PokerGame
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            SettingsUser.Current.SettingsSaving -= Current_SettingChanging;
+            SettingsUser.Current.SettingsSaving -= Current_SettingsSaving;
             CPGE.Current.OnServerMsg -= Current_OnServerMsg;
             CPGE.Current.OnCustomMessage -= Current_OnCustomMessage;
             hwndSource?.RemoveHook(WindowProc);
@@ -289,12 +289,14 @@ namespace PokerGame
 
         private string GetTableImageName(string tableName)
         {
-            return string.Format("/{0};component/Images/{1}.png", "Theme", tableName.Replace(".png", ""));
+            return string.Format("/{0};component/Images/{1}.png", SettingsProgram.ThemeAssemblyName,
+                tableName.Replace(".png", ""));
         }
 
         private string GetTableBackgroundName(string backgroundName)
         {
-            return string.Format("/{0};component/Images/{1}.jpg", "Theme", backgroundName.Replace(".jpg", ""));
+            return string.Format("/{0};component/Images/{1}.jpg", SettingsProgram.ThemeAssemblyName,
+                backgroundName.Replace(".jpg", ""));
         }
 
         private void SetBackgroudAndPlaceObject()
@@ -324,7 +326,8 @@ namespace PokerGame
             }
             catch (Exception)
             {
-                imgBackground.Source = Util.LoadLocalImage(string.Format("/{0};component/Images/main_bg.jpg", "Theme"));
+                imgBackground.Source = Util.LoadLocalImage(string.Format("/{0};component/Images/main_bg.jpg",
+                    SettingsProgram.ThemeAssemblyName));
                 imgBackground.Opacity = 0.3;
             }
             Table.IsRaceTrack = SettingsUser.Current.IsRacetrackTable == true;
@@ -747,10 +750,10 @@ namespace PokerGame
             UpdateWaitingList();
             UpdateReload();
 
-            bool visibleEmptySeats = me != null;
+            bool isSeated = me != null;
             foreach (var uc in _playersUi)
             {
-                uc.ShowTakeSeatButton(!visibleEmptySeats);
+                uc.ShowTakeSeatButton(!isSeated);
             }
 
             long amountBid = 0;
@@ -1083,26 +1086,26 @@ namespace PokerGame
 
                     break;
                 case ServerMsgType.Error:
-                    switch (msg.Value)
+                    switch ((Error)msg.Value)
                     {
-                        case 24:
+                        case Error.BuyChipsWhilePlaying:
                             ucMessages.SetMessage("Cannot buy chips while playing", null, MessageType.ServerMessage);
                             ServerMsgExt.Handled(msg);
                             break;
-                        case 25:
-                        case 59:
+                        case Error.HitAndRun:
+                        case Error.TableIsStopped:
                             ucMessages.SetMessage(msg.Text);
                             ServerMsgExt.Handled(msg);
                             break;
-                        case 71:
+                        case Error.RebuyRejectedTooManyChips:
                             ucMessages.SetMessage("Cannot rebuy because you have too many chips");
                             ServerMsgExt.Handled(msg);
                             break;
-                        case 72:
+                        case Error.RebuyRejectedMaxLimitAllowed:
                             ucMessages.SetMessage("Cannot rebuy because there is no rebuy available");
                             ServerMsgExt.Handled(msg);
                             break;
-                        case 73:
+                        case Error.RebuyRejectedTimeLimit:
                             ucMessages.SetMessage("Cannot rebuy because you the time limit is expired");
                             ServerMsgExt.Handled(msg);
                             break;
@@ -1408,7 +1411,7 @@ namespace PokerGame
         /// <param name="waitingOn">List of player name waiting or in pause. Could be null.</param>
         private bool ShowPause(int nbSecond, List<string> waitingOn = null)
         {
-            DateTime endPause = DateTime.Now.AddSeconds((int)(nbSecond));
+            DateTime endPause = DateTime.Now.AddSeconds(nbSecond);
             // Ring tables show no pause overlay unless someone is being waited on. The false
             // return lets the caller keep the tournament timers running.
             if (this.Table.Type == TableType.Ring && (waitingOn == null || waitingOn.Count == 0))
@@ -1477,18 +1480,18 @@ namespace PokerGame
             }
         }
 
-        private void AnimationDealerButton(int position)
+        private void AnimationDealerButton(int rank)
         {
-            Image cand = _dealerUi[Table.GetPositionFromRank(position)];
-            _dealerPos = _playersUi[Table.GetPositionFromRank(position)].GetCardCoordinate(0);
+            Image dealerSpot = _dealerUi[Table.GetPositionFromRank(rank)];
+            _dealerPos = _playersUi[Table.GetPositionFromRank(rank)].GetCardCoordinate(0);
 
             int milliseconds = 500;
             if (HandLogger.EnableHandLogging)
                 milliseconds = 0;
             AnimationUtil.MoveTo(imgDealer, new Point
             {
-                X = Canvas.GetLeft(cand),
-                Y = Canvas.GetTop(cand)
+                X = Canvas.GetLeft(dealerSpot),
+                Y = Canvas.GetTop(dealerSpot)
             }, TimeSpan.FromMilliseconds(milliseconds));
         }
 
@@ -1501,9 +1504,9 @@ namespace PokerGame
                 EvaluateHand(me);
             }
 
-            // Value 1 marks the start of a new hand. The board and folded cards are cleared, and
-            // the finished hand is handed to the replayer.
-            if (msg.Value == 1)
+            // WaitingPlayers marks the start of a new hand. The board and folded cards are cleared,
+            // and the finished hand is handed to the replayer.
+            if (msg.Value == (long)GameStatus.WaitingPlayers)
             {
                 publicCards.SetCards(null);
                 RemoveFoldedCards();
@@ -1633,7 +1636,7 @@ namespace PokerGame
                 // refreshed once, after all bids reach the pot. With no bids, no handler runs and
                 // the pots are not refreshed here.
                 if (counter == bids.Count - 1)
-                    eh = _timerUpdatePotValue_Elapsed;
+                    eh = BidToPotAnimation_Completed;
 
                 AnimationUtil.MoveTo(bid, new Point
                 {
@@ -1645,7 +1648,7 @@ namespace PokerGame
             }
         }
 
-        private void _timerUpdatePotValue_Elapsed(object sender, EventArgs e)
+        private void BidToPotAnimation_Completed(object sender, EventArgs e)
         {
             // The animation callback may not be on the UI thread, so this runs synchronously at
             // render priority.
@@ -1758,7 +1761,7 @@ namespace PokerGame
             if (_potsUi.Count - 1 < potResult.IndexPot)
                 return;
 
-            // Pots are taken from potNups by winner index, so at least one winner is needed.
+            // Pots are taken from winnerPots by winner index, so at least one winner is needed.
             if (potResult.Winners.Count == 0) //Happen when there is an error on the server side.
                 return;
 
@@ -1770,8 +1773,8 @@ namespace PokerGame
                 DisplayTotalPotValue(false);
             }
 
-            List<ucAmount> potNups = new List<ucAmount>();
-            potNups.Add(pot);
+            List<ucAmount> winnerPots = new List<ucAmount>();
+            winnerPots.Add(pot);
 
             // On a split, every winner is shown the first winner's share. The original pot holds
             // winner 0, and an extra pot is created for each other winner so each winner gets its
@@ -1791,7 +1794,7 @@ namespace PokerGame
                     if (double.IsNaN(left))
                         left = 100;
                     Canvas.SetLeft(newpot, left);
-                    potNups.Add(newpot);
+                    winnerPots.Add(newpot);
                 }
             }
 
@@ -1812,7 +1815,7 @@ namespace PokerGame
                     }
                 }
 
-                ucAmount potTotal = potNups[index++];
+                ucAmount potTotal = winnerPots[index++];
                 Player pPot = Table.FindPlayer(p.IdPlayer);
                 // A winner who left his seat is skipped; the winners after him are still animated.
                 if (pPot == null)
@@ -1875,8 +1878,8 @@ namespace PokerGame
             if (player == null)
                 return;
 
-            Control control = _playersUi[Table.GetPositionFromRank(player.Rank)];
-            ((ucPlayer)control).SetAmountWithAnimation(((ucPlayer)control).Amount + p.MoneyWin);
+            ucPlayer winnerUi = _playersUi[Table.GetPositionFromRank(player.Rank)];
+            winnerUi.SetAmountWithAnimation(winnerUi.Amount + p.MoneyWin);
         }
 
 
@@ -1939,17 +1942,17 @@ namespace PokerGame
 
         #region Setting
 
-        void Current_SettingChanging(object sender, System.ComponentModel.CancelEventArgs e)
+        void Current_SettingsSaving(object sender, System.ComponentModel.CancelEventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (!string.IsNullOrWhiteSpace(SettingsUser.Current.TableBackground))
                     SetBackgroudAndPlaceObject();
 
-                bool visible = SettingsUser.Current.HideFoldedCards == true;
+                bool hideFoldedCards = SettingsUser.Current.HideFoldedCards == true;
                 foreach (Image card in _foldedCardOnTable)
                 {
-                    Util.SetVisible(card, !visible);
+                    Util.SetVisible(card, !hideFoldedCards);
                 }
                 if (_preferedSeatAtLoading != SettingsUser.Current.GetPreferedSeat(Table.NbSeats))
                 {
@@ -2250,7 +2253,7 @@ namespace PokerGame
         {
             bool moveToNext = false;
             // This advances through recorded events until it has applied one visible action: a
-            // bid, fold, status change, split or pot result. A GameStatusChanged with Value 2 does
+            // bid, fold, status change, split or pot result. A GameStatusChanged to PreFlop does
             // not count as a stop. The loop ends when the events run out.
             do
             {
@@ -2280,15 +2283,14 @@ namespace PokerGame
                             _table.Info = new TableInfo();
                             _table.Info.FixMe();
                         }
-                        _table.Info.Players[(int)msg.PlayerData.Rank] = Utility.Clone(msg.PlayerData);
+                        _table.Info.Players[msg.PlayerData.Rank] = Utility.Clone(msg.PlayerData);
                         break;
                     case ServerMsgType.HandStart:
                         _table.IsReplay = true;
                         _table.Info.HandNumber = msg.Value;
                         lblVariant.Content = _table.SummaryRing.Variant.ToString();
                         Title = tbTableName.Text = _table.SummaryRing.Name;
-                        int id = _table.SummaryRing.Id = _table.Info.Id = msg.IdTable;
-                        _table.Id = id;
+                        _table.Id = _table.SummaryRing.Id = _table.Info.Id = msg.IdTable;
                         // A MaxPlayers of 0 would hide every seat, so the replay falls back to the
                         // full ten seats.
                         if (_table.SummaryRing.MaxPlayers == 0)
@@ -2329,7 +2331,7 @@ namespace PokerGame
                     _table.ProcessMessage(msg, CPGE.Current);
                     moveToNext = (msg.Type >= ServerMsgType.BidBigBlind && msg.Type <= ServerMsgType.BidAllIn || msg.Type == ServerMsgType.GameStatusChanged ||
                         msg.Type == ServerMsgType.Fold || msg.Type == ServerMsgType.PotSplitted || msg.Type == ServerMsgType.PotResult);
-                    if (msg.Type == ServerMsgType.GameStatusChanged && msg.Value == 2)
+                    if (msg.Type == ServerMsgType.GameStatusChanged && msg.Value == (long)GameStatus.PreFlop)
                         moveToNext = false;
                 }
             } while (!moveToNext);
@@ -2541,7 +2543,7 @@ namespace PokerGame
                         Util.WINDOWPOS pos = (Util.WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(Util.WINDOWPOS));
                         // Moves that don't resize must pass through untouched, or the aspect lock
                         // would fight a normal window drag.
-                        if (((int)pos.flags & (int)Util.SWP.NOSIZE) != 0)
+                        if ((pos.flags & Util.SWP.NOSIZE) != 0)
                         {
                             return IntPtr.Zero;
                         }
