@@ -69,7 +69,7 @@ namespace PokerGame.uc
         ];
 
         private readonly List<ucStack> _stacks = [];
-        private bool _displayTextAtButtom;
+        private bool _displayTextForPot;
         private bool _flip;
 
         public ucAmount()
@@ -123,12 +123,12 @@ namespace PokerGame.uc
         [System.ComponentModel.DefaultValue(false)]
         public bool DisplayTextForPot
         {
-            get => _displayTextAtButtom;
+            get => _displayTextForPot;
             set
             {
                 // Setting this to false does not restore lblAmount here; SetText recomputes both
                 // labels' visibility on the next amount change.
-                _displayTextAtButtom = value;
+                _displayTextForPot = value;
 
                 if (value)
                 {
@@ -181,10 +181,9 @@ namespace PokerGame.uc
                 {
                     decimal amountRemaining = newAmount.RawNumberToDecimalForCurrency(Currency);
 
-                    Currency fixCurrency;
-                    Formatting.CurrencyConversion(Currency, amountRemaining, out fixCurrency, out amountRemaining, false);
+                    Formatting.CurrencyConversion(Currency, amountRemaining, out _, out amountRemaining, false);
 
-                    List<DemoninationCount> counts = [];
+                    List<DenominationCount> counts = [];
 
                     // Greedy breakdown from the largest fixed chip value down; it stops once there
                     // is one denomination per stack, so any remainder in smaller chips is not
@@ -197,7 +196,7 @@ namespace PokerGame.uc
 
                         if (denomCount > 0)
                         {
-                            counts.Add(new DemoninationCount(denom, denomCount));
+                            counts.Add(new DenominationCount(denom, denomCount));
                         }
 
                         amountRemaining -= denomCount * denom;
@@ -226,14 +225,14 @@ namespace PokerGame.uc
                         }
                         else
                         {
-                            DemoninationCount demoninationCount = counts[i];
+                            DenominationCount denominationCount = counts[i];
 
                             // Denominations under 1 give names like "chip0.50", whole ones give
                             // "chip5"; an image with that name has to exist under Pathbase.
-                            string coinPath = demoninationCount.Denomination < 1 ? demoninationCount.Denomination.ToString("N2", CultureInfo.InvariantCulture) : ((int)demoninationCount.Denomination).ToString("D");
+                            string coinPath = denominationCount.Denomination < 1 ? denominationCount.Denomination.ToString("N2", CultureInfo.InvariantCulture) : ((int)denominationCount.Denomination).ToString("D");
 
                             ucStackCurrent.SetChipImage(new BitmapImage(new Uri(Pathbase + $"chip{coinPath}.png", UriKind.Absolute)));
-                            ucStackCurrent.SetAmount(demoninationCount.Count, instant);
+                            ucStackCurrent.SetAmount(denominationCount.Count, instant);
                         }
                     }
                 }
@@ -473,7 +472,7 @@ namespace PokerGame.uc
             OnMove?.Invoke(this, e);
         }
 
-        private class DemoninationCount(decimal denomination, int count)
+        private class DenominationCount(decimal denomination, int count)
         {
             public decimal Denomination = denomination;
             public int Count = count;

@@ -28,7 +28,7 @@ namespace PokerGame.uc
                 Translate();
 
             // Check fiat currency display
-            if (SettingsProgram.FiatCurrency == (Currency)0)
+            if (SettingsProgram.FiatCurrency == Currency.PlayMoney)
             {
                 cmdFoldFiatValue.Visibility = System.Windows.Visibility.Collapsed;
                 cmdCallFiatValue.Visibility = System.Windows.Visibility.Collapsed;
@@ -205,11 +205,11 @@ namespace PokerGame.uc
             }
 
             // Set SLIDER
-            sliderBid.Maximum = (double)MaximumBid;
+            sliderBid.Maximum = MaximumBid;
             // Clamping the minimum to MaximumBid keeps Minimum <= Maximum when the minimum raise
             // is more than the player can put in. In that case the slider collapses to the single
             // all-in amount.
-            sliderBid.Minimum = (double)Math.Min(MinimumRaise, MaximumBid);
+            sliderBid.Minimum = Math.Min(MinimumRaise, MaximumBid);
             sliderBid.Value = sliderBid.Minimum;
 
             UpdateBettinButtons();
@@ -248,17 +248,17 @@ namespace PokerGame.uc
             var show3_4_5 = canRaise && Context.Info.Status == GameStatus.PreFlop && Context.Info.MinimunBid < (Context.BlindCurrent * 4);
 
             var amount3 = AmountIfRaiseTo(3);
-            Util.SetVisible(cmd3bb, show3_4_5 && (MinimumRaise <= amount3) && !(MaximumBid < amount3));
+            Util.SetVisible(cmd3bb, show3_4_5 && (MinimumRaise <= amount3) && MaximumBid >= amount3);
 
             var amount4 = AmountIfRaiseTo(4);
-            Util.SetVisible(cmd4bb, show3_4_5 && (MinimumRaise <= amount4) && !(MaximumBid < amount4));
+            Util.SetVisible(cmd4bb, show3_4_5 && (MinimumRaise <= amount4) && MaximumBid >= amount4);
 
             var amount5 = AmountIfRaiseTo(5);
-            Util.SetVisible(cmd5bb, show3_4_5 && (MinimumRaise <= amount5) && !(MaximumBid < amount5));
+            Util.SetVisible(cmd5bb, show3_4_5 && (MinimumRaise <= amount5) && MaximumBid >= amount5);
 
             // The pot-fraction buttons share grid columns with the 3BB/4BB/5BB buttons, so they
             // are shown only when none of those is visible.
-            var anyBBorEBB = (cmd3bb.Visibility == System.Windows.Visibility.Visible)
+            var anyBigBlindButtonVisible = (cmd3bb.Visibility == System.Windows.Visibility.Visible)
                 || (cmd4bb.Visibility == System.Windows.Visibility.Visible)
                 || (cmd5bb.Visibility == System.Windows.Visibility.Visible);
 
@@ -269,17 +269,17 @@ namespace PokerGame.uc
 
             // x/4
             var quarterPot = (long)Math.Ceiling( pot / 4d);
-            Util.SetVisible(cmdBidQuarterPot, !anyBBorEBB && canRaise && (MinimumRaise <= quarterPot) && !(MaximumBid < quarterPot));
+            Util.SetVisible(cmdBidQuarterPot, !anyBigBlindButtonVisible && canRaise && (MinimumRaise <= quarterPot) && MaximumBid >= quarterPot);
             cmdBidQuarterPot.ToolTip = Dic.Get("BiddingRaiseQuarterPot") + ": " + Formatting.FormatNumberWithUnit(quarterPot, Context.CurrencyPlay);
 
             // 1/2
             var halfPot = (long)Math.Ceiling(pot / 2d);
-            Util.SetVisible(cmdBidHalfPot, !anyBBorEBB && canRaise && (MinimumRaise <= halfPot) && !(MaximumBid < halfPot));
+            Util.SetVisible(cmdBidHalfPot, !anyBigBlindButtonVisible && canRaise && (MinimumRaise <= halfPot) && MaximumBid >= halfPot);
             cmdBidHalfPot.ToolTip = Dic.Get("BiddingRaiseHalfPot") + ": " + Formatting.FormatNumberWithUnit(halfPot, Context.CurrencyPlay);
 
             // 3/4 
             var threeQuarterPot = (long)Math.Ceiling((pot * 3) / 4d);
-            Util.SetVisible(cmdBidThreeQuarterPot, !anyBBorEBB && canRaise && (MinimumRaise <= threeQuarterPot) && !(MaximumBid < threeQuarterPot));
+            Util.SetVisible(cmdBidThreeQuarterPot, !anyBigBlindButtonVisible && canRaise && (MinimumRaise <= threeQuarterPot) && MaximumBid >= threeQuarterPot);
             cmdBidThreeQuarterPot.ToolTip = Dic.Get("BiddingRaiseThreeQuarterPot") + ": " + Formatting.FormatNumberWithUnit(threeQuarterPot, Context.CurrencyPlay);
 
             // Pot
@@ -782,7 +782,7 @@ namespace PokerGame.uc
 
         private void cmdMin_Click(object sender, RoutedEventArgs e)
         {
-            sliderBid.Value = (double)MinimumBid;
+            sliderBid.Value = MinimumBid;
         }
 
         private void cmdMinus_Click(object sender, RoutedEventArgs e)
@@ -792,7 +792,7 @@ namespace PokerGame.uc
 
         private void cmdMax_Click(object sender, RoutedEventArgs e)
         {
-            sliderBid.Value = (double)MaximumBid;
+            sliderBid.Value = MaximumBid;
         }
 
         private void cmdPlus_Click(object sender, RoutedEventArgs e)

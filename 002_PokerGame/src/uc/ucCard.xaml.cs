@@ -17,8 +17,6 @@ namespace PokerGame.uc
         public ucCard()
         {
             InitializeComponent();
-            if (Util.IsDesignMode())
-                return;
         }
 
         /// <summary>

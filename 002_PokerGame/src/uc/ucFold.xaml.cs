@@ -23,8 +23,9 @@ namespace PokerGame.uc
         /// </summary>
         public void OnTableMsg(ServerMsg msg, Player me)
         {
-            // Status value 1 is treated as the start of a new hand and hides the overlay.
-            if (msg.Type == ServerMsgType.GameStatusChanged && msg.Value == 1)
+            // WaitingPlayers is treated as the start of a new hand and hides the overlay.
+            if (msg.Type == ServerMsgType.GameStatusChanged
+                && msg.Value == (long)GameStatus.WaitingPlayers)
             {
                 // reset folded state - only when we are player's context
                 Util.SetVisible(this, false);

@@ -100,20 +100,20 @@ namespace PokerGame.uc
         {
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
-            _timer.Tick += _timerWaitingMTT_Tick;
+            _timer.Tick += _timer_Tick;
             _timer.Start();
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             _timer.Stop();
-            _timer.Tick -= _timerWaitingMTT_Tick;
+            _timer.Tick -= _timer_Tick;
         }
 
         /// <summary>
         /// Under one second left the timer stops and the control removes itself from its parent
         /// panel, which must be a Panel.
         /// </summary>
-        private void _timerWaitingMTT_Tick(object sender, EventArgs e)
+        private void _timer_Tick(object sender, EventArgs e)
         {
             var ts = _until.Subtract(DateTime.Now);
 

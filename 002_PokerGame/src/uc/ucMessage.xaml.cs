@@ -68,9 +68,7 @@ namespace PokerGame.uc
 
             if (msg.Type == ServerMsgType.PlayerStatus)
             {
-                // Value is cast to int first so the enum conversion works from the server's
-                // numeric value.
-                PlayerStatus ps = (PlayerStatus)(int)msg.Value;
+                PlayerStatus ps = (PlayerStatus)msg.Value;
                 switch (ps)
                 {
                     // arrivato dal sitout

@@ -24,7 +24,7 @@ namespace PokerGame.uc {
 
             _timer          = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
-            _timer.Tick    += _timerNextBlind_Tick;
+            _timer.Tick    += _timer_Tick;
 
             if(!DesignerProperties.GetIsInDesignMode(this)) Translate();
         }
@@ -32,7 +32,7 @@ namespace PokerGame.uc {
         private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
             // Detaches both handlers so the tournament objects do not keep calling into an
             // unloaded control.
-            _timer.Tick -= _timerNextBlind_Tick;
+            _timer.Tick -= _timer_Tick;
 
             if(_mtt != null) {
                 _mtt.PropertyChanged         -= mtt_PropertyChanged;
@@ -76,7 +76,7 @@ namespace PokerGame.uc {
             }));
         }
 
-        private void _timerNextBlind_Tick(object sender, EventArgs e) {
+        private void _timer_Tick(object sender, EventArgs e) {
             // The blind countdown runs while no break is scheduled or the next blind change comes
             // before the next break; an equal or later blind time leaves the label untouched.
             if(_dateNextBreak == DateTime.MinValue || _dateNextBreak > _dateNextBlind) {

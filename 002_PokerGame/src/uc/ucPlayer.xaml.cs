@@ -413,8 +413,8 @@ namespace PokerGame.uc
             {
                 case ServerMsgType.GameStatusChanged:
                     HideStatusLabel();
-                    // A Value of 1 clears this seat's cards.
-                    if (msg.Value == 1)
+                    // A new hand (WaitingPlayers) clears this seat's cards.
+                    if (msg.Value == (long)GameStatus.WaitingPlayers)
                     {
                         SetCards(null);
                     }
@@ -1121,8 +1121,8 @@ namespace PokerGame.uc
             catch (NullReferenceException nre)
             {
                 ExceptionLog.Log($"NullReferenceException in method SetNote().{Environment.NewLine}" +
-                                 $"Exception details:" +
-                                 $"{$"{Environment.NewLine}{nre}{Environment.NewLine}Inner Exception details:{Environment.NewLine}{nre.InnerException}"}");
+                                 "Exception details:" +
+                                 $"{Environment.NewLine}{nre}{Environment.NewLine}Inner Exception details:{Environment.NewLine}{nre.InnerException}");
             }
         }
 

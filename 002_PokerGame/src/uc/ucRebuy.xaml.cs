@@ -121,10 +121,10 @@ namespace PokerGame.uc
             // With double rebuy, a single rebuy is allowed up to the threshold plus the starting
             // chips. For example, with threshold 1000 and 1500 starting chips, 2500 or fewer chips
             // qualify. A 2X rebuy still needs the plain threshold.
-            var minAmountToRequestRebuy = tourSummary.ReBuyThreshold + tourSummary.TournamentStartupChips;
+            var maxChipsForRebuy = tourSummary.ReBuyThreshold + tourSummary.TournamentStartupChips;
             var moneyAvailable = CPGE.Current.GetMoneyBalance(table.Currency, AccountType.CashAvailable);
             bool isAllowed = player.Money <= tourSummary.ReBuyThreshold;
-            bool isAllowedDoubleRebuy = player.Money <= minAmountToRequestRebuy;
+            bool isAllowedDoubleRebuy = player.Money <= maxChipsForRebuy;
             if (tourSummary.DoubleRebuy)
             {
                 cmdRebuy.IsEnabled = ((moneyAvailable >= tourSummary.EntryFeeWithHouseFee) && !_timerOver) && rebuyAllowedByPlayerCount && isAllowedDoubleRebuy;
@@ -163,7 +163,7 @@ namespace PokerGame.uc
             else if (tourSummary.DoubleRebuy && !isAllowedDoubleRebuy)
             {
                 lblThreshold.Visibility = Visibility.Visible;
-                lblThreshold.Text = string.Format("Rebuy are allowed for player with less than {0} chips. You currently have {1} chips", minAmountToRequestRebuy, player.Money);
+                lblThreshold.Text = string.Format("Rebuy are allowed for player with less than {0} chips. You currently have {1} chips", maxChipsForRebuy, player.Money);
             }
             else if (!tourSummary.DoubleRebuy && !isAllowed)
             {

@@ -162,14 +162,14 @@ namespace PokerGame.uc
 			{
 				bool totalIsOkMin = amount + currentChips >= _tableMin;
 				bool totalIsOkMax = amount + currentChips <= _tableMax;
-				// Despite its name, totalIsOk is true when a positive amount puts the total
-				// outside the table range; it drives the red warning.
-				bool totalIsOk = amount > 0 && !(totalIsOkMin && totalIsOkMax);
+				// True when a positive amount puts the total outside the table range; it drives
+				// the red warning.
+				bool totalOutOfRange = amount > 0 && !(totalIsOkMin && totalIsOkMax);
 				// True when even the full available balance can't lift the stack to the table
 				// minimum, so the cashier link is offered.
 				bool amountIsNok = availableMoney < _tableMin - currentChips;
-				lblTotal.Foreground = totalIsOk ? Brushes.Red : Brushes.Gold;
-				if (totalIsOk)
+				lblTotal.Foreground = totalOutOfRange ? Brushes.Red : Brushes.Gold;
+				if (totalOutOfRange)
 				{
 					lblWarning.Visibility = Visibility.Visible;
 					lblWarning.Text = Dic.Get("ReloadTotalExceeded") + $" [{Formatting.FormatNumberWithUnit(_tableMin, Context.Currency, FormatingMode.SkipDecimalIfZero)}, " +

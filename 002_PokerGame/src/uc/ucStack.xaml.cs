@@ -23,14 +23,14 @@ namespace PokerGame.uc
 		protected override void OnRender(DrawingContext drawingContext)
 		{
 			// Chips are spaced 4 pixels apart in ChipMode 2 and 2 otherwise.
-			int deltaX = SettingsUser.ChipMode == 2 ? 4 : 2;
+			int deltaY = SettingsUser.ChipMode == 2 ? 4 : 2;
 			// At most 11 chips are drawn, fewer when Amount is smaller; each one is drawn higher,
 			// starting at y 27.
 			for (int i = 0; i <= 10; ++i)
 			{
 				if (i >= Amount)
 					break;
-				drawingContext.DrawImage(_imgSource, new Rect(0, 27 - deltaX * i, 20, 17));
+				drawingContext.DrawImage(_imgSource, new Rect(0, 27 - deltaY * i, 20, 17));
 			}
 		}
 

@@ -16,8 +16,8 @@ namespace PokerGame.uc
         public ucTournamentPrizeDisplay()
         {
             InitializeComponent();
-            colPrize.Header = Dic.Get("TournamentPrize"); ;
-            colPool.Header = Dic.Get("TournamentPool"); ;
+            colPrize.Header = Dic.Get("TournamentPrize");
+            colPool.Header = Dic.Get("TournamentPool");
         }
 
         public void BindPrizePool(Tournament tour)

@@ -40,10 +40,10 @@ namespace PokerGame.uc
 
             // The converters are shared resources, so their currency has to be set before the
             // first bind renders any cells.
-            MttStatusConverter ctx = (MttStatusConverter)this.FindResource("MttStatusConverter");
+            MttStatusConverter statusConverter = (MttStatusConverter)this.FindResource("MttStatusConverter");
             MoneyConverter mc = (MoneyConverter)this.FindResource("MoneyConverterPlayer");
             _mtt = mtt;
-            ctx.Currency = _mtt.Summary.Currency;
+            statusConverter.Currency = _mtt.Summary.Currency;
             mc.Currency = _mtt.Summary.Currency;
             if (!mtt.Summary.IsBounty)
                 colBounty.Visibility = System.Windows.Visibility.Collapsed;
