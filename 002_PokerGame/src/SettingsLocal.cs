@@ -153,46 +153,49 @@ namespace PokerGame
             // The value is a comma-separated list of Currency names. An unknown name makes
             // Enum.Parse throw, and a missing key leaves nothing to split.
             Currencies =
-                GetSetting("Currencies", settings)
+                GetSetting(SettingsTag.Currencies, settings)
                 .Split(',')
                 .Select(c => (Currency)Enum.Parse(typeof(Currency), c))
                 .ToList();
 
-            // Takes the first currency whose value is non-zero. First throws if the list holds
-            // only zero-valued entries.
-            RealMoney = Currencies.First(c => c != 0);
+            // Takes the first currency that is not play money. First throws if the list holds
+            // only play money.
+            RealMoney = Currencies.First(c => c != Currency.PlayMoney);
 
             ChipExchangeRateUsd = GetSetting("ChipExchangeRateUsd", settings, true).StrToDecimal();
             ChipExchangeRateEur = GetSetting("ChipExchangeRateEur", settings, true).StrToDecimal();
 
-            PlayMoneyGiven = GetSetting("PlayMoneyGiven", settings).StrToInt64();
+            PlayMoneyGiven = GetSetting(SettingsTag.PlayMoneyGiven, settings).StrToInt64();
 
-            SettingPointExchangeRatePoints = GetSetting("PointExchangeRatePoints", settings).StrToInt64();
-            SettingPointExchangeRateValue = GetSetting("PointExchangeRateValue", settings).StrToInt64();
+            SettingPointExchangeRatePoints =
+                GetSetting(SettingsTag.PointExchangeRatePoints, settings).StrToInt64();
+            SettingPointExchangeRateValue =
+                GetSetting(SettingsTag.PointExchangeRateValue, settings).StrToInt64();
 
-            Banner1 = GetSetting("Banner1", settings);
-            Banner2 = GetSetting("Banner2", settings);
+            Banner1 = GetSetting(SettingsTag.Banner1, settings);
+            Banner2 = GetSetting(SettingsTag.Banner2, settings);
 
-            AddText = GetSetting("AddText", settings);
-            AddLink = GetSetting("AddLink", settings);
-            AddTextTournaments = GetSetting("AddTextTournaments", settings);
+            AddText = GetSetting(SettingsTag.AddText, settings);
+            AddLink = GetSetting(SettingsTag.AddLink, settings);
+            AddTextTournaments = GetSetting(SettingsTag.AddTextTournaments, settings);
             
             Welcome =
-                GetSetting("Welcome", settings);
+                GetSetting(SettingsTag.Welcome, settings);
 
-            UrlResources = GetSetting("EmailTemplates", settings);
+            UrlResources = GetSetting(SettingsTag.EmailTemplates, settings);
 
-            PopupTitle = GetSetting("PopupTitle", settings);
-            PopupBannerUrl = GetSetting("PopupBannerUrl", settings);
-            PopupDescription = GetSetting("PopupDescription", settings);
+            PopupTitle = GetSetting(SettingsTag.PopupTitle, settings);
+            PopupBannerUrl = GetSetting(SettingsTag.PopupBannerUrl, settings);
+            PopupDescription = GetSetting(SettingsTag.PopupDescription, settings);
 
-            PopupIdTournament = GetSetting("PopupIdTournament", settings).StrToInt();
+            PopupIdTournament = GetSetting(SettingsTag.PopupIdTournament, settings).StrToInt();
 
             // The setting is read as a tick count and interpreted as UTC.
-            PopupExpiration = new DateTime(GetSetting("PopupExpiration", settings).StrToInt64(), DateTimeKind.Utc);
+            PopupExpiration = new DateTime(GetSetting(SettingsTag.PopupExpiration, settings).StrToInt64(),
+                DateTimeKind.Utc);
 
-            TimeToPlayNormal = GetSetting("TimeToPlayNormal", settings).StrToInt();
-            TimeToPlayFast = GetSetting("TimeToPlayFast", settings).StrToInt();
+            TimeToPlayNormal = GetSetting(SettingsTag.TimeToPlayNormal, settings).StrToInt();
+            TimeToPlayFast = GetSetting(SettingsTag.TimeToPlayFast, settings).StrToInt();
 
             EnableSpectroCoin = GetSetting("SpectroCoin", settings, true).StrToBool();
 
@@ -215,9 +218,7 @@ namespace PokerGame
         private static string GetSetting(string key, IDictionary<string, string> settings, bool optional = false)
         {
             string v;
-            if (!settings.TryGetValue(key, out v))
-            {
-            }
+            settings.TryGetValue(key, out v);
 
             return v;
         }

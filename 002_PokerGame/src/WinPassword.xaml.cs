@@ -23,7 +23,7 @@ namespace PokerGame
     }
 
     public int IdTable { get; set; }
-    public int IdTournement { get; set; }
+    public int IdTournament { get; set; }
 
     private void Current_OnServerMsg(CPGE sender, ServerMsg msg)
     {
@@ -60,7 +60,7 @@ namespace PokerGame
       {
         Type = ClientMsgType.PrivateTablePassword,
         IdTable = this.IdTable,
-        IdTournament = this.IdTournement,
+        IdTournament = this.IdTournament,
         Str1 = txtPassword.Password.Trim()
       });
       cmdOk.IsEnabled = false;

@@ -22,9 +22,8 @@ namespace PokerGame
 
     private void tbVerificationCode_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
     {
-      bool b = tbVerificationCode.Text != string.Empty;
       // OK is enabled only for exactly six characters; the content is not checked to be digits.
-      if(b && tbVerificationCode.Text.Length == 6)
+      if(tbVerificationCode.Text != string.Empty && tbVerificationCode.Text.Length == 6)
       {
         btnOK.IsEnabled = true;
       }

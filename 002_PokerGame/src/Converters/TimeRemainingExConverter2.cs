@@ -13,11 +13,10 @@ namespace PokerGame.Converters
         /// </summary>
         object IMultiValueConverter.Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object obj = values[0];
             if (values[0] == DependencyProperty.UnsetValue)
                 return null;
 
-            DateTime date = (DateTime)obj;
+            DateTime date = (DateTime)values[0];
             TournamentStatus2 status = (TournamentStatus2)values[1];
             switch (status)
             {
@@ -25,7 +24,7 @@ namespace PokerGame.Converters
                     return "Announced";
                 case TournamentStatus2.RegistrationOpen:
                     // Only RegistrationOpen uses the date, as a countdown.
-                    return Util.TimeRemainingSinceDate((DateTime)date);
+                    return Util.TimeRemainingSinceDate(date);
                 case TournamentStatus2.RunningWithLateRegistration:
                     return "Late reg.";
                 case TournamentStatus2.RunningRegistrationClosed:
