@@ -191,11 +191,11 @@ namespace PokerGame
                 // sends find no socket.
                 lock (this)
                 {
-                    var copy_socket = _socket;
-                    if (copy_socket == null)
+                    var socket = _socket;
+                    if (socket == null)
                         return;
                     _socket = null;
-                    copy_socket.Close();
+                    socket.Close();
                 }
             }
             catch (Exception)
