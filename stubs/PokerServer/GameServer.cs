@@ -931,8 +931,9 @@ namespace PokerServer
             summary.Status2 = TournamentStatus2.RegistrationOpen;
             summary.Blind = summary.BlindStart;
             Tournament tournament = Tournaments[summary.Id] = new Tournament(this, summary, template);
+            LiveLobbyTournament live = tournament.Live();
             foreach (Session session in _sessions.Where(session => session.ListedTournaments.Count > 0))
-                Send(session, CustomMessageType.LiveLobbyTournament, tournament.Live());
+                Send(session, CustomMessageType.LiveLobbyTournament, live);
             Announce(tournament, "Registration is open: ");
         }
 

@@ -932,7 +932,7 @@ namespace PokerServer
             if (_run1 != null)
             {
                 RunTwice();
-                return;
+                next = GameStatus.Showdown;
             }
             Status = next;
             if (next == GameStatus.Showdown || Variant == VariantType.SevenStud)
@@ -963,7 +963,7 @@ namespace PokerServer
 
         /// <summary>
         /// CommunityCards: Cards = the board so far, CommunityCardsR2T1 = the rest of the first
-        /// board, then with CommunityCardsR2T2 the second's.
+        /// board, then with CommunityCardsR2T2 the second's; the showdown follows in EndStreet.
         /// </summary>
         private void RunTwice()
         {
@@ -978,9 +978,6 @@ namespace PokerServer
             {
                 Cards = _board.ToList(), CommunityCardsR2T1 = _run1, CommunityCardsR2T2 = _run2,
             });
-            Status = GameStatus.Showdown;
-            Broadcast(new ServerMsg(ServerMsgType.GameStatusChanged) { Value = (long)Status });
-            Award(true);
         }
 
         private void Reveal()
