@@ -56,7 +56,7 @@ namespace PokerGame.Tests
 
             client.Connect(GameServer.DemoUser, GameServer.DemoPassword, null);
             Assert.True(StandInServer.WaitUntil(() => connected != null
-                && client.GetMoneyBalance(Currency.PlayMoney, AccountType.CashAvailable) > 0));
+                && StandInServer.Cash(client) > 0));
             Assert.Equal(GameServer.DemoUser, connected.Username);
             Assert.Equal(connected.Id, client.MyId);
 
@@ -228,7 +228,7 @@ namespace PokerGame.Tests
             TournamentSummary summary = players[0].TournamentsSummaries.First(mtt =>
                 mtt.Type == TableType.SitnGo && mtt.MaxPlayers == 2 && mtt.CanRegister());
             long buyIn = summary.EntryFee + summary.HouseFee;
-            long[] before = players.Select(Cash).ToArray();
+            long[] before = players.Select(StandInServer.Cash).ToArray();
             Table[] tables = new Table[2];
             long[] places = new long[2];
             Tournament tournament = null;
@@ -273,15 +273,13 @@ namespace PokerGame.Tests
             Assert.True(StandInServer.WaitUntil(() =>
             {
                 long prize = tournament.Prizes?.FirstOrDefault()?.Amount ?? 0;
-                long[] won = players.Select((player, index) => Cash(player) - before[index])
+                long[] won = players
+                    .Select((player, index) => StandInServer.Cash(player) - before[index])
                     .OrderBy(change => change).ToArray();
                 return prize > 0 && won[0] == -buyIn && won[1] == prize - buyIn;
             }));
             Assert.True(StandInServer.WaitUntil(() => Announced(summary), 10));
         }
-
-        private static long Cash(CPGE player) =>
-            player.GetMoneyBalance(Currency.PlayMoney, AccountType.CashAvailable);
 
         /// <summary>
         /// Reads the banner's messages as it does, top first: true once one invites to another

@@ -69,11 +69,14 @@ namespace PokerGame.Tests
                 }, ClientMsgType.MemberProfile);
             }
             client.Connect(username, password, null);
-            if (!WaitUntil(() => client.GetMoneyBalance(Currency.PlayMoney,
-                AccountType.CashAvailable) > 0))
+            if (!WaitUntil(() => Cash(client) > 0))
                 throw new TimeoutException($"{username} did not log in");
             return client;
         }
+
+        /// <summary>The play money a client can spend, as its balance messages left it.</summary>
+        public static long Cash(CPGE client) =>
+            client.GetMoneyBalance(Currency.PlayMoney, AccountType.CashAvailable);
 
         /// <summary>Disconnected when the tests end.</summary>
         public void Track(WebsocketConnection connection)

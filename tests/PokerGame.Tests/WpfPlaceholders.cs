@@ -16,8 +16,6 @@ namespace System.Windows
         public event ExitEventHandler Exit;
     }
 
-    public enum WindowState { Normal, Minimized, Maximized }
-
     public enum MessageBoxButton { OK }
 
     public enum MessageBoxImage { Error, Information }
